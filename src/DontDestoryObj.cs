@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class DontDestoryObj : MonoBehaviour {
+
+	void Awake() {
+
+		DontDestroyOnLoad (gameObject);
+
+	}
+
+}

@@ -1,0 +1,44 @@
+using UnityEngine;
+
+[ExecuteInEditMode]
+public class GizmoLabel : MonoBehaviour {
+
+
+	public void addListeners() {
+
+	}
+
+	public void removeListeners() {
+
+	}
+
+	// Use this for initialization
+	void Awake () {
+
+	}
+	
+	// Use this for initialization
+	void Start () {
+
+		addListeners ();
+		
+	}
+	
+	void OnDestroy () {
+
+		removeListeners ();
+
+	}
+	
+	// Update is called once per frame
+	void Update () {
+	
+	}
+
+	[ContextMenu("Debug")]
+	void d_debug () {
+
+
+
+	}
+}

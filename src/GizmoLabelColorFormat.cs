@@ -1,0 +1,47 @@
+using UnityEngine;
+
+[ExecuteInEditMode]
+public class GizmoLabelColorFormat : MonoBehaviour {
+
+	public string s_format = ">{0}<";
+	public Color color = Color.red;
+	public TextAnchor anchor = TextAnchor.UpperCenter;
+
+	public void addListeners() {
+
+	}
+
+	public void removeListeners() {
+
+	}
+
+	// Use this for initialization
+	void Awake () {
+
+	}
+	
+	// Use this for initialization
+	void Start () {
+
+		addListeners ();
+		
+	}
+	
+	void OnDestroy () {
+
+		removeListeners ();
+
+	}
+	
+	// Update is called once per frame
+	void Update () {
+	
+	}
+
+	[ContextMenu("Debug")]
+	void d_debug () {
+
+
+
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class HideInNormalInspectorAttribute : PropertyAttribute
+{
+	public HideInNormalInspectorAttribute ( )
+	{
+
+	}
+}

@@ -1,0 +1,14 @@
+using System;
+
+namespace Ixnonia {
+
+	[Serializable]
+	public class DebugEmpty {
+
+		public DebugEmpty() {
+
+		}
+
+	}
+
+}

@@ -1,0 +1,79 @@
+using UnityEngine;
+using Ixnonia;
+
+/// <summary>
+/// One row of the result list: place, character icon, player-colour border, name and an optional MP
+/// exp reward.
+/// </summary>
+public class MPComponent_Result_PlayerDisplay : MonoBehaviour
+{
+    public UILabel lbl_place;
+    public UITexture tex_icon;
+    public UISprite spr_border;
+    public UILabel lbl_name;
+    public GameObject go_reward;
+    public UILabel lbl_reward;
+
+    [Space(5)]
+    public UITweenerAnimation anim;
+
+    /// <summary>
+    /// i_reward is only read when _reward is true.
+    /// </summary>
+    public void Init(int _place, PlayerState _player, bool _reward, int i_reward = 0)
+    {
+        lbl_place.text = _place + ". ";
+        tex_icon.mainTexture = ResourceController.Instance.GetCharIcon(_player.s_cID, _player.s_sID);
+        tex_icon.MakePixelPerfect();
+        spr_border.color = GameUtils.PlayerIndexToColor(_player.i_index);
+        lbl_name.text = _player.s_name;
+        if(_reward)
+        {
+            go_reward.SetActive(true);
+            lbl_reward.text = string.Format("+ {0} MP exp", i_reward);
+        }
+        else
+        {
+            go_reward.SetActive(false);
+        }
+    }
+
+    #region Unity Functions
+    public void addListeners()
+    {
+        
+    }
+
+    public void removeListeners()
+    {
+        
+    }
+
+    void Awake()
+    {
+
+    }
+
+    void Start()
+    {
+        addListeners();
+    }
+
+    void OnDestroy()
+    {
+        removeListeners();
+    }
+
+    // Update is called once per frame
+    void Update()
+    {
+
+    }
+    #endregion
+
+    [ContextMenu("Debug")]
+    void d_debug()
+    {
+            
+    }
+}

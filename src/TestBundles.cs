@@ -1,0 +1,92 @@
+using UnityEngine;
+
+/// <summary>
+/// Context menu entries that trigger each offer popup on UIController for testing in the editor.
+/// </summary>
+public class TestBundles : MonoBehaviour {
+
+    #region frequently used
+
+    public void addListeners( )
+    {
+
+    }
+
+    public void removeListeners( )
+    {
+
+    }
+
+    #endregion
+
+    // Use this for initialization
+    void Awake( )
+    {
+
+    }
+
+    // Use this for initialization
+    void Start( )
+    {
+        addListeners( );
+    }
+
+    void OnDestroy()
+    {
+        removeListeners( );
+    }
+
+    // Update is called once per frame
+    void Update( ) 
+    {
+	
+	}
+
+    [ContextMenu("recommend x5 item")]
+    public void r5i()
+    {
+        UIController.Instance.r5i();
+    }
+
+    [ContextMenu("recommend x2 item upgrade")]
+    public void r2iu()
+    {
+        UIController.Instance.r2iu();
+    }
+
+    [ContextMenu("recommend x2 item")]
+    public void r2i()
+    {
+        UIController.Instance.r2i();
+    }
+
+    [ContextMenu("recommend bundle 1")]
+    public void rb1()
+    {
+        UIController.Instance.rb1();
+    }
+
+    [ContextMenu("recommend bundle 2")]
+    public void rb2()
+    {
+        UIController.Instance.rb2();
+    }
+
+    [ContextMenu("recommend bundle 3")]
+    public void rb3()
+    {
+        UIController.Instance.rb3();
+    }
+
+    [ContextMenu("recommend headstart")]
+    public void rh()
+    {
+        UIController.Instance.rh();
+    }
+
+    [ContextMenu("recommend double gem")]
+    public void rd()
+    {
+        UIController.Instance.rd();
+    }
+}
