@@ -7,8 +7,6 @@ using System.Linq;
 using Newtonsoft;
 using Newtonsoft.Json;
 
-using com.ootii.Messages;
-using Sabresaurus.PlayerPrefsExtensions;
 
 public class AchievementController : MonoBehaviour
 {

@@ -1,4 +1,3 @@
-using DranoNex;
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -4,7 +4,6 @@ using System.Linq;
 using UnityEngine;
 
 using DG.Tweening;
-using DOTweenExtension;
 
 /// <summary>
 /// Runs the prize wheel: builds the slices from the reward chances, spins one or more arms onto a

@@ -1,6 +1,4 @@
 using DG.Tweening;
-using EasyMobile;
-using SimpleJSON;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -142,6 +140,10 @@ public partial class DebugTestUIController : MonoBehaviour {
         public void OnStartMultiplayer() {
             mptest_lobby.Instance.StartMatchMaker();
             mptest_lobby.Instance.matchMaker.ListMatches(0, 6, string.Empty, true, 0, 0, OnMultiplayerMatchList);
+        }
+
+        void OnMultiplayerMatchList(bool _success, string _info, List<MatchInfoSnapshot> _matches) {
+            lbl_status.text = _success ? "Matches: " + _matches.Count : _info;
         }
 
         public void Update() {

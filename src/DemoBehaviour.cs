@@ -1,7 +1,6 @@
 using Ixnonia;
 using System.Collections.Generic;
 using UnityEngine;
-using Spine;
 using DG.Tweening;
 using DG.Tweening.Core;
 using DG.Tweening.Plugins.Options;

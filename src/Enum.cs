@@ -4,6 +4,12 @@ public enum GameMode
     Normal = 0,
     TimeAttack = 1,
     Survival = 2,
+    // Other names the scripts use: the single-player mode is Normal, the multiplayer mode Survival.
+    SingleSimple = Normal,
+    SinglePlayer = Normal,
+    Classic = Normal,
+    Multiplayer = Survival,
+    Idle = 3,
 };
 
 /// <summary>
@@ -39,7 +45,11 @@ public enum TileType
     Empty = 1,
     Stone = 2,
     Diamond = 3,
-    Bomb = 4
+    Bomb = 4,
+    // Other names of a building tile.
+    House = Building,
+    Tile = Building,
+    Basic = Building
 };
 
 public enum MoveDirection
@@ -99,6 +109,8 @@ public enum SaleType
     Gem = 2,
     AD = 3,
     None = 4,
+    // An IAP sale fee is recorded as a Discount sale.
+    IAP = Discount,
 }
 
 public enum GiftBagType
@@ -222,7 +234,24 @@ public enum ADType
 public enum CallBackStatus
 {
     SUCCEED = 0,
-    FAILURE = 1
+    FAILURE = 1,
+    Complete = SUCCEED
+}
+
+public enum EliminationBonus
+{
+    A = 0,
+    B = 1,
+    C = 2,
+    D = 3,
+    E = 4
+}
+
+public enum ThemeType
+{
+    US = 0,
+    RU = 1,
+    UK = 2
 }
 
 public enum IAPItemType
@@ -245,7 +274,8 @@ public enum AdNetworkType
 public enum UIBtn
 {
     Back = 0,
-    Generic = 1
+    Generic = 1,
+    popup_star_in_wheel_back = 2
 }
 
 /// <summary>

@@ -59,6 +59,8 @@ public class GameController : MonoBehaviour
 	
 	public GameState m_state;
 	public GameMode m_mode;
+	/// <summary>Mode names compared with m_mode.</summary>
+	public static class Mode { public const GameMode SINGLE = GameMode.Normal; }
 
 
 	//private fields

@@ -1,4 +1,3 @@
-using Dalnoro.Protobuf;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
@@ -478,6 +477,48 @@ public class GameUtils {
 
     // Game Utils
 
+    /// <summary>
+    /// A quarter turn of a square board of _size cells, clockwise (anticlockwise when _AC) with y
+    /// counting rows down. Each tile travels along its own ring of the board, so its path is an L:
+    /// from (_x, _y) to the corner _middle, then on to _final, its cell after the turn. Returns the
+    /// path length in cells (the ring's side), at least 1.
+    /// </summary>
+    public static int RotateBoard(int _size, int _x, int _y, ref Vector2 _middle, ref Vector2 _final, bool _AC) {
+        int lo = Mathf.Min(Mathf.Min(_x, _y), Mathf.Min(_size - 1 - _x, _size - 1 - _y));
+        int hi = _size - 1 - lo;
+        int len = hi - lo;
+        int x = _x, y = _y;
+        int dx0 = 0, dy0 = 0;
+        _middle = new Vector2(_x, _y);
+        bool turned = false;
+        for (int i = 0; i < len; i++) {
+            int dx = 0, dy = 0;
+            if (!_AC) {
+                if (y == lo && x < hi) dx = 1;
+                else if (x == hi && y < hi) dy = 1;
+                else if (y == hi && x > lo) dx = -1;
+                else dy = -1;
+            } else {
+                if (y == lo && x > lo) dx = -1;
+                else if (x == lo && y < hi) dy = 1;
+                else if (y == hi && x < hi) dx = 1;
+                else dy = -1;
+            }
+            if (i == 0) {
+                dx0 = dx; dy0 = dy;
+            } else if (!turned && (dx != dx0 || dy != dy0)) {
+                _middle = new Vector2(x, y);
+                turned = true;
+            }
+            x += dx; y += dy;
+        }
+        _final = new Vector2(x, y);
+        if (!turned) {
+            _middle = _final;
+        }
+        return Mathf.Max(len, 1);
+    }
+
     public static Vector2 Int2Tile(int _i) {
         // The board is read as 5 cells per row: index 7 gives (1, 2), and Tile2Int(1, 2) gives 7
         // back.
@@ -700,19 +741,23 @@ public class GameUtils {
 
 
 
-    public static void MakePurchase(PriceData _price, System.Action<CN_PB.Product, string> _success = null, System.Action _fail = null, System.Action _cancel = null) {
+    /// <summary>
+    /// True when the price was paid (or, for an IAP, the store purchase was started); false when it
+    /// could not be paid.
+    /// </summary>
+    public static bool MakePurchase(PriceData _price, System.Action<CN_PB.Product, string> _success = null, System.Action _fail = null, System.Action _cancel = null) {
         if (!IsAffordable(_price)) {
             if (_fail != null) {
                 _fail();
             }
-            return;
+            return false;
         }
 
         if (_price.type == PriceType.Free) {
             if (_success != null) {
                 _success(null, null);
             }
-            return;
+            return true;
         }
 
         if (_price.type == PriceType.Coin) {
@@ -722,7 +767,7 @@ public class GameUtils {
             if (_success != null) {
                 _success(null, null);
             }
-            return;
+            return true;
         }
 
         if (_price.type == PriceType.MPCoin) {
@@ -736,14 +781,14 @@ public class GameUtils {
             if (_success != null) {
                 _success(null, null);
             }
-            return;
+            return true;
         }
 
         if (_price.type == PriceType.IAP) {
             // Started as a coroutine on the NGUI event handler, so success and failure callbacks
             // come later, after this method returns.
             UICamera.eventHandler.StartCoroutine(MakeIAPPurchase(_price, _success, _fail, _cancel));
-            return;
+            return true;
         }
 
         if (_price.type == PriceType.Complex) {
@@ -761,12 +806,13 @@ public class GameUtils {
             if (_success != null) {
                 _success(null, null);
             }
-            return;
+            return true;
         }
 
         if (_fail != null) {
             _fail();
         }
+        return false;
     }
 
     public static IEnumerator MakeIAPPurchase(PriceData _price, System.Action<CN_PB.Product, string> _success = null, System.Action _fail = null, System.Action _cancel = null) {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using PlayerPrefs = ES2;
 using System.Collections.Generic;
 using System;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using PlayerPrefs = ES2;
 
 /// <summary>
 /// Room join form: sends the typed password on confirm and goes back on cancel or the back key.

@@ -1,5 +1,4 @@
 using UnityEngine;
-using PlayerPrefs = ES2;
 
 /// <summary>
 /// One lobby slot showing a player's icon, colour and name, or an empty placeholder in the slot

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using DG.Tweening;
 using Ixnonia;
-using DOTweenExtension;
 
 /// <summary>
 /// Result screen listing each finishing place; public matches show MP exp rewards and a next

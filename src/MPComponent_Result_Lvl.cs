@@ -1,7 +1,6 @@
 using UnityEngine;
 using DG.Tweening;
 using Ixnonia;
-using DOTweenExtension;
 
 /// <summary>
 /// MP level page: fills the MP exp bar, bumps the level label and shows any coin or character-exp

@@ -5,7 +5,6 @@ using System.Linq;
 using Ixnonia;
 
 using ExitGames.Client.Photon;
-using Photon;
 using Newtonsoft.Json;
 using System;
 

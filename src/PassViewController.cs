@@ -4,8 +4,6 @@ using DG.Tweening;
 
 using GC;
 
-using Sirenix.OdinInspector;
-using Sirenix.Serialization;
 
 using UnityEngine;
 

@@ -2,7 +2,6 @@ using Object = UnityEngine.Object;
 using UnityEngine.Purchasing;
 using System;
 using Newtonsoft.Json;
-using Sabresaurus.PlayerPrefsExtensions;
 
 public class PlayerDataController : UnityEngine.MonoBehaviour
 {

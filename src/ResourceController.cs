@@ -148,7 +148,7 @@ public class ResourceController : MonoBehaviour {
 
 	//== Character.
     /// <summary>Gets the character basic image.
-    public Texture2D GetCharBasicImage(string _ID, string _sID) {
+    public Texture2D GetCharBasicImage(string _ID, string _sID = null) {
         if (string.IsNullOrEmpty(_sID))
             return d_chars[_ID].l_basic[0];
         // Only the last character of the skin ID is read, as a 1-based digit: "s2_3" gives index
@@ -165,7 +165,7 @@ public class ResourceController : MonoBehaviour {
     }
 
     /// <summary>Gets the character icon.
-    public Texture2D GetCharIcon(string _ID, string _sID) {
+    public Texture2D GetCharIcon(string _ID, string _sID = null) {
         if (string.IsNullOrEmpty(_sID))
             return d_chars[_ID].l_small[0];
         return d_chars[_ID].l_small[int.Parse(_sID[_sID.Length - 1].ToString()) - 1];

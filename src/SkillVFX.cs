@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Rendering;
 
 /// <summary>
 /// Holds a particle system and its renderer for a skill effect; it has no behaviour of its own.

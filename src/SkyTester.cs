@@ -1,8 +1,5 @@
 using DG.Tweening;
-using HedgehogTeam.EasyTouch;
-using Pan;
 using System.Collections.Generic;
-using Unity.Linq;
 using UnityEngine;
 
 public class SkyTester : MonoBehaviour {

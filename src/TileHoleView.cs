@@ -6,12 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Networking;
 
-using Photon.Pun;
-using Photon.Realtime;
 
-using Sirenix.OdinInspector;
-using Sirenix.Serialization;
-using TMPro;
 using Ixnonia;
 
 /// <summary>

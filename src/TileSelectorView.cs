@@ -4,12 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Networking;
 
-using Photon.Pun;
-using Photon.Realtime;
 
-using Sirenix.OdinInspector;
-using Sirenix.Serialization;
-using TMPro;
 
 /// <summary>
 /// Selection marker that holds a tile reference, animation and button colours; it holds no logic

@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using DG.Tweening;
-using DOTweenExtension;
 
 /// <summary>
 /// Plays a trail between two world points: particles and trail start, the tween animation moves

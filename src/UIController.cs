@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
-using PN;
 using CN_PB;
-using PP;
 using DG.Tweening;
 using UnityEngine;
 using Ixnonia;
-using I2.i2ToolBox;
 
 public class UIController : GenericMenuViewControllerEnum<UIView, UIBtn>
 {

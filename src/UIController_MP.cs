@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections;
-using CN.coding.Utils;
 
 public class UIController_MP : MonoBehaviour
 {

@@ -5,9 +5,7 @@ using UnityEngine;
 using UnityEngine.Events;
 
 using Ixnonia;
-using Spine.Unity;
 
-using Vexe.Runtime.Extensions;
 using DG.Tweening;
 
 /// <summary>

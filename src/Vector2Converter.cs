@@ -1,4 +1,3 @@
-using Debug = Pan.Debug;
 
 using System;
 using Newtonsoft.Json;

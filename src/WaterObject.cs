@@ -1,7 +1,4 @@
 using DG.Tweening;
-using HedgehogTeam.EasyTouch;
-using Pan;
-using Unity.Linq;
 using UnityEngine;
 
 [ExecuteInEditMode]

@@ -1,6 +1,3 @@
-using HedgehogTeam.EasyTouch;
-using Pan;
-using Unity.Linq;
 using UnityEngine;
 
 public class WaterSurface : MonoBehaviour {

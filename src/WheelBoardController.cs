@@ -1,4 +1,3 @@
-using DranoNex;
 using UnityEngine;
 
 /// <summary>

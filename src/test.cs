@@ -1,5 +1,6 @@
 using UnityEngine;
 using DG.Tweening;
+using View_MP_Result_Lvl = MPComponent_Result_Lvl;
 
 /// <summary>
 /// Context-menu helpers that open multiplayer views and fire their VFX or tutorials from the editor

@@ -1,4 +1,3 @@
-using Sabresaurus.PlayerPrefsExtensions;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

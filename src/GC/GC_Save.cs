@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using Sabresaurus.PlayerPrefsExtensions;
 using System;
 using UnityEngine;
 

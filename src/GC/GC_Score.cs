@@ -1,4 +1,3 @@
-using Sabresaurus.PlayerPrefsExtensions;
 using System;
 using UnityEngine;
 

@@ -1,9 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
-using Photon;
 
-using Ixnonia.Merge;
 namespace GC {
     [System.Serializable]
     public class GC_Survival : _Abs {

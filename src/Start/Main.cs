@@ -1,14 +1,12 @@
-// The start: builds what the scenes would hold and reads the host's commands from standard input.
+// The start: boots the game as its scenes would, then reads the host's commands, one a line, from standard input.
 using System;
 
 public static class Program
 {
     public static void Main(string[] args)
     {
+        GameHost.Boot();
         string line;
-        while ((line = Console.ReadLine()) != null)
-        {
-            if (line.Trim() == "quit") break;
-        }
+        while ((line = Console.ReadLine()) != null && GameHost.Command(line)) { }
     }
 }

@@ -1,4 +1,3 @@
-using Debug = Pan.Debug;
 
 namespace MeshSplitting.Splitters
 {

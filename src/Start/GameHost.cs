@@ -1,0 +1,103 @@
+// The host's part: the touch screen and the display. Main reads its commands from standard input; the tests call
+// the same methods.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Text;
+using UnityEngine;
+
+public static class GameHost
+{
+    static bool s_registered;
+
+    // A new boot: the engine starts afresh from the boot scene, with the saved data of GAME_DATA_DIR.
+    public static void Boot()
+    {
+        if (!s_registered) { Scenes.Register(); s_registered = true; }
+        Host.Reset();
+        Host.Frame();
+    }
+
+    public static void Wait(float _seconds) { Host.Run(_seconds); }
+
+    public static void Key(string _name)
+    {
+        Host.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), _name));
+        Host.Frame();
+    }
+
+    // As NGUI delivers a click: press, release, click.
+    public static bool Tap(string _name)
+    {
+        GameObject go = Host.Find(_name);
+        if (go == null) { Console.WriteLine("no active object " + _name); return false; }
+        UICamera.Notify(go, "OnPress", true);
+        UICamera.Notify(go, "OnPress", false);
+        UICamera.Notify(go, "OnClick", null);
+        Host.Frame();
+        return true;
+    }
+
+    public static bool Type(string _name, string _text)
+    {
+        GameObject go = Host.Find(_name);
+        UIInput input = go != null ? go.GetComponent<UIInput>() : null;
+        if (input == null) { Console.WriteLine("no active input " + _name); return false; }
+        input.value = _text;
+        input.Submit();
+        Host.Frame();
+        return true;
+    }
+
+    // What is on screen: the view stack, the text of every active label in hierarchy order, the tiles of the board.
+    public static string Screen()
+    {
+        StringBuilder sb = new StringBuilder();
+        List<string> views = new List<string>();
+        if (UIController.Instance != null)
+            foreach (GenericMenuViewStack s in UIController.Instance.viewController.l_menuStack) views.Add(s.view);
+        sb.Append("views: ").Append(string.Join(" > ", views)).Append('\n');
+        foreach (GameObject root in Host.Roots()) Labels(root.transform, sb);
+        Board(sb);
+        return sb.ToString();
+    }
+
+    static void Labels(Transform _t, StringBuilder _sb)
+    {
+        if (!_t.gameObject.activeInHierarchy) return;
+        UILabel lbl = _t.GetComponent<UILabel>();
+        if (lbl != null && lbl.enabled && !string.IsNullOrEmpty(lbl.text))
+            _sb.Append(_t.name).Append(": ").Append(lbl.text.Replace("\n", " ")).Append('\n');
+        for (int i = 0; i < _t.childCount; i++) Labels(_t.GetChild(i), _sb);
+    }
+
+    // Each active tile of the player's own board, by cell: its building's sprite.
+    static void Board(StringBuilder _sb)
+    {
+        if (ViewController.Instance == null || !ViewController.Instance.tileView_self.gameObject.activeInHierarchy) return;
+        foreach (TileView v in ViewController.Instance.tileView_self.GetComponentsInChildren<TileView>())
+        {
+            Sprite s = v.spr_building != null ? v.spr_building.sprite : null;
+            _sb.Append("tile ").Append(v.x).Append(',').Append(v.y).Append(": ")
+               .Append(s != null ? s.name : "lvl " + v.i_lvl.ToString(CultureInfo.InvariantCulture)).Append('\n');
+        }
+    }
+
+    // One command line; false when the session ends.
+    public static bool Command(string _line)
+    {
+        string[] w = _line.Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
+        if (w.Length == 0) return true;
+        switch (w[0])
+        {
+            case "wait": Wait(float.Parse(w[1], CultureInfo.InvariantCulture)); break;
+            case "key": Key(w[1]); break;
+            case "tap": Tap(w[1]); break;
+            case "type": Type(w[1], w.Length > 2 ? w[2] : ""); break;
+            case "screen": Console.Write(Screen()); break;
+            case "quit": return false;
+            default: Console.WriteLine("unknown command " + w[0]); break;
+        }
+        return !Host.QuitRequested;
+    }
+}

@@ -1,0 +1,52 @@
+/// <summary>
+/// Names of the menu views on the GenericMenuViewController stack. Each name must equal the view
+/// string of the scene data (GenericMenuViewClass.menuView), since the names are parsed with
+/// Enum.Parse.
+/// </summary>
+public enum UIView
+{
+    INTRO,
+    Start,
+    Game,
+    GameOver,
+    Result,
+    Wheel,
+    Theme,
+    Theme_Loading_Game,
+    Gallery,
+    Gallery_Info,
+    Achievement,
+    Settings,
+    Settings_Language,
+    IAP,
+    Daily_Reward,
+    UFO_Gem,
+    UFO_IAP,
+    Headstart_DC,
+    Headstart_Upgrade,
+    Popup,
+    Popup_Bundle,
+    Popup_Comment,
+    Popup_Gem,
+    Popup_MP,
+    Popup_Rating,
+    Gift_Code,
+    CP_Quit,
+    Webview,
+    Connecting,
+    Logging_In,
+    Game_mp,
+    MP_Start,
+    MP_Main,
+    MP_Join,
+    MP_Lobby,
+    MP_Search,
+    MP_Char,
+    MP_Skin,
+    MP_Result,
+    MP_Result_Char,
+    MP_Result_Lvl,
+    MP_Result_Place,
+    Surv_Char,
+    Surv_Result
+}
