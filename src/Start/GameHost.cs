@@ -71,15 +71,20 @@ public static class GameHost
         for (int i = 0; i < _t.childCount; i++) Labels(_t.GetChild(i), _sb);
     }
 
-    // Each active tile of the player's own board, by cell: its building's sprite.
+    // The player's board while it is shown, the top row first: each cell's building level, "." where it is empty.
     static void Board(StringBuilder _sb)
     {
-        if (ViewController.Instance == null || !ViewController.Instance.tileView_self.gameObject.activeInHierarchy) return;
-        foreach (TileView v in ViewController.Instance.tileView_self.GetComponentsInChildren<TileView>())
+        if (ViewController.Instance == null || !ViewController.Instance.tileView_self.go_parent.activeInHierarchy) return;
+        TileMap map = GameController.Instance.gc_tileMap.self_tileMap;
+        _sb.Append("board:\n");
+        for (int y = map.size_y - 1; y >= 0; y--)
         {
-            Sprite s = v.spr_building != null ? v.spr_building.sprite : null;
-            _sb.Append("tile ").Append(v.x).Append(',').Append(v.y).Append(": ")
-               .Append(s != null ? s.name : "lvl " + v.i_lvl.ToString(CultureInfo.InvariantCulture)).Append('\n');
+            for (int x = 0; x < map.size_x; x++)
+            {
+                int lvl = map.ll_tiles[x][y].level;
+                _sb.Append(lvl == 0 ? "  ." : lvl.ToString(CultureInfo.InvariantCulture).PadLeft(3));
+            }
+            _sb.Append('\n');
         }
     }
 

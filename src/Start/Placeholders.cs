@@ -1,8 +1,7 @@
 // The start's helper: gives the unset serialized references of a component that the start created blank
 // placeholders of the declared type (a child object named after the field, or a blank asset), as a scene would
-// hold them. Whatever must be shared (controllers, views) is not made here: the start sets it.
+// hold them. Whatever must be shared (controllers, views, boards) is not made here: the start sets it.
 using System;
-using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 using Object = UnityEngine.Object;
@@ -11,22 +10,30 @@ public static class Placeholders
 {
     const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
-    public static T Fill<T>(T _comp, int _depth = 3) where T : Component
+    public static T Fill<T>(T _comp, int _depth = 5) where T : Component
     {
-        // Only the game's own fields: the stand-ins' parts keep their defaults.
-        for (Type t = _comp.GetType(); t != null && t.Assembly == typeof(Placeholders).Assembly; t = t.BaseType)
+        FillFields(_comp, _comp.transform, _depth);
+        return _comp;
+    }
+
+    // Only the game's own fields: the stand-ins' parts keep their defaults. A [Serializable] part (a page, a
+    // pool, a season) gets its references under a child named after it.
+    static void FillFields(object _obj, Transform _parent, int _depth)
+    {
+        for (Type t = _obj.GetType(); t != null && t.Assembly == typeof(Placeholders).Assembly; t = t.BaseType)
         {
             foreach (FieldInfo f in t.GetFields(Fields))
             {
                 if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) continue;
                 if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
-                object v = f.GetValue(_comp);
+                object v = f.GetValue(_obj);
+                if (v != null && !(v is Object) && f.FieldType.IsClass && f.FieldType.IsSerializable && f.FieldType.Assembly == t.Assembly && _depth > 0)
+                    FillFields(v, Child(_parent, f.Name).transform, _depth - 1);
                 if (v is Object ? (Object)v != null : v != null) continue;
-                object p = Make(f.FieldType, f.Name, _comp.transform, _depth);
-                if (p != null) f.SetValue(_comp, p);
+                object p = Make(f.FieldType, f.Name, _parent, _depth);
+                if (p != null) f.SetValue(_obj, p);
             }
         }
-        return _comp;
     }
 
     static object Make(Type _t, string _name, Transform _parent, int _depth)
@@ -35,8 +42,15 @@ public static class Placeholders
         if (_t == typeof(Transform)) return Child(_parent, _name).transform;
         if (typeof(Component).IsAssignableFrom(_t))
         {
+            if (_t == typeof(Collider)) _t = typeof(BoxCollider);
             if (_t.IsAbstract || _depth <= 0 || Shared(_t)) return null;
-            return Fill(Child(_parent, _name).AddComponent(_t), _depth - 1);
+            // A prefab stays outside the scene until the game copies it.
+            Component c = (_name.StartsWith("prefab") ? Host.NewPrefab(_name) : Child(_parent, _name)).AddComponent(_t);
+            if (c is SpriteRenderer) ((SpriteRenderer)c).sprite = BlankSprite(_name);
+            // A button has its collider, as NGUI's have.
+            if (c is GenericMenuViewBtn) { ((GenericMenuViewBtn)c).menuViewBtnType = "Generic"; c.gameObject.AddComponent<BoxCollider>(); }
+            if (c is UIGradientAnimation) ((UIGradientAnimation)c).gradients.Add(new Gradient());
+            return Fill(c, _depth - 1);
         }
         if (_t == typeof(Sprite)) return BlankSprite(_name);
         if (_t == typeof(Texture2D) || _t == typeof(Texture)) return new Texture2D(1, 1) { name = _name };
@@ -45,11 +59,12 @@ public static class Placeholders
         return null;
     }
 
-    // Views, controllers and singletons are made once by the start and set explicitly.
+    // Views, controllers, boards and singletons are made once by the start and set explicitly.
     static bool Shared(Type _t)
     {
         return typeof(GenericMenuViewComponent).IsAssignableFrom(_t) || typeof(GenericMenuViewController).IsAssignableFrom(_t)
-            || typeof(TileViewController).IsAssignableFrom(_t) || _t == typeof(TileViewController_Ghost) || _t == typeof(ViewController) || _t == typeof(PassViewController)
+            || typeof(TileViewController).IsAssignableFrom(_t) || _t == typeof(TileViewController_Ghost) || _t == typeof(ViewController)
+            || _t == typeof(PassViewController)
             || _t.GetProperty("Instance", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic) != null
             || _t.GetField("Instance", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic) != null;
     }

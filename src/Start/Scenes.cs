@@ -27,6 +27,7 @@ public static class Scenes
     {
         Transform root = new GameObject("Singletons").transform;
         root.gameObject.AddComponent<DontDestoryObj>();
+        Fill(Add<AchievementController>(root));
         Fill(Add<PlayerDataController>(root));
         ResourceController res = Add<ResourceController>(root);
         foreach (string t in Themes) res.l_themes.Add(Theme(t));
@@ -34,7 +35,6 @@ public static class Scenes
         res.tex_US = new Texture2D(1, 1) { name = "US" };
         res.tex_UK = new Texture2D(1, 1) { name = "UK" };
         Fill(res);
-        Fill(Add<AchievementController>(root));
         Fill(Add<AdsController>(root));
         Fill(Add<ASCSDKBridge>(root));
         Fill(Add<ClientServerController>(root));
@@ -51,6 +51,8 @@ public static class Scenes
         Fill(Add<PUNRoomHandler>(root));
         Fill(Add<PUNConnectionTester>(root));
         Fill(Add<StartupTest>(root));
+        Fill(Add<GameController>(root));
+        Fill(Add<InputController>(root));
 
         Fill(new GameObject("InitializationController").AddComponent<InitializationController>());
     }
@@ -100,13 +102,12 @@ public static class Scenes
         root.gameObject.AddComponent<DontDestoryObj>();
         Fill(Add<ThemeController>(root));
         Fill(Add<SceneLoader>(root));
-        Fill(Add<GameController>(root));
-        Fill(Add<InputController>(root));
 
         UIController_Global glob = Add<UIController_Global>(root);
         GenericMenuViewController vc = Add<GenericMenuViewController>(glob.transform, "viewController");
         glob.viewController = vc;
         glob.cam = Add<UICamera>(glob.transform, "cam");
+        glob.cam.gameObject.AddComponent<Camera>();
         glob.comp_start = View<StartComponent>(glob.transform, "Start", vc, "TitleStartOpen", "TitleStartClose", "StartOpen", "StartClose");
         glob.comp_top = View<TopComponent>(glob.transform, "Top", vc);
         glob.comp_ach = View<AchievementComponent>(glob.transform, "Achievement", vc);
@@ -114,6 +115,13 @@ public static class Scenes
         View<SettingsLanguageComponent>(glob.transform, "Settings_Language", vc);
         glob.comp_shop = View<ShopComponent>(glob.transform, "IAP", vc);
         glob.comp_theme = View<ThemeComponent>(glob.transform, "Theme", vc);
+        foreach (string t in Themes)
+        {
+            ThemeComponent_Btn b = Add<ThemeComponent_Btn>(glob.comp_theme.transform, "theme_" + t);
+            b.s_theme = t;
+            glob.comp_theme.l_btns.Add(Fill(b));
+        }
+        glob.comp_theme.btn_buyAll = Fill(Add<ThemeComponent_Btn>(glob.comp_theme.transform, "theme_ALL"));
         glob.comp_popup_bundle = View<PopupPackageComponent>(glob.transform, "Popup_Bundle", vc);
         glob.comp_gift_code = View<PopupGiftCodeComponent>(glob.transform, "Gift_Code", vc);
         Fill(glob);
@@ -248,8 +256,10 @@ public static class Scenes
         tv.pool_stones = Pool(tv.go_parent.transform, "pool_stones", 8);
         tv.pool_diamonds = Pool(tv.go_parent.transform, "pool_diamonds", 8);
         tv.pool_bombs = Pool(tv.go_parent.transform, "pool_bombs", 8);
-        tv.prefab_tile_base = Fill(Host.NewPrefab("prefab_tile_base").AddComponent<TileView>());
-        tv.prefab_tile_selector = Fill(Host.NewPrefab("prefab_tile_selector").AddComponent<TileSelectorView>());
+        for (int i = 0; i < 16; i++)
+            tv.l_lightSch.Add(new TileViewController.LightSchedule { range_night_start = new Range_Float(), range_night_end = new Range_Float() });
+        tv.shadow_mover = Add<SpriteRenderer>(tv.transform, "shadow_mover").gameObject.AddComponent<TestSpriteLogger>();
+        tv.shadow_mover.spr.sprite = Placeholders.BlankSprite("shadow");
         tv.anim = Fill(Add<UITweenerAnimation>(tv.transform, "anim"));
         Clips(tv.anim, "Start", "Start_MP");
         Fill(tv);
@@ -259,7 +269,12 @@ public static class Scenes
     static TileViewController.TileViewPool Pool(Transform _parent, string _name, int _count)
     {
         TileViewController.TileViewPool pool = new TileViewController.TileViewPool { parent = Placeholders.Child(_parent, _name).transform, items = new List<TileView>() };
-        for (int i = 0; i < _count; i++) pool.items.Add(Fill(Add<TileView>(pool.parent, "tile")));
+        for (int i = 0; i < _count; i++)
+        {
+            TileView v = Fill(Add<TileView>(pool.parent, "tile"));
+            Clips(v.anim, "Create", "CreateBySkill", "Destroy", "DestroyBySkill", "Merged", "Move", "Swap");
+            pool.items.Add(v);
+        }
         return pool;
     }
 
