@@ -27,12 +27,43 @@ public static class Placeholders
                 if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) continue;
                 if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
                 object v = f.GetValue(_obj);
-                if (v != null && !(v is Object) && f.FieldType.IsClass && f.FieldType.IsSerializable && f.FieldType.Assembly == t.Assembly && _depth > 0)
+                if (v != null && !(v is Object) && f.FieldType.IsClass && f.FieldType.IsDefined(typeof(SerializableAttribute), false) && f.FieldType.Assembly == t.Assembly && _depth > 0)
                     FillFields(v, Child(_parent, f.Name).transform, _depth - 1);
                 if (v is Object ? (Object)v != null : v != null) continue;
-                object p = Make(f.FieldType, f.Name, _parent, _depth);
+                // A number tween runs on its label: twn_score on lbl_score.
+                FieldInfo lbl = f.FieldType == typeof(TweenLabel) ? t.GetField("lbl_" + f.Name.Substring(f.Name.IndexOf('_') + 1)) : null;
+                UILabel label = lbl != null ? lbl.GetValue(_obj) as UILabel : null;
+                object p = label != null ? label.gameObject.AddComponent<TweenLabel>() : Make(f.FieldType, f.Name, _parent, _depth);
                 if (p != null) f.SetValue(_obj, p);
             }
+        }
+    }
+
+    // A pool of effects or views that the scene holds ready: every empty list of components of the component (and
+    // of its [Serializable] parts) gets that many placeholders.
+    public static T FillLists<T>(T _comp, int _count) where T : Component
+    {
+        FillLists(_comp, _comp.transform, _count, 2);
+        return _comp;
+    }
+
+    static void FillLists(object _obj, Transform _parent, int _count, int _depth)
+    {
+        foreach (FieldInfo f in _obj.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+        {
+            object v = f.GetValue(_obj);
+            if (v is System.Collections.IList && f.FieldType.IsGenericType && ((System.Collections.IList)v).Count == 0)
+            {
+                Type item = f.FieldType.GetGenericArguments()[0];
+                for (int i = 0; i < _count; i++)
+                {
+                    object p = Make(item, f.Name, _parent, 3);
+                    if (p is UITweenerAnimation) ((UITweenerAnimation)p).l_animations.Add(new UITweenerCollection { s_name = "Play" });
+                    if (p != null) ((System.Collections.IList)v).Add(p);
+                }
+            }
+            else if (v != null && !(v is Object) && f.FieldType.IsClass && f.FieldType.Assembly == typeof(Placeholders).Assembly && _depth > 0)
+                FillLists(v, _parent, _count, _depth - 1);
         }
     }
 
@@ -47,6 +78,7 @@ public static class Placeholders
             // A prefab stays outside the scene until the game copies it.
             Component c = (_name.StartsWith("prefab") ? Host.NewPrefab(_name) : Child(_parent, _name)).AddComponent(_t);
             if (c is SpriteRenderer) ((SpriteRenderer)c).sprite = BlankSprite(_name);
+            if (c is ParticleSystem) c.gameObject.AddComponent<UIUnityRenderer>();
             // A button has its collider, as NGUI's have.
             if (c is GenericMenuViewBtn) { ((GenericMenuViewBtn)c).menuViewBtnType = "Generic"; c.gameObject.AddComponent<BoxCollider>(); }
             if (c is UIGradientAnimation) ((UIGradientAnimation)c).gradients.Add(new Gradient());

@@ -144,7 +144,7 @@ public static class Scenes
         TileViewController tiles = Board(root, "tileView_self", 4);
         List<TileViewController_Ghost> ghosts = new List<TileViewController_Ghost>();
         for (int i = 0; i < 3; i++) ghosts.Add(Ghost(root, tiles, i));
-        PassViewController pass = Fill(Add<PassViewController>(root));
+        PassViewController pass = Placeholders.FillLists(Fill(Add<PassViewController>(root)), 8);
 
         ViewController view = Add<ViewController>(root);
         view.tileView_self = tiles;
@@ -198,7 +198,7 @@ public static class Scenes
         Fill(Add<UfoController>(root));
         EffectsController eff = Add<EffectsController>(root);
         eff.view = view;
-        Fill(eff);
+        Placeholders.FillLists(Fill(eff).eff, 4);
         Fill(Add<EnvironmentController>(root));
         DebugTestUIController debug = Add<DebugTestUIController>(root);
         debug.view = tiles;

@@ -123,9 +123,9 @@ namespace DG.Tweening
                 }
                 catch (Exception e)
                 {
-                    // As DOTween's safe mode: the failing tween is killed, the others go on.
+                    // As DOTween's safe mode: the failing tween is killed, the others go on; the engine logs the error.
                     Drop(t);
-                    Debug.LogError("DOTween: a tween was killed after an error: " + e);
+                    Engine.Report(e);
                 }
             }
         }

@@ -15,7 +15,7 @@ namespace DG.Tweening
         internal Ease ease = Ease.OutQuad;
         internal AnimationCurve curve;
         internal bool unscaled, active = true, playing = true, started;
-        internal float elapsed; // time gone since the start, delay included
+        internal double elapsed; // time gone since the start, delay included (double: frame steps add up exactly enough)
         internal Sequence parent;
         internal TweenCallback onStart, onUpdate;
 
@@ -23,10 +23,10 @@ namespace DG.Tweening
 
         // Moves the tween to time e (delay included): OnStart once the delay is over, the values, OnUpdate;
         // a root tween that reaches its end is killed. callbacks = false skips OnStart and a sequence's callbacks.
-        internal void GoTo(float e, bool callbacks)
+        internal void GoTo(double e, bool callbacks)
         {
             if (e > Total) e = Total;
-            float from = Math.Max(elapsed - delay, 0f);
+            float from = (float)Math.Max(elapsed - delay, 0);
             elapsed = e;
             if (e < delay) return;
             bool first = !started;
@@ -36,7 +36,7 @@ namespace DG.Tweening
                 if (callbacks && onStart != null) onStart();
                 if (!active) return;
             }
-            Apply(from, e - delay, first, callbacks);
+            Apply(from, (float)(e - delay), first, callbacks);
             if (!active) return;
             if (onUpdate != null) onUpdate();
             if (e >= Total && parent == null) DOTween.Drop(this);
@@ -102,7 +102,7 @@ namespace DG.Tweening
     {
         public static T SetId<T>(this T t, object id) where T : Tween { t.id = id; return t; }
         public static T SetTarget<T>(this T t, object target) where T : Tween { t.target = target; return t; }
-        public static T SetEase<T>(this T t, Ease ease) where T : Tween { t.ease = ease == Ease.Unset ? Ease.OutQuad : ease; t.curve = null; return t; }
+        public static T SetEase<T>(this T t, Ease ease) where T : Tween { t.ease = ease; t.curve = null; return t; }
         public static T SetEase<T>(this T t, AnimationCurve animCurve) where T : Tween { t.curve = animCurve; return t; }
         public static T SetDelay<T>(this T t, float delay) where T : Tween { t.delay = delay; return t; }
         public static T SetUpdate<T>(this T t, bool isIndependentUpdate) where T : Tween { t.unscaled = isIndependentUpdate; return t; }

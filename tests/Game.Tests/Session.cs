@@ -1,0 +1,48 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// A game booted through the start, with its own data folder; Boot again to relaunch on the same data.
+public sealed class Session
+{
+    public readonly string dir = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+
+    public Session Boot(float _seconds = 3)
+    {
+        Environment.SetEnvironmentVariable("GAME_DATA_DIR", dir);
+        GameHost.Boot();
+        GameHost.Wait(_seconds);
+        return this;
+    }
+
+    // A fresh install that picked the free US theme and is on the Start view.
+    public static Session OnStart()
+    {
+        Session s = new Session().Boot();
+        Assert.True(GameHost.Tap("theme_US/btn_select"));
+        GameHost.Wait(3);
+        Assert.Equal("Start", s.Top);
+        return s;
+    }
+
+    public string Top { get { return UIController.Instance.viewController.currentGameView; } }
+
+    public string Screen { get { return GameHost.Screen(); } }
+
+    public int[,] Board
+    {
+        get
+        {
+            TileMap map = GameController.Instance.gc_tileMap.self_tileMap;
+            int[,] b = new int[map.size_x, map.size_y];
+            for (int x = 0; x < map.size_x; x++)
+                for (int y = 0; y < map.size_y; y++) b[x, y] = map.ll_tiles[x][y].level;
+            return b;
+        }
+    }
+
+    public void NoErrors() { Assert.Empty(Host.Errors); }
+}
