@@ -23,7 +23,7 @@ public sealed class Session
     {
         Session s = new Session().Boot();
         Assert.True(GameHost.Tap("theme_US/btn_select"));
-        GameHost.Wait(3);
+        GameHost.Wait(6);
         Assert.Equal("Start", s.Top);
         return s;
     }
@@ -45,4 +45,31 @@ public sealed class Session
     }
 
     public void NoErrors() { Assert.Empty(Host.Errors); }
+
+    public void Key(string _key) { GameHost.Key(_key); GameHost.Wait(0.5f); }
+
+    // Starts the first game and plays its tutorial through: up, right, then any move ends it.
+    public void PastTutorial()
+    {
+        GameHost.Tap("btn_sp");
+        GameHost.Wait(2);
+        Key("UpArrow");
+        Key("RightArrow");
+        Key("LeftArrow");
+        Assert.True(PlayerData.Instance.b_showedTutorial);
+    }
+
+    public static bool Same(int[,] _a, int[,] _b)
+    {
+        for (int x = 0; x < _a.GetLength(0); x++)
+            for (int y = 0; y < _a.GetLength(1); y++) if (_a[x, y] != _b[x, y]) return false;
+        return true;
+    }
+
+    public static int Count(int[,] _b)
+    {
+        int n = 0;
+        foreach (int v in _b) if (v != 0) n++;
+        return n;
+    }
 }
