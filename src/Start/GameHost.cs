@@ -101,8 +101,6 @@ public static class GameHost
             case "type": Type(w[1], w.Length > 2 ? w[2] : ""); break;
             case "screen": Console.Write(Screen()); break;
             case "quit": return false;
-            case "dbg2": foreach (var r in Host.Roots()) Console.WriteLine("DBG root " + r.name + " active=" + r.activeSelf + " scene=" + r.scene.name); break;
-            case "dbg": { var vc = UIController.Instance.viewController; Console.WriteLine("DBG tw=" + vc.l_menuTweens.Count + " is=" + vc.IsTweening + " cur=" + vc.currentGameView + " comps=" + string.Join(",", vc.getExistingShowingComponentsOfCurrentView()) + " startvc=" + (UIController_Global.Instance.comp_start.menuViewController == vc) + " " + UIController_Global.Instance.comp_start.menuViewController); } break;
             default: Console.WriteLine("unknown command " + w[0]); break;
         }
         return !Host.QuitRequested;

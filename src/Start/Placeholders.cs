@@ -12,7 +12,10 @@ public static class Placeholders
 
     public static T Fill<T>(T _comp, int _depth = 5) where T : Component
     {
-        FillFields(_comp, _comp.transform, _depth);
+        // A view's content sits under its root, which the view shows and hides.
+        GenericMenuViewComponent view = _comp as GenericMenuViewComponent;
+        if (view != null && view.go_root == null) view.go_root = Child(view.transform, "go_root");
+        FillFields(_comp, view != null ? view.go_root.transform : _comp.transform, _depth);
         return _comp;
     }
 
@@ -28,7 +31,17 @@ public static class Placeholders
                 if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
                 object v = f.GetValue(_obj);
                 if (v != null && !(v is Object) && f.FieldType.IsClass && f.FieldType.IsDefined(typeof(SerializableAttribute), false) && f.FieldType.Assembly == t.Assembly && _depth > 0)
-                    FillFields(v, Child(_parent, f.Name).transform, _depth - 1);
+                {
+                    // A part (a page of a panel) shows and hides its content through its parent object; it starts
+                    // closed, and the game opens it.
+                    GameObject part = Child(_parent, f.Name);
+                    foreach (string root in new[] { "parent", "go_parent" })
+                    {
+                        FieldInfo r = f.FieldType.GetField(root);
+                        if (r != null && r.FieldType == typeof(GameObject) && (GameObject)r.GetValue(v) == null) { r.SetValue(v, part); part.SetActive(false); }
+                    }
+                    FillFields(v, part.transform, _depth - 1);
+                }
                 if (v is Object ? (Object)v != null : v != null) continue;
                 // A number tween runs on its label: twn_score on lbl_score.
                 FieldInfo lbl = f.FieldType == typeof(TweenLabel) ? t.GetField("lbl_" + f.Name.Substring(f.Name.IndexOf('_') + 1)) : null;

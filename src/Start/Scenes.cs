@@ -117,11 +117,11 @@ public static class Scenes
         glob.comp_theme = View<ThemeComponent>(glob.transform, "Theme", vc);
         foreach (string t in Themes)
         {
-            ThemeComponent_Btn b = Add<ThemeComponent_Btn>(glob.comp_theme.transform, "theme_" + t);
+            ThemeComponent_Btn b = Add<ThemeComponent_Btn>(glob.comp_theme.go_root.transform, "theme_" + t);
             b.s_theme = t;
             glob.comp_theme.l_btns.Add(Fill(b));
         }
-        glob.comp_theme.btn_buyAll = Fill(Add<ThemeComponent_Btn>(glob.comp_theme.transform, "theme_ALL"));
+        glob.comp_theme.btn_buyAll = Fill(Add<ThemeComponent_Btn>(glob.comp_theme.go_root.transform, "theme_ALL"));
         glob.comp_popup_bundle = View<PopupPackageComponent>(glob.transform, "Popup_Bundle", vc);
         glob.comp_gift_code = View<PopupGiftCodeComponent>(glob.transform, "Gift_Code", vc);
         Fill(glob);
