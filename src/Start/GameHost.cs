@@ -57,18 +57,26 @@ public static class GameHost
         if (UIController.Instance != null)
             foreach (GenericMenuViewStack s in UIController.Instance.viewController.l_menuStack) views.Add(s.view);
         sb.Append("views: ").Append(string.Join(" > ", views)).Append('\n');
-        foreach (GameObject root in Host.Roots()) Labels(root.transform, sb);
+        List<Transform> buttons = new List<Transform>();
+        foreach (GameObject root in Host.Roots()) Labels(root.transform, sb, buttons);
         Board(sb);
+        sb.Append("buttons:");
+        foreach (Transform b in buttons)
+            sb.Append(' ').Append(buttons.FindAll(x => x.name == b.name).Count == 1 ? b.name
+                : (b.parent.name == "go_root" ? b.parent.parent.name + "/go_root/" : b.parent.name + "/") + b.name);
+        sb.Append('\n');
         return sb.ToString();
     }
 
-    static void Labels(Transform _t, StringBuilder _sb)
+    // The labels, and the buttons that a tap reaches.
+    static void Labels(Transform _t, StringBuilder _sb, List<Transform> _buttons)
     {
         if (!_t.gameObject.activeInHierarchy) return;
         UILabel lbl = _t.GetComponent<UILabel>();
         if (lbl != null && lbl.enabled && !string.IsNullOrEmpty(lbl.text))
             _sb.Append(_t.name).Append(": ").Append(lbl.text.Replace("\n", " ")).Append('\n');
-        for (int i = 0; i < _t.childCount; i++) Labels(_t.GetChild(i), _sb);
+        if (_t.GetComponent<GenericMenuViewBtn>() != null || _t.GetComponent<UIButtonColors>() != null) _buttons.Add(_t);
+        for (int i = 0; i < _t.childCount; i++) Labels(_t.GetChild(i), _sb, _buttons);
     }
 
     // The player's board while it is shown, the top row first: each cell's building level, "." where it is empty.
