@@ -2,7 +2,20 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-public class UIWidgetContainer : MonoBehaviour { }
+public class UIWidgetContainer : MonoBehaviour
+{
+	// The children that a grid or table lays out, in child order.
+	protected List<Transform> ChildList(bool hideInactive)
+	{
+		List<Transform> list = new List<Transform>();
+		for (int i = 0; i < transform.childCount; ++i)
+		{
+			Transform c = transform.GetChild(i);
+			if (!hideInactive || c.gameObject.activeSelf) list.Add(c);
+		}
+		return list;
+	}
+}
 
 /// Places children in cells of cellWidth x cellHeight, in child order, from the top-left going right
 /// (Horizontal) or down (Vertical), wrapping after maxPerLine cells (0 = never).
@@ -18,17 +31,7 @@ public class UIGrid : UIWidgetContainer
 	public bool repositionNow = false;
 	public System.Action onReposition;
 
-	public List<Transform> GetChildList()
-	{
-		List<Transform> list = new List<Transform>();
-		Transform t = transform;
-		for (int i = 0; i < t.childCount; ++i)
-		{
-			Transform c = t.GetChild(i);
-			if (!hideInactive || c.gameObject.activeSelf) list.Add(c);
-		}
-		return list;
-	}
+	public List<Transform> GetChildList() { return ChildList(hideInactive); }
 
 	void Start() { Reposition(); }
 
@@ -66,17 +69,7 @@ public class UITable : UIWidgetContainer
 	public bool repositionNow = false;
 	public System.Action onReposition;
 
-	public List<Transform> GetChildList()
-	{
-		List<Transform> list = new List<Transform>();
-		Transform t = transform;
-		for (int i = 0; i < t.childCount; ++i)
-		{
-			Transform c = t.GetChild(i);
-			if (!hideInactive || c.gameObject.activeSelf) list.Add(c);
-		}
-		return list;
-	}
+	public List<Transform> GetChildList() { return ChildList(hideInactive); }
 
 	void Start() { Reposition(); }
 
