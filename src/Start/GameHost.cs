@@ -29,11 +29,29 @@ public static class GameHost
     // As NGUI delivers a click: press, release, click.
     public static bool Tap(string _name)
     {
-        GameObject go = Host.Find(_name);
+        GameObject go = Host.Find(_name, Reached);
         if (go == null) { Console.WriteLine("no active object " + _name); return false; }
         UICamera.Notify(go, "OnPress", true);
         UICamera.Notify(go, "OnPress", false);
         UICamera.Notify(go, "OnClick", null);
+        Host.Frame();
+        return true;
+    }
+
+    // NGUI's raycast hits only an enabled collider.
+    static bool Reached(GameObject _go)
+    {
+        Collider c = _go.GetComponent<Collider>();
+        return c == null || c.enabled;
+    }
+
+    // As a drag moves a slider: its value (0..1), then its onChange.
+    public static bool Slide(string _name, float _value)
+    {
+        GameObject go = Host.Find(_name);
+        UIProgressBar bar = go != null ? go.GetComponent<UIProgressBar>() : null;
+        if (bar == null) { Console.WriteLine("no active slider " + _name); return false; }
+        bar.value = _value;
         Host.Frame();
         return true;
     }
@@ -49,7 +67,8 @@ public static class GameHost
         return true;
     }
 
-    // What is on screen: the view stack, the text of every active label in hierarchy order, the tiles of the board.
+    // What is on screen: the view stack, the text of every active label and the name of every sprite that the game set,
+    // in hierarchy order, the tiles of the board.
     public static string Screen()
     {
         StringBuilder sb = new StringBuilder();
@@ -68,14 +87,16 @@ public static class GameHost
         return sb.ToString();
     }
 
-    // The labels, and the buttons that a tap reaches.
+    // The labels and sprites, and the buttons that a tap reaches.
     static void Labels(Transform _t, StringBuilder _sb, List<Transform> _buttons)
     {
         if (!_t.gameObject.activeInHierarchy) return;
         UILabel lbl = _t.GetComponent<UILabel>();
         if (lbl != null && lbl.enabled && !string.IsNullOrEmpty(lbl.text))
             _sb.Append(_t.name).Append(": ").Append(lbl.text.Replace("\n", " ")).Append('\n');
-        if (_t.GetComponent<GenericMenuViewBtn>() != null || _t.GetComponent<UIButtonColors>() != null) _buttons.Add(_t);
+        UISprite spr = _t.GetComponent<UISprite>();
+        if (spr != null && spr.enabled && spr.spriteName != "") _sb.Append(_t.name).Append(" [").Append(spr.spriteName).Append("]\n");
+        if ((_t.GetComponent<GenericMenuViewBtn>() != null || _t.GetComponent<UIButtonColors>() != null) && Reached(_t.gameObject)) _buttons.Add(_t);
         for (int i = 0; i < _t.childCount; i++) Labels(_t.GetChild(i), _sb, _buttons);
     }
 
@@ -107,6 +128,7 @@ public static class GameHost
             case "key": Key(w[1]); break;
             case "tap": Tap(w[1]); break;
             case "type": Type(w[1], w.Length > 2 ? w[2] : ""); break;
+            case "slide": Slide(w[1], float.Parse(w[2], CultureInfo.InvariantCulture)); break;
             case "screen": Console.Write(Screen()); break;
             case "quit": return false;
             default: Console.WriteLine("unknown command " + w[0]); break;

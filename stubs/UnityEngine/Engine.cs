@@ -229,14 +229,14 @@ namespace UnityEngine
         }
 
         // By name, or by path "a/b/c" matched on the trailing names ("/a/b" = from a root); active objects only.
-        internal static GameObject Find(string path)
+        internal static GameObject Find(string path, Func<GameObject, bool> accept = null)
         {
             if (string.IsNullOrEmpty(path)) return null;
             bool anchored = path.StartsWith("/");
             string[] parts = path.Trim('/').Split('/');
             foreach (GameObject go in AllObjects())
             {
-                if (!go.activeInHierarchy) continue;
+                if (!go.activeInHierarchy || (accept != null && !accept(go))) continue;
                 Transform t = go.m_transform;
                 bool ok = true;
                 for (int i = parts.Length - 1; i >= 0; i--)

@@ -33,8 +33,9 @@ namespace UnityEngine
         // the scene as an active object. Scene loads keep it; Reset destroys it.
         public static GameObject NewPrefab(string name) { return Engine.NewPrefab(name); }
 
-        // An object active in the hierarchy, by name or by path "a/b/c" (matched on the trailing names), hierarchy order.
-        public static GameObject Find(string nameOrPath) { return Engine.Find(nameOrPath); }
+        // An object active in the hierarchy, by name or by path "a/b/c" (matched on the trailing names), hierarchy order;
+        // the first that accept takes, when given.
+        public static GameObject Find(string nameOrPath, Func<GameObject, bool> accept = null) { return Engine.Find(nameOrPath, accept); }
 
         // Every live root object in hierarchy order: scenes in load order, then the DontDestroyOnLoad ones.
         public static IEnumerable<GameObject> Roots() { return Engine.Roots(); }
