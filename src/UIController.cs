@@ -1350,11 +1350,12 @@ public class UIController : GenericMenuViewControllerEnum<UIView, UIBtn>
             ()=>
             {
                 PlayerData.Instance.b_askedRating = true;
-                PlayerData.Instance.b_ratingLater = false;
+                PlayerData.Instance.b_ratingLater = true;
                 // Declining saves the time so a later prompt can be delayed from it.
                 PlayerData.Instance.d_askForRatingTime = Utils.DateTimeToUnixTimestamp(TimeController.Instance.currentTime);
                 PlayerData.SaveAndWrite();
                 RemoveViewOnTop();
+                NewAskForCommentPopup();
             });
         AddViewOnTop(UIView.Popup_Rating, HasPopupAtTop());
     }
