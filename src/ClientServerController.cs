@@ -535,6 +535,8 @@ public class ClientServerController : MonoBehaviour
             else
                 ProcessIAP(info);
         }
+
+        RestoreNextPurchase(_success, _failure);
     }
 
     public void RestoreNextPurchase(System.Action _success = null, System.Action<int, string> _failure = null)

@@ -34,6 +34,10 @@ public static class Scenes
         for (int i = 1; i <= 8; i++) res.l_chars.Add(Char(i));
         res.tex_US = new Texture2D(1, 1) { name = "US" };
         res.tex_UK = new Texture2D(1, 1) { name = "UK" };
+        // The shop's bundles and the offer popups: each product's art (blank) and its text keys, named after it.
+        foreach (string b in new[] { "headstartBuilding", "doubleGem", "freeItemTwoTimes", "freeItemTwoTimesSale", "freeItemFiveTimes",
+            "freeItemTwoTimesUpgrade", "freeItemTwoTimesUpgradeSale", "bundle1", "bundle2", "bundle3" })
+            res.l_bundle.Add(new ResourceController.IAPBundleEntry { ID = b, s_sprName = b, s_title = b, s_desc = b, s_poster_title = b, s_poster_desc = b });
         Fill(res);
         Fill(Add<AdsController>(root));
         Fill(Add<ASCSDKBridge>(root));
@@ -114,6 +118,7 @@ public static class Scenes
         glob.comp_setting = View<SettingsComponent>(glob.transform, "Settings", vc);
         View<SettingsLanguageComponent>(glob.transform, "Settings_Language", vc);
         glob.comp_shop = View<ShopComponent>(glob.transform, "IAP", vc);
+        glob.comp_shop.btn_AD.AddComponent<UIButtonColors>();
         glob.comp_theme = View<ThemeComponent>(glob.transform, "Theme", vc);
         foreach (string t in Themes)
         {
@@ -140,6 +145,8 @@ public static class Scenes
         GenericMenuViewController vc = Add<GenericMenuViewController>(root, "viewController");
         vc.gameObject.tag = "MenuViewController";
         vc.l_menuViews = ViewTable();
+        // The scene's UI camera, which handles NGUI's events (the global one is off outside "loading").
+        Add<UICamera>(root, "UICamera").gameObject.AddComponent<Camera>();
 
         TileViewController tiles = Board(root, "tileView_self", 4);
         List<TileViewController_Ghost> ghosts = new List<TileViewController_Ghost>();
@@ -179,6 +186,12 @@ public static class Scenes
         View<GenericMenuViewComponent>(views, "Logging_In", vc);
         View<GenericMenuViewComponent>(views, "Theme_Loading_Game", vc);
         Fill(ui);
+        // The gem and coin trails: their particles and their flight.
+        foreach (TrailVFX trail in new[] { ui.trail_gem, ui.trail_coin })
+        {
+            trail.ps = new[] { Add<ParticleSystem>(trail.transform, "ps") };
+            Clips(trail.anim, TrailVFX.EFF);
+        }
 
         UIController_MP mp = Add<UIController_MP>(root);
         mp.comp_top = ui.comp_mp_top;
