@@ -115,16 +115,25 @@ public static class Scenes
         View<SettingsLanguageComponent>(glob.transform, "Settings_Language", vc);
         glob.comp_shop = View<ShopComponent>(glob.transform, "IAP", vc);
         glob.comp_theme = View<ThemeComponent>(glob.transform, "Theme", vc);
-        foreach (string t in Themes)
-        {
-            ThemeComponent_Btn b = Add<ThemeComponent_Btn>(glob.comp_theme.go_root.transform, "theme_" + t);
-            b.s_theme = t;
-            glob.comp_theme.l_btns.Add(Fill(b));
-        }
-        glob.comp_theme.btn_buyAll = Fill(Add<ThemeComponent_Btn>(glob.comp_theme.go_root.transform, "theme_ALL"));
+        foreach (string t in Themes) glob.comp_theme.l_btns.Add(ThemeBtn(glob.comp_theme.go_root.transform, t));
+        glob.comp_theme.btn_buyAll = ThemeBtn(glob.comp_theme.go_root.transform, "ALL");
         glob.comp_popup_bundle = View<PopupPackageComponent>(glob.transform, "Popup_Bundle", vc);
         glob.comp_gift_code = View<PopupGiftCodeComponent>(glob.transform, "Gift_Code", vc);
         Fill(glob);
+    }
+
+    // A theme's button: the select button is its own panel; the prices and the buy buttons sit in the buy panel
+    // (theme_RU/go_buy/btn_coin), shown only while the theme is for sale; the sale tags start closed.
+    static ThemeComponent_Btn ThemeBtn(Transform _parent, string _theme)
+    {
+        ThemeComponent_Btn b = Add<ThemeComponent_Btn>(_parent, "theme_" + _theme);
+        if (_theme != "ALL") b.s_theme = _theme;
+        Fill(b);
+        b.go_select = b.btn_select.gameObject;
+        foreach (Component c in new Component[] { b.lbl_iap, b.lbl_coin, b.btn_iap, b.btn_coin }) c.transform.SetParent(b.go_buy.transform, false);
+        b.go_sale.SetActive(false);
+        b.go_sale_coin.SetActive(false);
+        return b;
     }
 
     // ---- "loading" ----
@@ -140,6 +149,8 @@ public static class Scenes
         GenericMenuViewController vc = Add<GenericMenuViewController>(root, "viewController");
         vc.gameObject.tag = "MenuViewController";
         vc.l_menuViews = ViewTable();
+        // The theme's UI camera handles the touches (UICamera.eventHandler: an IAP purchase runs on it).
+        Add<UICamera>(root, "cam").gameObject.AddComponent<Camera>();
 
         TileViewController tiles = Board(root, "tileView_self", 4);
         List<TileViewController_Ghost> ghosts = new List<TileViewController_Ghost>();
