@@ -43,10 +43,13 @@ public static class Placeholders
                     FillFields(v, part.transform, _depth - 1);
                 }
                 if (v is Object ? (Object)v != null : v != null) continue;
-                // A number tween runs on its label: twn_score on lbl_score.
+                // A number tween runs on its label: twn_score on lbl_score. It waits until the game plays it (an enabled
+                // one would count the label from 0 to 0 at once).
                 FieldInfo lbl = f.FieldType == typeof(TweenLabel) ? t.GetField("lbl_" + f.Name.Substring(f.Name.IndexOf('_') + 1)) : null;
                 UILabel label = lbl != null ? lbl.GetValue(_obj) as UILabel : null;
-                object p = label != null ? label.gameObject.AddComponent<TweenLabel>() : Make(f.FieldType, f.Name, _parent, _depth);
+                TweenLabel tween = label != null ? label.gameObject.AddComponent<TweenLabel>() : null;
+                if (tween != null) tween.enabled = false;
+                object p = tween != null ? tween : Make(f.FieldType, f.Name, _parent, _depth);
                 if (p != null) f.SetValue(_obj, p);
             }
         }
