@@ -204,6 +204,12 @@ public static class Scenes
         debug.view = tiles;
         debug.ui = ui;
         Fill(debug);
+        // The debug panel: its buttons have labels (an option button shows its state on it); the sky is the board's, with its tints.
+        foreach (UIButtonColors b in debug.p_settings.parent.GetComponentsInChildren<UIButtonColors>(true))
+            Add<UILabel>(b.transform, "lbl_" + b.name.Replace("btn_", ""));
+        Add<UILabel>(debug.p_settings.item_label.transform, "lbl");
+        debug.p_settings.sky = tiles.sky;
+        debug.p_settings.sky.tints_tile.AddRange(new[] { Color.white, new Color(1f, 0.8f, 0.6f), new Color(0.4f, 0.45f, 0.7f), new Color(0.9f, 0.85f, 1f) });
     }
 
     // Which components each view shows (the scene data of the view stack).
