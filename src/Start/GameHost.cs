@@ -29,7 +29,7 @@ public static class GameHost
     // As NGUI delivers a click: press, release, click.
     public static bool Tap(string _name)
     {
-        GameObject go = Host.Find(_name);
+        GameObject go = Find(_name);
         if (go == null) { Console.WriteLine("no active object " + _name); return false; }
         UICamera.Notify(go, "OnPress", true);
         UICamera.Notify(go, "OnPress", false);
@@ -40,13 +40,32 @@ public static class GameHost
 
     public static bool Type(string _name, string _text)
     {
-        GameObject go = Host.Find(_name);
+        GameObject go = Find(_name);
         UIInput input = go != null ? go.GetComponent<UIInput>() : null;
         if (input == null) { Console.WriteLine("no active input " + _name); return false; }
         input.value = _text;
         input.Submit();
         Host.Frame();
         return true;
+    }
+
+    // NAME#N: the Nth (from 1) active object of that name or path, in the order screen lists them.
+    static GameObject Find(string _name)
+    {
+        int hash = _name.LastIndexOf('#'), n;
+        if (hash < 0 || !int.TryParse(_name.Substring(hash + 1), out n)) return Host.Find(_name);
+        List<GameObject> found = new List<GameObject>();
+        foreach (GameObject root in Host.Roots()) Matches(root.transform, _name.Substring(0, hash).Split('/'), found);
+        return n >= 1 && n <= found.Count ? found[n - 1] : null;
+    }
+
+    static void Matches(Transform _t, string[] _path, List<GameObject> _found)
+    {
+        if (!_t.gameObject.activeInHierarchy) return;
+        int i = _path.Length - 1;
+        for (Transform p = _t; i >= 0 && p != null && p.name == _path[i]; i--) p = p.parent;
+        if (i < 0) _found.Add(_t.gameObject);
+        for (int c = 0; c < _t.childCount; c++) Matches(_t.GetChild(c), _path, _found);
     }
 
     // What is on screen: the view stack, the text of every active label in hierarchy order, the tiles of the board.

@@ -49,7 +49,19 @@ public static class Scenes
         Fill(Add<SessionController>(root));
         Fill(Add<PUNConnection>(root));
         Fill(Add<PUNRoomHandler>(root));
-        Fill(Add<PUNConnectionTester>(root));
+        // The Photon tester overlay: its content folds under go_hide, the log and info panes hold their labels, a row
+        // of the player list has its name and colour.
+        PUNConnectionTester tester = Add<PUNConnectionTester>(root);
+        PUNConnectionTester.Page_PUN pun = tester.p_pun;
+        pun.prefab_name = Host.NewPrefab("prefab_name");
+        Add<UILabel>(pun.prefab_name.transform, "lbl_name");
+        Add<UISprite>(pun.prefab_name.transform, "spr_color");
+        Fill(tester);
+        foreach (Transform t in new List<Transform>(pun.go_parent.GetComponentsInChildren<Transform>(true)))
+            if (t.parent == pun.go_parent.transform && t != pun.go_hide.transform && t != pun.btn_hide.transform) t.SetParent(pun.go_hide.transform, false);
+        pun.lbl_log.transform.SetParent(pun.go_log.transform, false);
+        pun.lbl_info.transform.SetParent(pun.go_info.transform, false);
+        foreach (UIInput i in tester.GetComponentsInChildren<UIInput>(true)) Labelled(i);
         Fill(Add<StartupTest>(root));
         Fill(Add<GameController>(root));
         Fill(Add<InputController>(root));
@@ -104,6 +116,7 @@ public static class Scenes
         Fill(Add<SceneLoader>(root));
 
         UIController_Global glob = Add<UIController_Global>(root);
+        glob.gameObject.tag = "GlobalUI";
         GenericMenuViewController vc = Add<GenericMenuViewController>(glob.transform, "viewController");
         glob.viewController = vc;
         glob.cam = Add<UICamera>(glob.transform, "cam");
@@ -155,6 +168,7 @@ public static class Scenes
         UIController ui = Add<UIController>(root);
         ui.viewController = vc;
         ui.tileView = tiles;
+        ui.statusBar = new StatusBarHidden();
         Transform views = Placeholders.Child(root, "Views").transform;
         ui.comp_game = View<GameComponent>(views, "Game", vc);
         ui.comp_game.view = tiles;
@@ -195,7 +209,10 @@ public static class Scenes
         mp.comp_web = View<WebviewComponent>(views, "Webview", vc);
         Fill(mp);
 
-        Fill(Add<UfoController>(root));
+        UfoController ufo = Add<UfoController>(root);
+        // The saucer sits under its own holder, which the controller shows and hides.
+        ufo.go_ufo = Placeholders.Child(Placeholders.Child(ufo.transform, "ufo").transform, "go_ufo");
+        Fill(ufo);
         EffectsController eff = Add<EffectsController>(root);
         eff.view = view;
         Placeholders.FillLists(Fill(eff).eff, 4);
@@ -206,8 +223,9 @@ public static class Scenes
         Fill(debug);
         // The debug panel: its buttons have labels (an option button shows its state on it); the sky is the board's, with its tints.
         foreach (UIButtonColors b in debug.p_settings.parent.GetComponentsInChildren<UIButtonColors>(true))
-            Add<UILabel>(b.transform, "lbl_" + b.name.Replace("btn_", ""));
+            Add<UILabel>(b.transform, "lbl");
         Add<UILabel>(debug.p_settings.item_label.transform, "lbl");
+        foreach (UIInput i in debug.p_settings.parent.GetComponentsInChildren<UIInput>(true)) Labelled(i);
         debug.p_settings.sky = tiles.sky;
         debug.p_settings.sky.tints_tile.AddRange(new[] { Color.white, new Color(1f, 0.8f, 0.6f), new Color(0.4f, 0.45f, 0.7f), new Color(0.9f, 0.85f, 1f) });
     }
@@ -307,6 +325,12 @@ public static class Scenes
         c.anim = Add<UITweenerAnimation>(c.transform, "anim");
         Clips(c.anim, _clips);
         return Fill(c);
+    }
+
+    // An input shows its text on its label: input_join on lbl_join.
+    static void Labelled(UIInput _input)
+    {
+        _input.label = Add<UILabel>(_input.transform, "lbl_" + _input.name.Replace("input_", ""));
     }
 
     static void Clips(UITweenerAnimation _anim, params string[] _names)
