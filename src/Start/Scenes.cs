@@ -221,7 +221,8 @@ public static class Scenes
         debug.view = tiles;
         debug.ui = ui;
         Fill(debug);
-        // The debug panel: its buttons have labels (an option button shows its state on it); the sky is the board's, with its tints.
+        // The debug panel: its buttons and inputs have labels (an option button shows its state on its label); its sky is
+        // the board's, with tints for the day.
         foreach (UIButtonColors b in debug.p_settings.parent.GetComponentsInChildren<UIButtonColors>(true))
             Add<UILabel>(b.transform, "lbl");
         Add<UILabel>(debug.p_settings.item_label.transform, "lbl");
@@ -327,10 +328,10 @@ public static class Scenes
         return Fill(c);
     }
 
-    // An input shows its text on its label: input_join on lbl_join.
+    // An input shows its text on its label: input_join on lbl_input_join.
     static void Labelled(UIInput _input)
     {
-        _input.label = Add<UILabel>(_input.transform, "lbl_" + _input.name.Replace("input_", ""));
+        _input.label = Add<UILabel>(_input.transform, "lbl_" + _input.name);
     }
 
     static void Clips(UITweenerAnimation _anim, params string[] _names)
