@@ -29,7 +29,7 @@ public static class GameHost
     // As NGUI delivers a click: press, release, click.
     public static bool Tap(string _name)
     {
-        GameObject go = Host.Find(_name, Reached);
+        GameObject go = Find(_name);
         if (go == null) { Console.WriteLine("no active object " + _name); return false; }
         UICamera.Notify(go, "OnPress", true);
         UICamera.Notify(go, "OnPress", false);
@@ -58,13 +58,22 @@ public static class GameHost
 
     public static bool Type(string _name, string _text)
     {
-        GameObject go = Host.Find(_name);
+        GameObject go = Find(_name);
         UIInput input = go != null ? go.GetComponent<UIInput>() : null;
         if (input == null) { Console.WriteLine("no active input " + _name); return false; }
         input.value = _text;
         input.Submit();
         Host.Frame();
         return true;
+    }
+
+    // NAME#N: the Nth (from 1) active object of that name or path that a tap reaches, in the order screen lists them.
+    static GameObject Find(string _name)
+    {
+        int hash = _name.LastIndexOf('#'), n;
+        if (hash < 0 || !int.TryParse(_name.Substring(hash + 1), out n)) n = 1;
+        else _name = _name.Substring(0, hash);
+        return Host.Find(_name, go => Reached(go) && --n == 0);
     }
 
     // What is on screen: the view stack, the text of every active label and the name of every sprite that the game set,

@@ -236,7 +236,7 @@ namespace UnityEngine
             string[] parts = path.Trim('/').Split('/');
             foreach (GameObject go in AllObjects())
             {
-                if (!go.activeInHierarchy || (accept != null && !accept(go))) continue;
+                if (!go.activeInHierarchy) continue;
                 Transform t = go.m_transform;
                 bool ok = true;
                 for (int i = parts.Length - 1; i >= 0; i--)
@@ -244,7 +244,7 @@ namespace UnityEngine
                     if (t == null || t.name != parts[i]) { ok = false; break; }
                     if (i > 0) t = t.m_parent;
                 }
-                if (ok && (!anchored || t.m_parent == null)) return go;
+                if (ok && (!anchored || t.m_parent == null) && (accept == null || accept(go))) return go;
             }
             return null;
         }

@@ -53,7 +53,7 @@ public class ShopTests
         PlayerData.Instance.i_coins = 100;
         GameHost.Tap("btn_rewind/btn");
         GameHost.Wait(1);
-        Assert.Contains("lbl_msg: Not enough gems", s.Screen);
+        Assert.Contains("lbl_msg: " + Localization.Get("not_enough_gems"), s.Screen);
         GameHost.Tap("Popup_Gem/go_root/btn_yes");
         GameHost.Wait(1);
         Assert.Equal("IAP", s.Top);
@@ -159,7 +159,7 @@ public class ShopTests
         Assert.True(GameHost.Tap("btn_restore"));
         GameHost.Wait(3);
         Assert.Contains("views: Start > Popup\n", s.Screen);
-        Assert.Contains("lbl_msg: RestoreSuccess", s.Screen);
+        Assert.Contains("lbl_msg: " + Localization.Get("restoreSuccess"), s.Screen);
         s.NoErrors();
     }
 }

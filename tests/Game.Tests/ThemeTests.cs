@@ -38,7 +38,7 @@ public class ThemeTests
         OpenThemes(s);
         GameHost.Tap("theme_RU/btn_select");
         GameHost.Wait(1);
-        Assert.Contains("lbl_msg: ResetProgressWarning", s.Screen);
+        Assert.Contains("lbl_msg: " + Localization.Get("resetProgressWarning"), s.Screen);
 
         List<string> loads = new List<string>();
         UnityAction<Scene, LoadSceneMode> record = (_scene, _mode) => loads.Add(_scene.name);
