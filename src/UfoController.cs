@@ -210,7 +210,7 @@ public class UfoController:MonoBehaviour
 		{
 			return;
 		}
-		if( GameController.Instance.m_state == GameState.Playing && GameController.Instance.m_mode == GameMode.TimeAttack )
+		if( GameController.Instance.m_state == GameState.Playing && GameController.Instance.m_mode == GameMode.Normal )
 		{
 			f_elasped += Time.deltaTime;
 			

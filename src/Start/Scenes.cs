@@ -110,7 +110,12 @@ public static class Scenes
         glob.cam.gameObject.AddComponent<Camera>();
         glob.comp_start = View<StartComponent>(glob.transform, "Start", vc, "TitleStartOpen", "TitleStartClose", "StartOpen", "StartClose");
         glob.comp_top = View<TopComponent>(glob.transform, "Top", vc);
+        // The gallery, daily and achievement buttons sit in the holders that the bar shows or hides.
+        glob.comp_top.btn_gallery.transform.SetParent(glob.comp_top.go_gallery.transform, false);
+        glob.comp_top.btn_daily.transform.SetParent(glob.comp_top.go_daily.transform, false);
+        glob.comp_top.btn_ach.transform.SetParent(glob.comp_top.go_ach.transform, false);
         glob.comp_ach = View<AchievementComponent>(glob.transform, "Achievement", vc);
+        glob.comp_ach.prefab_item.btn_reward.gameObject.AddComponent<UIButtonColors>();
         glob.comp_setting = View<SettingsComponent>(glob.transform, "Settings", vc);
         View<SettingsLanguageComponent>(glob.transform, "Settings_Language", vc);
         glob.comp_shop = View<ShopComponent>(glob.transform, "IAP", vc);
@@ -172,13 +177,20 @@ public static class Scenes
         ui.comp_popup_mp = View<MPComponent_Popup>(views, "Popup_MP", vc);
         ui.comp_headstart_up = View<HeadstartComponent_Upgrade>(views, "Headstart_Upgrade", vc);
         ui.comp_headstart_dc = View<HeadstartComponent_DC>(views, "Headstart_DC", vc);
-        View<GalleryComponent>(views, "Gallery", vc);
+        Gallery(View<GalleryComponent>(views, "Gallery", vc), ui, _theme);
+        Wheel(ui.comp_wheel);
         View<GameOverComponent>(views, "GameOver", vc);
         View<ResultComponent>(views, "Result", vc);
         View<GenericMenuViewComponent>(views, "Connecting", vc);
         View<GenericMenuViewComponent>(views, "Logging_In", vc);
         View<GenericMenuViewComponent>(views, "Theme_Loading_Game", vc);
         Fill(ui);
+        // The gem and coin trails: a particle system and the "Eff" flight each.
+        foreach (TrailVFX trail in new[] { ui.trail_gem, ui.trail_coin })
+        {
+            trail.ps = new[] { Add<ParticleSystem>(trail.transform, "ps") };
+            Clips(trail.anim, TrailVFX.EFF);
+        }
 
         UIController_MP mp = Add<UIController_MP>(root);
         mp.comp_top = ui.comp_mp_top;
@@ -195,7 +207,11 @@ public static class Scenes
         mp.comp_web = View<WebviewComponent>(views, "Webview", vc);
         Fill(mp);
 
-        Fill(Add<UfoController>(root));
+        // The saucer is the Game view's UFO button, in a holder that the UfoController shows while it flies.
+        UfoController ufo = Add<UfoController>(root);
+        ufo.go_ufo = ui.comp_game.btn_ufo.gameObject;
+        ufo.go_ufo.transform.SetParent(Placeholders.Child(ui.comp_game.go_root.transform, "ufo").transform, false);
+        Clips(Fill(ufo).anim, "Play");
         EffectsController eff = Add<EffectsController>(root);
         eff.view = view;
         Placeholders.FillLists(Fill(eff).eff, 4);
@@ -204,6 +220,69 @@ public static class Scenes
         debug.view = tiles;
         debug.ui = ui;
         Fill(debug);
+    }
+
+    // The gallery: a button per building level, holding the building, a "?" until it is reached and a "new" marker.
+    // The gallery's detail page and the headstart upgrade offer show the theme's buildings.
+    static void Gallery(GalleryComponent _gallery, UIController _ui, string _theme)
+    {
+        List<TileView> buildings = new List<TileView>();
+        for (int i = 1; i <= GameSettings.Instance.i_levels; i++)
+        {
+            TileView prefab = Fill(Host.NewPrefab(_theme + "_building_" + i).AddComponent<TileView>());
+            prefab.spr_building.sprite = ResourceController.Instance.GetBuildingSprite(_theme, i);
+            prefab.lbl_lvl.text = i.ToString();
+            buildings.Add(prefab);
+
+            GenericMenuViewBtn b = Add<GenericMenuViewBtn>(_gallery.go_root.transform, "building_" + i);
+            b.menuViewBtnType = "Generic";
+            b.gameObject.AddComponent<BoxCollider>();
+            _gallery.l_btns.Add(b);
+            TileView tile = Fill(Add<TileView>(b.transform, "tile"));
+            tile.spr_building.sprite = prefab.spr_building.sprite;
+            tile.lbl_lvl.text = i.ToString();
+            _gallery.l_tiles.Add(tile);
+            _gallery.l_unknown.Add(Add<UILabel>(b.transform, "unknown").gameObject);
+            _gallery.l_unknown[i - 1].GetComponent<UILabel>().text = "?";
+            _gallery.l_new.Add(Add<UILabel>(b.transform, "new").gameObject);
+            _gallery.l_new[i - 1].GetComponent<UILabel>().text = "new";
+        }
+        _ui.comp_gallery_info.l_prefabs = buildings;
+        _ui.comp_gallery_info.panel_scroll.gameObject.AddComponent<UIScrollView>();
+        _ui.comp_headstart_up.l_prefabs = buildings;
+    }
+
+    // The prize wheel: five slices, each with its label; the spin's speeds; the spin, ad and ask buttons in the
+    // holders that the wheel shows and hides.
+    static void Wheel(WheelComponent _w)
+    {
+        WheelController wc = _w.wheel;
+        for (int i = 0; i < 5; i++)
+        {
+            WheelReward r = Add<WheelReward>(wc.board.trans_parent, "slice_" + i);
+            r.trans_pivot = Placeholders.Child(r.transform, "trans_pivot").transform;
+            r.lbl = Add<UILabel>(r.trans_pivot, "lbl_reward");
+            r.lbl_alwaysShown = Add<UILabel>(r.trans_pivot, "lbl_reward_always");
+            r.spr = Add<UISprite>(r.trans_pivot, "spr");
+            Clips(Fill(r).anim, "Reward");
+            wc.l_rewards.Add(r);
+        }
+        wc.col_bg = new[] { Color.white, Color.white, Color.white, Color.white, Color.white };
+        wc.curve_gainVelocity = new AnimationCurve(new Keyframe(0, 0, 1, 1), new Keyframe(1, 1, 1, 1));
+        wc.range_gainVelocityTime = new Range_Float { from = 0.5f, to = 1f };
+        wc.range_gainFinalVelocity = new Range_Float { from = 720f, to = 900f };
+        wc.range_loseVelocity_flat = new Range_Float { from = 200f, to = 300f };
+        wc.range_loseFinalVelocity_flat = new Range_Float { from = 180f, to = 240f };
+        wc.range_loseVelocityTime_curve = new Range_Int { from = 2, to = 3 };
+        Clips(wc.anim, "Reward");
+        Clips(_w.anim, "closeDialog");
+        Clips(_w.anim_ask, "start", "close");
+        _w.btn.transform.SetParent(Placeholders.Child(_w.go_root.transform, "go_btn").transform, false);
+        _w.btn_AD.transform.SetParent(Placeholders.Child(_w.go_root.transform, "go_btn_AD").transform, false);
+        _w.go_AD_close.transform.SetParent(_w.go_AD.transform, false);
+        _w.btn_AD_close.transform.SetParent(_w.go_AD_close.transform, false);
+        _w.btn_yes.transform.SetParent(_w.go_ask.transform, false);
+        _w.btn_no.transform.SetParent(_w.go_ask.transform, false);
     }
 
     // Which components each view shows (the scene data of the view stack).
