@@ -5,7 +5,7 @@ using Ixnonia;
 using DG.Tweening;
 
 /// <summary>
-/// Spawns the bonus saucer in timed play after a countdown, picks its reward and plays its sound
+/// Spawns the bonus saucer in single-player play after a countdown, picks its reward and plays its sound
 /// for the length of the fly-by.
 /// </summary>
 public class UfoController:MonoBehaviour
@@ -214,7 +214,7 @@ public class UfoController:MonoBehaviour
 		{
 			f_elasped += Time.deltaTime;
 			
-			// Time accumulates only while playing timed mode, so pauses and menus do not advance
+			// Time accumulates only while playing single-player, so pauses and menus do not advance
 			// the countdown.
 			if( f_elasped > f_currentInterval )
 			{

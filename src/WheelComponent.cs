@@ -41,8 +41,8 @@ public class WheelComponent : GenericMenuViewComponent
 	{
 		wheel.Init(_powers, _chance, _index);
 		wheel.f_pendingFinishInterval = _wait;
-		// Finish is added on every Init and removed only when Finish runs, so calling Init again
-		// before a spin ends subscribes it twice.
+		// Finish is removed first: a wheel closed without a spin still holds it, and twice it would grant twice.
+		wheel.OnFinish -= Finish;
 		wheel.OnFinish += Finish;
 		go_ask.SetActive(false);
 		btn_AD.transform.parent.gameObject.SetActive(false);
@@ -64,6 +64,7 @@ public class WheelComponent : GenericMenuViewComponent
 	{
 		wheel.Init(_powers, _chance, _index);
 		wheel.f_pendingFinishInterval = _wait;
+		wheel.OnFinish -= Finish;
 		wheel.OnFinish += Finish;
 		go_ask.SetActive(false);
 		btn.transform.parent.gameObject.SetActive(false);
@@ -92,6 +93,7 @@ public class WheelComponent : GenericMenuViewComponent
 	{
 		wheel.Init(_powers, _chance, _index);
 		wheel.f_pendingFinishInterval = _wait;
+		wheel.OnFinish -= Finish;
 		wheel.OnFinish += Finish;
 		go_ask.SetActive(false);
 		if(_free)

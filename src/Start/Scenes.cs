@@ -115,7 +115,11 @@ public static class Scenes
         glob.comp_top.btn_daily.transform.SetParent(glob.comp_top.go_daily.transform, false);
         glob.comp_top.btn_ach.transform.SetParent(glob.comp_top.go_ach.transform, false);
         glob.comp_ach = View<AchievementComponent>(glob.transform, "Achievement", vc);
-        glob.comp_ach.prefab_item.btn_reward.gameObject.AddComponent<UIButtonColors>();
+        glob.comp_ach.scroll_item = glob.comp_ach.panel_item.gameObject.AddComponent<UIScrollView>();
+        AchievementItemView row = glob.comp_ach.prefab_item;
+        row.btn_reward.gameObject.AddComponent<UIButtonColors>();
+        row.lbl_reward_coin.transform.SetParent(row.go_reward_coin.transform, false);
+        row.lbl_reward_mpCoin.transform.SetParent(row.go_reward_mpCoin.transform, false);
         glob.comp_setting = View<SettingsComponent>(glob.transform, "Settings", vc);
         View<SettingsLanguageComponent>(glob.transform, "Settings_Language", vc);
         glob.comp_shop = View<ShopComponent>(glob.transform, "IAP", vc);
