@@ -114,7 +114,8 @@ public class DebugTests
         Assert.Equal(83950, GameController.Instance.gc_score.score);
         GameHost.Tap("p_settings/btn_ufo");
         Assert.Equal(GameSettings.Instance.i_ufoGemReward_noAds, UfoController.Instance.currentReward.i_gem);
-        Assert.Equal(UfoController.Instance.f_currentInterval, UfoController.Instance.f_elasped);
+        GameHost.Wait(0.1f);
+        Assert.True(UfoController.Instance.go_ufo.activeInHierarchy);
         s.NoErrors();
         GameHost.Tap("btn_gameover");
         Assert.Equal(GameState.Continue, GameController.Instance.m_state);
