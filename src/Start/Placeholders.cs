@@ -43,10 +43,12 @@ public static class Placeholders
                     FillFields(v, part.transform, _depth - 1);
                 }
                 if (v is Object ? (Object)v != null : v != null) continue;
-                // A number tween runs on its label: twn_score on lbl_score.
+                // A number tween runs on its label: twn_score on lbl_score. It waits, disabled, until the game plays it.
                 FieldInfo lbl = f.FieldType == typeof(TweenLabel) ? t.GetField("lbl_" + f.Name.Substring(f.Name.IndexOf('_') + 1)) : null;
                 UILabel label = lbl != null ? lbl.GetValue(_obj) as UILabel : null;
-                object p = label != null ? label.gameObject.AddComponent<TweenLabel>() : Make(f.FieldType, f.Name, _parent, _depth);
+                TweenLabel twn = label != null ? label.gameObject.AddComponent<TweenLabel>() : null;
+                if (twn != null) twn.enabled = false;
+                object p = twn != null ? twn : Make(f.FieldType, f.Name, _parent, _depth);
                 if (p != null) f.SetValue(_obj, p);
             }
         }

@@ -158,6 +158,7 @@ public static class Scenes
         Transform views = Placeholders.Child(root, "Views").transform;
         ui.comp_game = View<GameComponent>(views, "Game", vc);
         ui.comp_game.view = tiles;
+        Powers(ui.comp_game);
         ui.comp_wheel = View<WheelComponent>(views, "Wheel", vc);
         ui.comp_gallery_info = View<GalleryInfoComponent>(views, "Gallery_Info", vc);
         ui.comp_popup = View<PopupComponent>(views, "Popup", vc);
@@ -204,6 +205,27 @@ public static class Scenes
         debug.view = tiles;
         debug.ui = ui;
         Fill(debug);
+    }
+
+    // The game view's power bar and confirm bar: a power button is itself the button, in go_power, its cost in go_cost
+    // and its free count in go_free; confirm and cancel each have a parent of their own in go_confirm.
+    static void Powers(GameComponent _g)
+    {
+        foreach (DebugTestUIPowerBtn p in new[] { _g.btn_rewind, _g.btn_remove, _g.btn_remove2, _g.btn_upgrade })
+        {
+            p.transform.SetParent(_g.go_power.transform, false);
+            UnityEngine.Object.DestroyImmediate(p.btn.gameObject);
+            UnityEngine.Object.DestroyImmediate(p.col.gameObject);
+            p.btn = p.gameObject.AddComponent<GenericMenuViewBtn>();
+            p.btn.menuViewBtnType = "Generic";
+            p.col = p.gameObject.AddComponent<BoxCollider>();
+            p.lbl_cost.transform.SetParent(p.go_cost.transform, false);
+            p.lbl_free.transform.SetParent(p.go_free.transform, false);
+        }
+        _g.btn_confirm.transform.SetParent(Placeholders.Child(_g.go_confirm.transform, "confirm").transform, false);
+        _g.btn_confirm_cancel.transform.SetParent(Placeholders.Child(_g.go_confirm.transform, "cancel").transform, false);
+        _g.spr_desc_select.transform.SetParent(_g.go_desc_select.transform, false);
+        _g.lbl_desc_select.transform.SetParent(_g.go_desc_select.transform, false);
     }
 
     // Which components each view shows (the scene data of the view stack).
