@@ -293,7 +293,9 @@ public static class Scenes
         TileViewController.TileViewPool pool = new TileViewController.TileViewPool { parent = Placeholders.Child(_parent, _name).transform, items = new List<TileView>() };
         for (int i = 0; i < _count; i++)
         {
-            TileView v = Fill(Add<TileView>(pool.parent, "tile"));
+            TileView v = Add<TileView>(pool.parent, "tile");
+            v.twn_swap = Add<TweenTransformVariant>(v.transform, "twn_swap"); // DoSwap sets it as the variant
+            Fill(v);
             Clips(v.anim, "Create", "CreateBySkill", "Destroy", "DestroyBySkill", "Merged", "Move", "Swap");
             pool.items.Add(v);
         }
