@@ -25,7 +25,8 @@ namespace UnityEngine
 
         public static Vector3 mousePosition;
         public static bool simulateMouseWithTouches = true;
-        public static string inputString { get { return ""; } }
+        // The text typed this frame: "\n" for Return or Enter (the host presses keys, it types no characters).
+        public static string inputString { get { return s_down.Contains(KeyCode.Return) || s_down.Contains(KeyCode.KeypadEnter) ? "\n" : ""; } }
 
         public static bool GetKey(KeyCode key) { return s_held.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return s_down.Contains(key); }

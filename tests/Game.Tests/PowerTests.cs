@@ -144,7 +144,8 @@ public class PowerTests
         s.NoErrors();
     }
 
-    // J9: upgrade offers the buildings below the highest level; the chosen one goes up one level.
+    // J9: upgrade offers the buildings below the highest level; back cancels, enter confirms: the chosen one goes up
+    // one level.
     [Fact]
     public void UpgradeLiftsTheChosenBuilding()
     {
@@ -157,7 +158,15 @@ public class PowerTests
         Tap("btn_upgrade");
         Assert.Null(Host.Find(Cell(top.x, top.y)));
         Tap(Cell(c.x, c.y));
-        Tap("btn_confirm");
+        s.Key("Escape");
+        Assert.Equal("Game", s.Top);
+        Assert.Null(Host.Find(Cell(c.x, c.y)));
+        Assert.True(Session.Same(board, s.Board));
+        Assert.Equal(gems, Gems);
+
+        s.Key("Alpha4");
+        Tap(Cell(c.x, c.y));
+        s.Key("Return");
         board[c.x, c.y]++;
         Assert.True(Session.Same(board, s.Board));
         Assert.Equal(gems - 300, Gems);
