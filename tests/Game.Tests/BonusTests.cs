@@ -225,7 +225,7 @@ public class BonusTests
         PlayTo(s, 3);
         int merges = AchievementController.Instance.GetCurrent(AchievementController.s_lvl_3);
         Assert.True(merges > 0);
-        Assert.True(GameHost.Tap("btn_rewind/btn"));
+        Assert.True(GameHost.Tap("btn_rewind"));
         GameHost.Wait(1);
         Assert.Equal(1, AchievementController.Instance.GetCurrent(AchievementController.s_item));
         s.Key("Escape");

@@ -36,7 +36,7 @@ public class ShopTests
         s.Key("UpArrow");
         s.Key("LeftArrow");
         PlayerData.Instance.i_coins = 50;
-        GameHost.Tap("btn_rewind/btn");
+        GameHost.Tap("btn_rewind");
         GameHost.Wait(1);
         Assert.Equal("Popup_Gem", s.Top);
         GameHost.Tap("Popup_Gem/go_root/btn_AD");
@@ -51,7 +51,7 @@ public class ShopTests
         s.Key("LeftArrow");
         GameController.Instance.gc_power.i_used_rewind = 3;
         PlayerData.Instance.i_coins = 100;
-        GameHost.Tap("btn_rewind/btn");
+        GameHost.Tap("btn_rewind");
         GameHost.Wait(1);
         Assert.Contains("lbl_msg: " + Localization.Get("not_enough_gems"), s.Screen);
         GameHost.Tap("Popup_Gem/go_root/btn_yes");
@@ -141,7 +141,7 @@ public class ShopTests
         s.Key("UpArrow");
         s.Key("LeftArrow");
         PlayerData.Instance.i_item_used = GameSettings.Instance.config.i_rec_freeItemTwoTimes - 1;
-        GameHost.Tap("btn_rewind/btn");
+        GameHost.Tap("btn_rewind");
         GameHost.Wait(2);
         Assert.Equal("Popup_Bundle", s.Top);
         Assert.Contains("lbl_desc: freeItemTwoTimesSale", s.Screen);
