@@ -12,3 +12,24 @@ public class LaunchTests
         s.NoErrors();
     }
 }
+
+public class ResumeTests
+{
+    // J1: a launch with a game in progress (saved when the app went to the background) resumes it.
+    [Fact]
+    public void LaunchWithAGameInProgressResumesIt()
+    {
+        Session s = Session.OnStart();
+        s.PastTutorial();
+        s.Key("Escape");
+        GameHost.Tap("btn_sp");
+        GameHost.Tap("btn_sp_cont");
+        GameHost.Wait(1);
+        s.Key("UpArrow");
+        int[,] board = s.Board;
+        UnityEngine.Host.SetPaused(true);
+        s.Boot(5);
+        Assert.Equal("Game", s.Top);
+        Assert.True(Session.Same(board, s.Board));
+    }
+}
