@@ -22,6 +22,26 @@ public class SinglePlayerTests
         s.NoErrors();
     }
 
+    // J2: a move that changes nothing adds no tile.
+    [Fact]
+    public void AMoveThatChangesNothingAddsNoTile()
+    {
+        Session s = Session.OnStart();
+        s.PastTutorial();
+        int[,] before = s.Board;
+        s.Key("UpArrow");
+        int[,] after = s.Board;
+        for (int i = 0; i < 10 && !Session.Same(before, after); i++)
+        {
+            before = after;
+            s.Key("UpArrow");
+            after = s.Board;
+        }
+        Assert.True(Session.Same(before, after));
+        s.Key("UpArrow");
+        Assert.True(Session.Same(before, s.Board));
+    }
+
     // J4: the tutorial takes only the direction it asks for.
     [Fact]
     public void TutorialIgnoresAWrongDirection()
