@@ -47,7 +47,7 @@ public static class Scenes
         LocalizationController loc = Add<LocalizationController>(root);
         loc.csv = new TextAsset(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Data", "Localization.csv")));
         Fill(loc);
-        Fill(Add<AudioSet>(root));
+        Fill(new GameObject("AudioSet").AddComponent<AudioSet>());
         Fill(Add<PriceController>(root));
         Fill(Add<EnergyController>(root));
         Fill(Add<SessionController>(root));
@@ -126,7 +126,7 @@ public static class Scenes
         glob.cam = Add<UICamera>(glob.transform, "cam");
         glob.cam.gameObject.AddComponent<Camera>();
         glob.comp_start = View<StartComponent>(glob.transform, "Start", vc, "TitleStartOpen", "TitleStartClose", "StartOpen", "StartClose");
-        glob.comp_top = View<TopComponent>(glob.transform, "Top", vc);
+        glob.comp_top = View<TopComponent>(glob.transform, "Top", vc, "start", "DiscountInGame", "DiscountOutGame");
         // The gallery, daily and achievement buttons sit in the holders that the bar shows or hides.
         glob.comp_top.btn_gallery.transform.SetParent(glob.comp_top.go_gallery.transform, false);
         glob.comp_top.btn_daily.transform.SetParent(glob.comp_top.go_daily.transform, false);
@@ -404,8 +404,10 @@ public static class Scenes
         tv.shadow_mover = Add<SpriteRenderer>(tv.transform, "shadow_mover").gameObject.AddComponent<TestSpriteLogger>();
         tv.shadow_mover.spr.sprite = Placeholders.BlankSprite("shadow");
         tv.anim = Fill(Add<UITweenerAnimation>(tv.transform, "anim"));
-        Clips(tv.anim, "Start", "Start_MP");
+        Clips(tv.anim, "Start", "Start_MP", "Swap", "ShakeL", "ShakeR", "ShakeT", "ShakeB");
         Fill(tv);
+        foreach (TileView prefab in new[] { tv.prefab_tile_building, tv.prefab_tile_base, tv.prefab_tile_stone, tv.prefab_tile_diamond, tv.prefab_tile_bomb, tv.prefab_tile_indicator })
+            Clips(prefab.anim, "Create", "CreateBySkill", "Destroy", "DestroyBySkill", "Merged", "Move", "Swap");
         return tv;
     }
 
@@ -434,7 +436,9 @@ public static class Scenes
         g.pool_stones = Pool(g.go_parent.transform, "pool_stones", 8);
         g.pool_diamonds = Pool(g.go_parent.transform, "pool_diamonds", 8);
         g.pool_bombs = Pool(g.go_parent.transform, "pool_bombs", 8);
-        return Fill(g);
+        Fill(g);
+        Clips(g.anim, "Start", "Start_MP", "Swap");
+        return g;
     }
 
     // A view component, known to the view stack by its name.
