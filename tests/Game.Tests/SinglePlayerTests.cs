@@ -42,12 +42,12 @@ public class SinglePlayerTests
         Assert.True(Session.Same(before, s.Board));
     }
 
-    // J4: the tutorial takes only the direction it asks for.
+    // J4: the tutorial takes only the direction it asks for, and from Start it ends back on Start.
     [Fact]
     public void TutorialIgnoresAWrongDirection()
     {
         Session s = Session.OnStart();
-        GameHost.Tap("btn_sp");
+        GameHost.Tap("btn_tutorial");
         GameHost.Wait(2);
         Assert.True(GameController.Instance.b_tutorial);
         int[,] start = s.Board;
@@ -55,6 +55,10 @@ public class SinglePlayerTests
         Assert.True(Session.Same(start, s.Board));
         s.Key("UpArrow");
         Assert.False(Session.Same(start, s.Board));
+        s.Key("RightArrow");
+        s.Key("LeftArrow");
+        GameHost.Wait(1);
+        Assert.Equal("Start", s.Top);
     }
 
     // J5 and J3: home saves and returns to Start; after a relaunch, continue restores the same board and score.
