@@ -2,10 +2,16 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-public class UIWidgetContainer : MonoBehaviour
+public class UIWidgetContainer : MonoBehaviour { }
+
+/// What a grid and a table share: they lay out their (active) children at Start and when asked.
+public abstract class UILayout : UIWidgetContainer
 {
-	// The children that a grid or table lays out, in child order.
-	protected List<Transform> ChildList(bool hideInactive)
+	public bool hideInactive = true;
+	public bool repositionNow = false;
+	public System.Action onReposition;
+
+	public List<Transform> GetChildList()
 	{
 		List<Transform> list = new List<Transform>();
 		for (int i = 0; i < transform.childCount; ++i)
@@ -15,23 +21,6 @@ public class UIWidgetContainer : MonoBehaviour
 		}
 		return list;
 	}
-}
-
-/// Places children in cells of cellWidth x cellHeight, in child order, from the top-left going right
-/// (Horizontal) or down (Vertical), wrapping after maxPerLine cells (0 = never).
-public class UIGrid : UIWidgetContainer
-{
-	public enum Arrangement { Horizontal, Vertical }
-
-	public Arrangement arrangement = Arrangement.Horizontal;
-	public int maxPerLine = 0;
-	public float cellWidth = 200f;
-	public float cellHeight = 200f;
-	public bool hideInactive = true;
-	public bool repositionNow = false;
-	public System.Action onReposition;
-
-	public List<Transform> GetChildList() { return ChildList(hideInactive); }
 
 	void Start() { Reposition(); }
 
@@ -40,7 +29,20 @@ public class UIGrid : UIWidgetContainer
 		if (repositionNow) Reposition();
 	}
 
-	public void Reposition()
+	public abstract void Reposition();
+}
+
+/// Places children in cells of cellWidth x cellHeight, in child order, from the top-left going right
+/// (Horizontal) or down (Vertical), wrapping after maxPerLine cells (0 = never).
+public class UIGrid : UILayout
+{
+	public enum Arrangement { Horizontal, Vertical }
+
+	public Arrangement arrangement = Arrangement.Horizontal;
+	public int maxPerLine = 0;
+	public float cellWidth = 200f;
+	public float cellHeight = 200f;
+	public override void Reposition()
 	{
 		repositionNow = false;
 		List<Transform> list = GetChildList();
@@ -61,24 +63,11 @@ public class UIGrid : UIWidgetContainer
 
 /// Stacks children by the size of their widgets: left to right in up to `columns` columns
 /// (0 = one row), rows going down, each cell as wide and tall as the largest in its column and row.
-public class UITable : UIWidgetContainer
+public class UITable : UILayout
 {
 	public int columns = 0;
 	public Vector2 padding = Vector2.zero;
-	public bool hideInactive = true;
-	public bool repositionNow = false;
-	public System.Action onReposition;
-
-	public List<Transform> GetChildList() { return ChildList(hideInactive); }
-
-	void Start() { Reposition(); }
-
-	void Update()
-	{
-		if (repositionNow) Reposition();
-	}
-
-	public void Reposition()
+	public override void Reposition()
 	{
 		repositionNow = false;
 		List<Transform> list = GetChildList();
