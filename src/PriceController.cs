@@ -311,12 +311,14 @@ public class PriceController : MonoBehaviour {
 
     #region API_Skin.
     public bool IsSkinOnSale(string _sID) {
+        if (m_cs.b_isLoggedIn && !m_cs.b_dryRun) {
             // The indexer throws on an unknown skin ID before the null check can run.
             SkinProfile _sp = m_cs.cache_gameProfile.d_skinProfile[_sID];
             if (_sp != null && _sp.sale != null) {
                 // Checks only the time window, so a sale of type None still counts as on sale.
                 return TimeController.Instance.IsWithinTime(_sp.sale.d_start, _sp.sale.d_end);
             }
+        }
         return false;
     }
 

@@ -167,7 +167,10 @@ public static class Scenes
         ui.comp_ufo_iap = View<UFOIAPComponent>(views, "UFO_IAP", vc);
         ui.comp_popup_rating = View<PopupRatingComponent>(views, "Popup_Rating", vc);
         ui.comp_popup_comment = View<PopupCommentComponent>(views, "Popup_Comment", vc);
-        ui.comp_surv = View<MPComponent_Surv>(views, "Surv", vc);
+        ui.comp_surv = Placeholders.FillLists(View<MPComponent_Surv>(views, "Surv", vc), 4);
+        Clips(ui.comp_surv.anim_time, "countDown");
+        Clips(ui.comp_surv.anim_arrow, "changeDirection");
+        foreach (MPView_Surv v in ui.comp_surv.l_views) { Clips(v.anim, "GameOver"); Clips(v.anim_skill, "Start"); }
         ui.comp_mp_top = View<MPComponent_Top>(views, "MP_Top", vc);
         ui.comp_popup_mp = View<MPComponent_Popup>(views, "Popup_MP", vc);
         ui.comp_headstart_up = View<HeadstartComponent_Upgrade>(views, "Headstart_Upgrade", vc);
@@ -183,15 +186,19 @@ public static class Scenes
         UIController_MP mp = Add<UIController_MP>(root);
         mp.comp_top = ui.comp_mp_top;
         mp.comp_surv = ui.comp_surv;
-        mp.comp_main = View<MPComponent_Main>(views, "MP_Main", vc);
-        mp.comp_char = View<MPComponent_Char>(views, "MP_Char", vc);
-        mp.comp_skin = View<MPComponent_Skin>(views, "MP_Skin", vc);
+        mp.comp_main = View<MPComponent_Main>(views, "MP_Main", vc, "matchOpen", "matchClose", "customOpen", "customClose");
+        // The MP views' lists (skills, energy hearts, player slots) hold up to the maximum energy of 5.
+        mp.comp_char = Placeholders.FillLists(View<MPComponent_Char>(views, "MP_Char", vc, "changeChar", "levelup", "unlockChar"), 5);
+        Clips(mp.comp_char.twn_tut, "Tutorial_1", "Tutorial_2", "Tutorial_End");
+        mp.comp_skin = Placeholders.FillLists(View<MPComponent_Skin>(views, "MP_Skin", vc, "changeChar", "unlockSkin"), 5);
+        Clips(mp.comp_skin.twn_tut, "Tutorial_1", "Tutorial_End");
         mp.comp_join = View<MPComponent_Join>(views, "MP_Join", vc);
-        mp.comp_lobby = View<MPComponent_Lobby>(views, "MP_Lobby", vc);
-        mp.comp_result = View<MPComponent_Result>(views, "MP_Result", vc);
-        mp.comp_result_place = View<MPComponent_Result_Place>(views, "MP_Result_Place", vc);
-        mp.comp_result_lvl = View<MPComponent_Result_Lvl>(views, "MP_Result_Lvl", vc);
-        mp.comp_result_char = View<MPComponent_Result_Char>(views, "MP_Result_Char", vc);
+        mp.comp_lobby = Placeholders.FillLists(View<MPComponent_Lobby>(views, "MP_Lobby", vc), 4);
+        foreach (MPComponent_Lobby_PlayerDisplay d in mp.comp_lobby.l_display) Clips(d.anim, "animation_0");
+        mp.comp_result = Placeholders.FillLists(View<MPComponent_Result>(views, "MP_Result", vc, "Show", "ShowReward", "nextBtn"), 4);
+        mp.comp_result_place = View<MPComponent_Result_Place>(views, "MP_Result_Place", vc, "winOpen", "loseOpen", "nextBtn");
+        mp.comp_result_lvl = View<MPComponent_Result_Lvl>(views, "MP_Result_Lvl", vc, "levelup", "nextBtn");
+        mp.comp_result_char = View<MPComponent_Result_Char>(views, "MP_Result_Char", vc, "adsBtnOpen", "adsBtnClose", "nextBtn", "resetcharExp");
         mp.comp_web = View<WebviewComponent>(views, "Webview", vc);
         Fill(mp);
 
@@ -263,6 +270,11 @@ public static class Scenes
         tv.anim = Fill(Add<UITweenerAnimation>(tv.transform, "anim"));
         Clips(tv.anim, "Start", "Start_MP");
         Fill(tv);
+        Indicators<ItemDropIndicator_Tag>(tv.pool_tags, 16);
+        Indicators<ItemDropIndicator_Highlight>(tv.pool_highlight, 16);
+        // A pool that runs dry (the ghost boards in a match) copies these prefabs.
+        foreach (TileView p in new[] { tv.prefab_tile_building, tv.prefab_tile_stone, tv.prefab_tile_diamond, tv.prefab_tile_bomb })
+            Clips(p.anim, "Create", "CreateBySkill", "Destroy", "DestroyBySkill", "Merged", "Move", "Swap");
         return tv;
     }
 
@@ -278,6 +290,12 @@ public static class Scenes
         return pool;
     }
 
+    // The drop indicators (tags and tile highlights) that the board hands out in turn.
+    static void Indicators<T>(TileViewController.IndicatorPool _pool, int _count) where T : ItemDropIndicator
+    {
+        for (int i = 0; i < _count; i++) _pool.items.Add(Fill(Add<T>(_pool.parent, "indicator")));
+    }
+
     static TileViewController_Ghost Ghost(Transform _parent, TileViewController _self, int _i)
     {
         TileViewController_Ghost g = Add<TileViewController_Ghost>(_parent, "ghost_" + _i);
@@ -289,7 +307,9 @@ public static class Scenes
         g.pool_stones = Pool(g.go_parent.transform, "pool_stones", 8);
         g.pool_diamonds = Pool(g.go_parent.transform, "pool_diamonds", 8);
         g.pool_bombs = Pool(g.go_parent.transform, "pool_bombs", 8);
-        return Fill(g);
+        Fill(g);
+        Clips(g.anim, "Start", "Start_MP");
+        return g;
     }
 
     // A view component, known to the view stack by its name.
