@@ -56,7 +56,8 @@ public static class Placeholders
     // of its [Serializable] parts) gets that many placeholders.
     public static T FillLists<T>(T _comp, int _count) where T : Component
     {
-        FillLists(_comp, _comp.transform, _count, 2);
+        GenericMenuViewComponent view = _comp as GenericMenuViewComponent;
+        FillLists(_comp, view != null ? view.go_root.transform : _comp.transform, _count, 2);
         return _comp;
     }
 

@@ -49,7 +49,10 @@ public static class Scenes
         Fill(Add<SessionController>(root));
         Fill(Add<PUNConnection>(root));
         Fill(Add<PUNRoomHandler>(root));
-        Fill(Add<PUNConnectionTester>(root));
+        PUNConnectionTester pun = Fill(Add<PUNConnectionTester>(root));
+        // The overlay's row for each player in the room: a name label and a colour sprite.
+        pun.p_pun.prefab_name.AddComponent<UILabel>();
+        pun.p_pun.prefab_name.AddComponent<UISprite>();
         Fill(Add<StartupTest>(root));
         Fill(Add<GameController>(root));
         Fill(Add<InputController>(root));
@@ -198,7 +201,7 @@ public static class Scenes
         mp.comp_result = Placeholders.FillLists(View<MPComponent_Result>(views, "MP_Result", vc, "Show", "ShowReward", "nextBtn"), 4);
         mp.comp_result_place = View<MPComponent_Result_Place>(views, "MP_Result_Place", vc, "winOpen", "loseOpen", "nextBtn");
         mp.comp_result_lvl = View<MPComponent_Result_Lvl>(views, "MP_Result_Lvl", vc, "levelup", "nextBtn");
-        mp.comp_result_char = View<MPComponent_Result_Char>(views, "MP_Result_Char", vc, "adsBtnOpen", "adsBtnClose", "nextBtn", "resetcharExp");
+        mp.comp_result_char = View<MPComponent_Result_Char>(views, "MP_Result_Char", vc, "adsBtnOpen", "adsBtnClose", "nextBtn", "resetcharExp", "charAddExp");
         mp.comp_web = View<WebviewComponent>(views, "Webview", vc);
         Fill(mp);
 
@@ -273,8 +276,7 @@ public static class Scenes
         Indicators<ItemDropIndicator_Tag>(tv.pool_tags, 16);
         Indicators<ItemDropIndicator_Highlight>(tv.pool_highlight, 16);
         // A pool that runs dry (the ghost boards in a match) copies these prefabs.
-        foreach (TileView p in new[] { tv.prefab_tile_building, tv.prefab_tile_stone, tv.prefab_tile_diamond, tv.prefab_tile_bomb })
-            Clips(p.anim, "Create", "CreateBySkill", "Destroy", "DestroyBySkill", "Merged", "Move", "Swap");
+        foreach (TileView p in new[] { tv.prefab_tile_building, tv.prefab_tile_stone, tv.prefab_tile_diamond, tv.prefab_tile_bomb }) TileClips(p);
         return tv;
     }
 
@@ -284,10 +286,18 @@ public static class Scenes
         for (int i = 0; i < _count; i++)
         {
             TileView v = Fill(Add<TileView>(pool.parent, "tile"));
-            Clips(v.anim, "Create", "CreateBySkill", "Destroy", "DestroyBySkill", "Merged", "Move", "Swap");
+            TileClips(v);
             pool.items.Add(v);
         }
         return pool;
+    }
+
+    // A tile's animations; a bomb's ticking loops, slow and then, in its last seconds, fast.
+    static void TileClips(TileView _v)
+    {
+        Clips(_v.anim, "Create", "CreateBySkill", "Destroy", "DestroyBySkill", "Merged", "Move", "Swap");
+        _v.anim_bomb.AddClip(new AnimationClip { wrapMode = WrapMode.Loop }, "BombAnimation1");
+        _v.anim_bomb.AddClip(new AnimationClip { wrapMode = WrapMode.Loop }, "BombAnimation2");
     }
 
     // The drop indicators (tags and tile highlights) that the board hands out in turn.
