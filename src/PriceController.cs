@@ -151,7 +151,7 @@ public class PriceController : MonoBehaviour {
             return new PriceData { type = PriceType.Free };
 
         if (_ID == Chars.wolverine)
-            return new PriceData { type = PriceType.MPCoin, i_coin = GameSettingsController.Instance.d_mpCharLvl[_currentLvl + 1].i_price_mpCoin };
+            return new PriceData { type = PriceType.MPCoin, i_mpCoin = GameSettingsController.Instance.d_mpCharLvl[_currentLvl + 1].i_price_mpCoin };
         if (_ID == Chars.flash)
             return new PriceData { type = PriceType.Coin, i_coin = GameSettingsController.Instance.d_mpCharLvl[_currentLvl + 1].i_price_coin };
         if (_ID == Chars.catwoman) {
@@ -160,7 +160,7 @@ public class PriceController : MonoBehaviour {
             return new PriceData { type = PriceType.IAP, s_iapID = "coinPack2" };
         }
         if (_ID == Chars.joker)
-            return new PriceData { type = PriceType.MPCoin, i_coin = GameSettingsController.Instance.d_mpCharLvl[_currentLvl + 1].i_price_mpCoin };
+            return new PriceData { type = PriceType.MPCoin, i_mpCoin = GameSettingsController.Instance.d_mpCharLvl[_currentLvl + 1].i_price_mpCoin };
 
         return new PriceData { type = PriceType.Free };
     }

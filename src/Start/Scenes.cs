@@ -196,9 +196,14 @@ public static class Scenes
         mp.comp_skin = Placeholders.FillLists(View<MPComponent_Skin>(views, "MP_Skin", vc, "changeChar", "unlockSkin"), 5);
         Clips(mp.comp_skin.twn_tut, "Tutorial_1", "Tutorial_End");
         mp.comp_join = View<MPComponent_Join>(views, "MP_Join", vc);
+        // An input shows its text on its label.
+        mp.comp_join.input_pw.label = mp.comp_join.lbl_pw;
+        mp.comp_main.input_name.label = mp.comp_main.lbl_name;
         mp.comp_lobby = Placeholders.FillLists(View<MPComponent_Lobby>(views, "MP_Lobby", vc), 4);
         foreach (MPComponent_Lobby_PlayerDisplay d in mp.comp_lobby.l_display) Clips(d.anim, "animation_0");
-        mp.comp_result = Placeholders.FillLists(View<MPComponent_Result>(views, "MP_Result", vc, "Show", "ShowReward", "nextBtn"), 4);
+        mp.comp_lobby.btn_start.gameObject.AddComponent<UIButtonColors>();
+        mp.comp_result = Placeholders.FillLists(View<MPComponent_Result>(views, "MP_Result", vc, "nextBtn"), 4);
+        foreach (MPComponent_Result_PlayerDisplay d in mp.comp_result.l_display) Clips(d.anim, "Show", "ShowReward");
         mp.comp_result_place = View<MPComponent_Result_Place>(views, "MP_Result_Place", vc, "winOpen", "loseOpen", "nextBtn");
         mp.comp_result_lvl = View<MPComponent_Result_Lvl>(views, "MP_Result_Lvl", vc, "levelup", "nextBtn");
         mp.comp_result_char = View<MPComponent_Result_Char>(views, "MP_Result_Char", vc, "adsBtnOpen", "adsBtnClose", "nextBtn", "resetcharExp", "charAddExp");
