@@ -41,8 +41,8 @@ namespace Ixnonia {
 			}
 		}
 
-		/// <summary>A copy of the prefab under the parent with a reset local transform; activated when asked (the prefab may be a hidden template).</summary>
-		public static T InstantiateTo<T>(this Transform _parent, T _prefab, bool _activate = false) where T : Component {
+		/// <summary>A copy of the prefab under the parent with a reset local transform; activated unless asked not to (the prefab may be a hidden template).</summary>
+		public static T InstantiateTo<T>(this Transform _parent, T _prefab, bool _activate = true) where T : Component {
 			T _copy = UnityEngine.Object.Instantiate(_prefab, _parent, false);
 			SetParentAndResetLocalTransform(_parent, _copy.transform);
 			if (_activate) {

@@ -1,0 +1,195 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// J31-J38: the multiplayer menu, characters, skins, public and private matches against AIs over the Photon
+// stand-in, the Survival match, its results and the lost connection.
+public class MultiplayerTests
+{
+    static PlayerData Data { get { return PlayerData.Instance; } }
+
+    // Start > MP_Main on a fresh install.
+    static Session MpMain()
+    {
+        Session s = Session.OnStart();
+        Assert.True(GameHost.Tap("btn_mp"));
+        GameHost.Wait(2);
+        return s;
+    }
+
+    // From MP_Main to the character and then the skin screen, for a public match ("btn_public") or a private
+    // one ("btn_host", "btn_join").
+    static void ToSkin(string _mode)
+    {
+        if (_mode != "btn_public") { GameHost.Tap("btn_private"); GameHost.Wait(1); }
+        Assert.True(GameHost.Tap(_mode));
+        GameHost.Wait(2);
+        Assert.True(GameHost.Tap("MP_Char/go_root/btn_next"));
+        GameHost.Wait(2);
+    }
+
+    // The skin screen's go: the first time through its tutorial, whose tap leads on.
+    static void Go()
+    {
+        Assert.True(GameHost.Tap("MP_Skin/go_root/btn_next"));
+        GameHost.Wait(1.5f);
+        GameHost.Tap("btn_tut");
+        GameHost.Wait(2);
+    }
+
+    // A public match against three AIs, started.
+    static Session PublicMatch()
+    {
+        Session s = MpMain();
+        ToSkin("btn_public");
+        Go();
+        GameHost.Wait(10);
+        Assert.Equal("Game_mp", s.Top);
+        return s;
+    }
+
+    static GC.GC_Multiplayer Mp { get { return GameController.Instance.gc_multiplayer; } }
+
+    // Taps the n-th child (from 0) of the named object, or the object of that name within it.
+    static void TapChild(string _parent, int _n, string _name)
+    {
+        GameObject go = Host.Find(_parent).transform.GetChild(_n).Find(_name).gameObject;
+        UICamera.Notify(go, "OnPress", true);
+        UICamera.Notify(go, "OnPress", false);
+        UICamera.Notify(go, "OnClick", null);
+        Host.Frame();
+    }
+
+    // J31: btn_mp logs in and opens MP_Main with level and name; a typed name is kept across a relaunch, an
+    // empty one is refused.
+    [Fact]
+    public void MpMenuShowsLevelAndKeepsAValidName()
+    {
+        Session s = MpMain();
+        Assert.Equal("MP_Main", s.Top);
+        Assert.True(ClientServerController.Instance.b_isLoggedIn);
+        Assert.Contains("lbl_lvl: 1", s.Screen);
+        Assert.Contains("lbl_name: " + Data.s_name, s.Screen);
+
+        GameHost.Type("input_name", "Neo");
+        Assert.Equal("Neo", Data.s_name);
+        GameHost.Type("input_name", "   ");
+        Assert.Equal("Popup", s.Top);
+        Assert.Contains("Invalid name", s.Screen);
+        Assert.Equal("Neo", Data.s_name);
+
+        s.Boot();
+        Assert.Equal("Neo", Data.s_name);
+        s.NoErrors();
+    }
+
+    // J31: without a connection, or on a version below the multiplayer minimum, btn_mp stays on Start with a popup.
+    [Fact]
+    public void MpMenuNeedsAConnectionAndTheMinimumVersion()
+    {
+        Session s = Session.OnStart();
+        GameConfig config = GameSettings.Instance.config;
+        string and = config.s_mp_min_ver_Android, ios = config.s_mp_min_ver_iOS;
+        try
+        {
+            ConnectionTester.Instance.b_hasConnection = false;
+            GameHost.Tap("btn_mp");
+            GameHost.Wait(1);
+            Assert.Contains("views: Start > Popup", s.Screen);
+            Assert.Contains("No internet", s.Screen);
+            GameHost.Tap("Popup/go_root/btn_ok");
+            GameHost.Wait(1);
+            ConnectionTester.Instance.b_hasConnection = true;
+
+            config.s_mp_min_ver_Android = config.s_mp_min_ver_iOS = "99.0.0";
+            GameHost.Tap("btn_mp");
+            GameHost.Wait(1);
+            Assert.Contains("views: Start > Popup", s.Screen);
+            Assert.Contains("Require update", s.Screen);
+        }
+        finally
+        {
+            ConnectionTester.Instance.b_hasConnection = true;
+            config.s_mp_min_ver_Android = and;
+            config.s_mp_min_ver_iOS = ios;
+        }
+    }
+
+    // J32: MP_Char lists the characters; a selection is kept; a coin price refuses too little and takes the coins;
+    // the MP-coin level-up takes its price; a used energy point comes back over time.
+    [Fact]
+    public void CharacterScreenSellsByPriceAndRefillsEnergy()
+    {
+        Session s = MpMain();
+        GameHost.Tap("btn_public");
+        GameHost.Wait(2);
+        Assert.Equal("MP_Char", s.Top);
+        Assert.Equal(4, Host.Find("grid_char_btn_US").transform.childCount);
+        Assert.Contains("lbl_char_lvl: 1", s.Screen);
+
+        TapChild("grid_char_btn_US", 1, "btn_click");
+        GameHost.Wait(1);
+        Assert.Equal(Chars.flash, PlayerPrefs.GetString("s_lastSelectedChar"));
+        Assert.Contains("lbl_char_unlock_coin: 25000", s.Screen);
+        GameHost.Tap("btn_char_unlock");
+        GameHost.Wait(1);
+        Assert.Equal("Popup_Gem", s.Top);
+        Assert.True(Data.IsCharLocked(Chars.flash));
+        s.Key("Escape");
+
+        Data.i_coins = 26000;
+        GameHost.Tap("btn_char_unlock");
+        GameHost.Wait(1);
+        Assert.False(Data.IsCharLocked(Chars.flash));
+        Assert.Equal(1000, Data.i_coins);
+
+        // Wolverine with a full exp bar: level 2 costs 100 MP coins.
+        TapChild("grid_char_btn_US", 0, "btn_click");
+        Data.GetCharData(Chars.wolverine).f_exp = 100;
+        Data.i_mpCoins = 50;
+        TapChild("grid_char_btn_US", 0, "btn_click");
+        GameHost.Wait(1);
+        Assert.Contains("lbl_char_lvl_up_mpCoin: 100", s.Screen);
+        GameHost.Tap("btn_char_lvlUp");
+        GameHost.Wait(1);
+        Assert.Equal("Popup", s.Top);
+        Assert.Equal(1, Data.GetCharData(Chars.wolverine).i_lvl);
+        s.Key("Escape");
+        Data.i_mpCoins = 150;
+        GameHost.Tap("btn_char_lvlUp");
+        GameHost.Wait(1);
+        Assert.Equal(2, Data.GetCharData(Chars.wolverine).i_lvl);
+        Assert.Equal(50, Data.i_mpCoins);
+
+        EnergyController.Instance.UseEnergy(Chars.wolverine);
+        Assert.Equal(4, Data.GetCharData(Chars.wolverine).i_energyLeft);
+        GameHost.Wait(GameSettings.Instance.GetCharEnergyRefreshTime() + 1);
+        Assert.Equal(5, Data.GetCharData(Chars.wolverine).i_energyLeft);
+        s.NoErrors();
+    }
+
+    // J33: MP_Skin lists the character's skins; a locked skin is not kept as the selection; the ad skin counts
+    // each ad watched and unlocks at its count.
+    [Fact]
+    public void SkinScreenUnlocksTheAdSkinByItsCount()
+    {
+        Session s = MpMain();
+        ToSkin("btn_public");
+        Assert.Equal("MP_Skin", s.Top);
+        Assert.Equal(3, Host.Find("MP_Skin/go_root/grid_char_btn").transform.childCount);
+
+        TapChild("MP_Skin/go_root/grid_char_btn", 2, "btn_select");
+        GameHost.Wait(1);
+        Assert.Equal(GameUtils.DefaultSkin(Chars.wolverine), UIController_MP.Instance.s_lastSelectedCharSkin);
+        Assert.Contains("lbl_AD_remaining: 5", s.Screen);
+        for (int i = 0; i < 4; i++) { TapChild("MP_Skin/go_root/grid_char_btn", 2, "btn_ad"); GameHost.Wait(2); }
+        Assert.Equal(4, Data.GetCurrentAdCount("s1_3"));
+        Assert.Contains("lbl_AD_remaining: 1", s.Screen);
+        Assert.True(Data.IsCharSkinLocked(Chars.wolverine, "s1_3"));
+        TapChild("MP_Skin/go_root/grid_char_btn", 2, "btn_ad");
+        GameHost.Wait(2);
+        Assert.False(Data.IsCharSkinLocked(Chars.wolverine, "s1_3"));
+        Assert.Equal("s1_3", PlayerPrefs.GetString("s_lastSelectedCharSkin"));
+        s.NoErrors();
+    }
+}
