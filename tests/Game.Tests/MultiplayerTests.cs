@@ -192,4 +192,183 @@ public class MultiplayerTests
         Assert.Equal("s1_3", PlayerPrefs.GetString("s_lastSelectedCharSkin"));
         s.NoErrors();
     }
+
+    static int[] Levels(TileMap _map)
+    {
+        return _map.ll_tiles.SelectMany(c => c.Select(t => t.level)).ToArray();
+    }
+
+    // J34: a public match finds no open room, creates one, the AIs fill its seats over time and the match starts
+    // on Game_mp with the three opponents' boards.
+    [Fact]
+    public void PublicMatchFillsTheRoomWithAIsAndStarts()
+    {
+        Session s = MpMain();
+        ToSkin("btn_public");
+        Go();
+        Assert.Equal("MP_Lobby", s.Top);
+        Assert.NotEmpty(PUNConnection.Instance.s_cachedRoomID);
+        Assert.True(Mp.l_players.Count < 4);
+
+        GameHost.Wait(10);
+        Assert.Equal("Game_mp", s.Top);
+        Assert.Equal(4, Mp.l_players.Count);
+        Assert.Equal(3, Mp.l_players.Count(p => p.b_AI));
+        Assert.Equal(3, ViewController.Instance.l_tileView_ghost.Count(g => g.go_parent.activeInHierarchy));
+        Assert.Equal(3, GameController.Instance.gc_ghost.d_players.Count);
+        Assert.Equal(GameMode.Survival, GameController.Instance.m_mode);
+        s.NoErrors();
+    }
+
+    // J35: the host's lobby shows the room code and starts with AIs named after their characters; a join by a
+    // code that matches no room says so and leaves the lobby.
+    [Fact]
+    public void PrivateHostStartsWithAIsAndAWrongCodeIsNotFound()
+    {
+        Session s = MpMain();
+        ToSkin("btn_host");
+        Go();
+        Assert.Equal("MP_Lobby", s.Top);
+        Assert.Contains("lbl_room_no: Room # " + PUNConnection.Instance.s_cachedRoomID, s.Screen);
+        GameHost.Wait(10);
+        Assert.Equal("MP_Lobby", s.Top);
+        GameHost.Tap("MP_Lobby/go_root/btn_start");
+        GameHost.Wait(5);
+        Assert.Equal("Game_mp", s.Top);
+        Assert.Equal(3, Mp.l_players.Count(p => p.b_AI && p.s_name.StartsWith("char_")));
+
+        s = MpMain();
+        ToSkin("btn_join");
+        GameHost.Tap("MP_Skin/go_root/btn_next");
+        GameHost.Wait(1.5f);
+        GameHost.Tap("btn_tut");
+        GameHost.Wait(2);
+        Assert.Equal("MP_Join", s.Top);
+        GameHost.Type("input_pw", "12345");
+        GameHost.Tap("MP_Join/go_root/btn_confirm");
+        GameHost.Wait(2);
+        Assert.Equal("Popup", s.Top);
+        Assert.Contains("Room not found", s.Screen);
+        Assert.DoesNotContain("MP_Lobby", s.Screen.Split('\n')[0]);
+        s.NoErrors();
+    }
+
+    // J36: swipes play the own board, the AIs play theirs, merges pass stones to the others, skills fire, and the
+    // match plays out until one board is left.
+    [Fact]
+    public void SurvivalMatchPlaysOutToTheLastBoard()
+    {
+        int skills = 0;
+        System.Action<string, string, int, System.Collections.Generic.List<int>> count = (p, id, l, a) => skills++;
+        GC.GC_Skill.OnUseSkill += count;
+        try
+        {
+            Session s = PublicMatch();
+            GameHost.Wait(5);
+            string[] keys = { "UpArrow", "LeftArrow", "DownArrow", "RightArrow" };
+            int[] before = Levels(GameController.Instance.gc_tileMap.self_tileMap);
+            int moved = 0;
+            for (int i = 0; i < 20; i++)
+            {
+                int[] b = Levels(GameController.Instance.gc_tileMap.self_tileMap);
+                s.Key(keys[i % 4]);
+                if (!b.SequenceEqual(Levels(GameController.Instance.gc_tileMap.self_tileMap))) moved++;
+            }
+            Assert.True(moved > 5);
+
+            PlayerState ai = Mp.l_players.First(p => p.b_AI);
+            int[] aiBoard = Levels(GameController.Instance.gc_tileMap.TileMapOf(ai.s_uID));
+            bool stones = false;
+            for (int t = 0; t < 300 && !Mp.b_finished; t++)
+            {
+                GameHost.Wait(1);
+                stones |= GameController.Instance.gc_ghost.d_players.Values.Any(g => Levels(g.tileMap).Any(l => GameUtils.GetTileType(l) == TileType.Stone));
+            }
+            Assert.True(Mp.b_finished);
+            Assert.False(aiBoard.SequenceEqual(Levels(GameController.Instance.gc_tileMap.TileMapOf(ai.s_uID))));
+            Assert.True(stones);
+            Assert.True(skills > 0);
+            Assert.Equal(new[] { 1, 2, 3, 4 }, Mp.l_players.Select(p => p.i_place).OrderBy(p => p));
+            Assert.Contains("MP_Result_Place", s.Screen.Split('\n')[0]);
+            s.NoErrors();
+        }
+        finally { GC.GC_Skill.OnUseSkill -= count; }
+    }
+
+    // J37: when the own board is lost the place shows, with the MP exp, character exp and MP coins of that place
+    // (and a used energy point below first); the ad doubles the reward; replay goes back to the characters.
+    [Fact]
+    public void ResultsGiveThePlaceRewardAndTheAdDoublesIt()
+    {
+        Session s = PublicMatch();
+        for (int t = 0; t < 300 && s.Top != "MP_Result_Place"; t++) GameHost.Wait(1);
+        Assert.Equal("MP_Result_Place", s.Top);
+        GameHost.Wait(2);
+        int place = Mp.selfPlayer.i_place;
+        int coins = GameSettings.Instance.GetRewardMPCoins(place);
+        float charExp = GameSettings.Instance.GetRewardCharExp(place);
+        Assert.Equal(30 + GameSettings.Instance.GetRewardExp(place), Data.f_mpExp);
+        Assert.Equal(coins, Data.i_mpCoins);
+        Assert.Equal(charExp, Data.GetCharData(Chars.wolverine).f_exp);
+        Assert.Equal(place > 1 ? 4 : 5, Data.GetCharData(Chars.wolverine).i_energyLeft);
+
+        GameHost.Tap("MP_Result_Place/go_root/btn_next");
+        GameHost.Wait(3);
+        Assert.Equal("MP_Result", s.Top);
+        GameHost.Tap("MP_Result/go_root/btn_public_next");
+        GameHost.Wait(3);
+        Assert.Equal("MP_Result_Lvl", s.Top);
+        GameHost.Tap("MP_Result_Lvl/go_root/btn_next");
+        GameHost.Wait(3);
+        Assert.Equal("MP_Result_Char", s.Top);
+        Assert.Contains("lbl_coin_gain: +" + coins, s.Screen);
+
+        GameHost.Tap("btn_ad");
+        GameHost.Wait(3);
+        Assert.Equal(2 * coins, Data.i_mpCoins);
+        Assert.Equal(2 * charExp, Data.GetCharData(Chars.wolverine).f_exp);
+        Assert.Contains("lbl_coin_gain: +" + 2 * coins, s.Screen);
+
+        GameHost.Tap("btn_replay");
+        GameHost.Wait(2);
+        Assert.Contains("views: Start > MP_Main > MP_Char", s.Screen);
+        s.NoErrors();
+    }
+
+    // J38: a lost connection in a lobby fails it; in a private match it offers the reconnect, whose rejoin finds
+    // the room gone and goes back to MP_Main; a public match against AIs alone plays on locally.
+    [Fact]
+    public void LostConnectionFailsTheLobbyAndOffersTheReconnect()
+    {
+        Session s = MpMain();
+        ToSkin("btn_host");
+        Go();
+        Assert.Equal("MP_Lobby", s.Top);
+        GameHost.Tap("btn_lost");
+        GameHost.Wait(2);
+        Assert.Contains("Connection error", s.Screen);
+        Assert.DoesNotContain("MP_Lobby", s.Screen.Split('\n')[0]);
+        s.Key("Escape");
+
+        GameHost.Tap("MP_Skin/go_root/btn_next");
+        GameHost.Wait(2);
+        GameHost.Tap("MP_Lobby/go_root/btn_start");
+        GameHost.Wait(8);
+        Assert.Equal("Game_mp", s.Top);
+        GameHost.Tap("btn_lost");
+        GameHost.Wait(2);
+        Assert.Contains("views: Game_mp > Logging_In > Popup", s.Screen);
+        Assert.Contains("Disconnected", s.Screen);
+        GameHost.Tap("Popup/go_root/btn_yes");
+        GameHost.Wait(3);
+        Assert.Contains("views: Start > MP_Main > Popup", s.Screen);
+        Assert.Contains("Cant reconnect", s.Screen);
+
+        s = PublicMatch();
+        Assert.True(PUNRoomHandler.Instance.b_isLocal);
+        GameHost.Tap("btn_lost");
+        GameHost.Wait(2);
+        Assert.Equal("Game_mp", s.Top);
+        s.NoErrors();
+    }
 }
