@@ -282,7 +282,7 @@ public class MultiplayerTests
             for (int t = 0; t < 300 && !Mp.b_finished; t++)
             {
                 GameHost.Wait(1);
-                stones |= GameController.Instance.gc_ghost.d_players.Values.Any(g => Levels(g.tileMap).Any(l => GameUtils.GetTileType(l) == TileType.Stone));
+                stones |= Mp.l_players.Any(p => Levels(GameController.Instance.gc_tileMap.TileMapOf(p.s_uID)).Any(l => GameUtils.GetTileType(l) == TileType.Stone));
             }
             Assert.True(Mp.b_finished);
             Assert.False(aiBoard.SequenceEqual(Levels(GameController.Instance.gc_tileMap.TileMapOf(ai.s_uID))));
@@ -329,6 +329,9 @@ public class MultiplayerTests
         Assert.Equal(2 * charExp, Data.GetCharData(Chars.wolverine).f_exp);
         Assert.Contains("lbl_coin_gain: +" + 2 * coins, s.Screen);
 
+        // Replay leaves the room: once the AIs have finished too.
+        for (int t = 0; t < 300 && !Mp.b_finished; t++) GameHost.Wait(1);
+        GameHost.Wait(5);
         GameHost.Tap("btn_replay");
         GameHost.Wait(2);
         Assert.Contains("views: Start > MP_Main > MP_Char", s.Screen);
