@@ -13,6 +13,7 @@ public sealed class Session
     public Session Boot(float _seconds = 3)
     {
         Environment.SetEnvironmentVariable("GAME_DATA_DIR", dir);
+        UnityEngine.Random.InitState(7); // the same boards each run
         GameHost.Boot();
         GameHost.Wait(_seconds);
         return this;
