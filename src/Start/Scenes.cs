@@ -158,8 +158,7 @@ public static class Scenes
         Transform views = Placeholders.Child(root, "Views").transform;
         ui.comp_game = View<GameComponent>(views, "Game", vc);
         ui.comp_game.view = tiles;
-        ui.comp_wheel = View<WheelComponent>(views, "Wheel", vc, "closeDialog");
-        Wheel(ui.comp_wheel);
+        ui.comp_wheel = View<WheelComponent>(views, "Wheel", vc);
         ui.comp_gallery_info = View<GalleryInfoComponent>(views, "Gallery_Info", vc);
         ui.comp_popup = View<PopupComponent>(views, "Popup", vc);
         ui.comp_popup_gem = View<PopupGemComponent>(views, "Popup_Gem", vc);
@@ -180,6 +179,7 @@ public static class Scenes
         View<GenericMenuViewComponent>(views, "Logging_In", vc);
         View<GenericMenuViewComponent>(views, "Theme_Loading_Game", vc);
         Fill(ui);
+        Wheel(ui.comp_wheel);
 
         UIController_MP mp = Add<UIController_MP>(root);
         mp.comp_top = ui.comp_mp_top;
@@ -205,33 +205,6 @@ public static class Scenes
         debug.view = tiles;
         debug.ui = ui;
         Fill(debug);
-    }
-
-    // The prize wheel: each button in the panel that it shows and hides, five slices and their colours, and the spin's
-    // speeds and curves (inspector values).
-    static void Wheel(WheelComponent _c)
-    {
-        _c.btn.transform.SetParent(_c.go_noAD.transform, false);
-        _c.btn_AD.transform.SetParent(_c.go_AD.transform, false);
-        _c.btn_AD_close.transform.SetParent(_c.go_AD_close.transform, false);
-        _c.btn_yes.transform.SetParent(_c.go_ask.transform, false);
-        _c.btn_no.transform.SetParent(_c.go_ask.transform, false);
-        WheelController _w = _c.wheel;
-        for (int i = 0; i < 5; i++)
-        {
-            WheelReward r = Fill(Add<WheelReward>(_w.board.trans_parent, "reward_" + i));
-            Clips(r.anim, "Reward");
-            _w.l_rewards.Add(r);
-        }
-        _w.col_bg = new[] { Color.red, Color.yellow, Color.green, Color.cyan, Color.blue };
-        Clips(_w.anim, "Reward");
-        _w.curve_gainVelocity = AnimationCurve.Linear(0, 0, 1, 1);
-        _w.curve_pinAngle = AnimationCurve.EaseInOut(0, 1, 1, 0);
-        _w.range_gainVelocityTime = new Range_Float { from = 0.5f, to = 1f };
-        _w.range_gainFinalVelocity = new Range_Float { from = 720, to = 1080 };
-        _w.range_loseVelocity_flat = new Range_Float { from = 360, to = 540 };
-        _w.range_loseFinalVelocity_flat = new Range_Float { from = 360, to = 540 };
-        _w.range_loseVelocityTime_curve = new Range_Int(2, 3);
     }
 
     // Which components each view shows (the scene data of the view stack).
@@ -318,6 +291,34 @@ public static class Scenes
         g.pool_diamonds = Pool(g.go_parent.transform, "pool_diamonds", 8);
         g.pool_bombs = Pool(g.go_parent.transform, "pool_bombs", 8);
         return Fill(g);
+    }
+
+    // The prize wheel: each button in the panel that it shows and hides, five slices and their colours, and the spin's
+    // speeds and curves (inspector values).
+    static void Wheel(WheelComponent _c)
+    {
+        _c.btn.transform.SetParent(_c.go_noAD.transform, false);
+        _c.btn_AD.transform.SetParent(_c.go_AD.transform, false);
+        _c.btn_AD_close.transform.SetParent(_c.go_AD_close.transform, false);
+        _c.btn_yes.transform.SetParent(_c.go_ask.transform, false);
+        _c.btn_no.transform.SetParent(_c.go_ask.transform, false);
+        Clips(_c.anim, "closeDialog");
+        WheelController _w = _c.wheel;
+        for (int i = 0; i < 5; i++)
+        {
+            WheelReward r = Fill(Add<WheelReward>(_w.board.trans_parent, "reward_" + i));
+            Clips(r.anim, "Reward");
+            _w.l_rewards.Add(r);
+        }
+        _w.col_bg = new[] { Color.red, Color.yellow, Color.green, Color.cyan, Color.blue };
+        Clips(_w.anim, "Reward");
+        _w.curve_gainVelocity = AnimationCurve.Linear(0, 0, 1, 1);
+        _w.curve_pinAngle = AnimationCurve.EaseInOut(0, 1, 1, 0);
+        _w.range_gainVelocityTime = new Range_Float { from = 0.5f, to = 1f };
+        _w.range_gainFinalVelocity = new Range_Float { from = 720, to = 1080 };
+        _w.range_loseVelocity_flat = new Range_Float { from = 360, to = 540 };
+        _w.range_loseFinalVelocity_flat = new Range_Float { from = 360, to = 540 };
+        _w.range_loseVelocityTime_curve = new Range_Int(2, 3);
     }
 
     // A view component, known to the view stack by its name.
