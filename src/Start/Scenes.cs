@@ -180,6 +180,8 @@ public static class Scenes
         View<GenericMenuViewComponent>(views, "Theme_Loading_Game", vc);
         Fill(ui);
         Wheel(ui.comp_wheel);
+        // The result's "new record" badge (art in the scene), as a label that the screen shows.
+        Add<UILabel>(views.GetComponentInChildren<ResultComponent>(true).go_newRecord.transform, "lbl_newRecord").text = "New record";
 
         UIController_MP mp = Add<UIController_MP>(root);
         mp.comp_top = ui.comp_mp_top;
