@@ -146,7 +146,7 @@ public class GameOverTests
         GameHost.Wait(2);
         Assert.Contains("Share sheet (not here): share the score " + score, Log(() => GameHost.Tap("btn_share")));
 
-        Assert.True(GameHost.Tap("btn_home"));
+        Assert.True(GameHost.Tap("Result/go_root/btn_home"));
         GameHost.Wait(2);
         Assert.Equal("Start", s.Top);
         GameHost.Tap("btn_sp");
