@@ -34,6 +34,10 @@ public static class Scenes
         for (int i = 1; i <= 8; i++) res.l_chars.Add(Char(i));
         res.tex_US = new Texture2D(1, 1) { name = "US" };
         res.tex_UK = new Texture2D(1, 1) { name = "UK" };
+        // The shop's bundles and the offer popups: each product's art (blank) and its text keys, named after it.
+        foreach (string b in new[] { "headstartBuilding", "doubleGem", "freeItemTwoTimes", "freeItemTwoTimesSale", "freeItemFiveTimes",
+            "freeItemTwoTimesUpgrade", "freeItemTwoTimesUpgradeSale", "bundle1", "bundle2", "bundle3" })
+            res.l_bundle.Add(new ResourceController.IAPBundleEntry { ID = b, s_sprName = b, s_title = b, s_desc = b, s_poster_title = b, s_poster_desc = b });
         Fill(res);
         Fill(Add<AdsController>(root));
         Fill(Add<ASCSDKBridge>(root));
@@ -49,7 +53,19 @@ public static class Scenes
         Fill(Add<SessionController>(root));
         Fill(Add<PUNConnection>(root));
         Fill(Add<PUNRoomHandler>(root));
-        Fill(Add<PUNConnectionTester>(root));
+        // The Photon tester overlay: its content folds under go_hide, the log and info panes hold their labels, a row
+        // of the player list has its name and colour.
+        PUNConnectionTester tester = Add<PUNConnectionTester>(root);
+        PUNConnectionTester.Page_PUN pun = tester.p_pun;
+        pun.prefab_name = Host.NewPrefab("prefab_name");
+        Add<UILabel>(pun.prefab_name.transform, "lbl_name");
+        Add<UISprite>(pun.prefab_name.transform, "spr_color");
+        Fill(tester);
+        foreach (Transform t in new List<Transform>(pun.go_parent.GetComponentsInChildren<Transform>(true)))
+            if (t.parent == pun.go_parent.transform && t != pun.go_hide.transform && t != pun.btn_hide.transform) t.SetParent(pun.go_hide.transform, false);
+        pun.lbl_log.transform.SetParent(pun.go_log.transform, false);
+        pun.lbl_info.transform.SetParent(pun.go_info.transform, false);
+        foreach (UIInput i in tester.GetComponentsInChildren<UIInput>(true)) Labelled(i);
         Fill(Add<StartupTest>(root));
         Fill(Add<GameController>(root));
         Fill(Add<InputController>(root));
@@ -104,27 +120,47 @@ public static class Scenes
         Fill(Add<SceneLoader>(root));
 
         UIController_Global glob = Add<UIController_Global>(root);
+        glob.gameObject.tag = "GlobalUI";
         GenericMenuViewController vc = Add<GenericMenuViewController>(glob.transform, "viewController");
         glob.viewController = vc;
         glob.cam = Add<UICamera>(glob.transform, "cam");
         glob.cam.gameObject.AddComponent<Camera>();
         glob.comp_start = View<StartComponent>(glob.transform, "Start", vc, "TitleStartOpen", "TitleStartClose", "StartOpen", "StartClose");
         glob.comp_top = View<TopComponent>(glob.transform, "Top", vc);
+        // The gallery, daily and achievement buttons sit in the holders that the bar shows or hides.
+        glob.comp_top.btn_gallery.transform.SetParent(glob.comp_top.go_gallery.transform, false);
+        glob.comp_top.btn_daily.transform.SetParent(glob.comp_top.go_daily.transform, false);
+        glob.comp_top.btn_ach.transform.SetParent(glob.comp_top.go_ach.transform, false);
         glob.comp_ach = View<AchievementComponent>(glob.transform, "Achievement", vc);
+        glob.comp_ach.scroll_item = glob.comp_ach.panel_item.gameObject.AddComponent<UIScrollView>();
+        AchievementItemView row = glob.comp_ach.prefab_item;
+        row.btn_reward.gameObject.AddComponent<UIButtonColors>();
+        row.lbl_reward_coin.transform.SetParent(row.go_reward_coin.transform, false);
+        row.lbl_reward_mpCoin.transform.SetParent(row.go_reward_mpCoin.transform, false);
         glob.comp_setting = View<SettingsComponent>(glob.transform, "Settings", vc);
         View<SettingsLanguageComponent>(glob.transform, "Settings_Language", vc);
         glob.comp_shop = View<ShopComponent>(glob.transform, "IAP", vc);
+        glob.comp_shop.btn_AD.AddComponent<UIButtonColors>();
         glob.comp_theme = View<ThemeComponent>(glob.transform, "Theme", vc);
-        foreach (string t in Themes)
-        {
-            ThemeComponent_Btn b = Add<ThemeComponent_Btn>(glob.comp_theme.go_root.transform, "theme_" + t);
-            b.s_theme = t;
-            glob.comp_theme.l_btns.Add(Fill(b));
-        }
-        glob.comp_theme.btn_buyAll = Fill(Add<ThemeComponent_Btn>(glob.comp_theme.go_root.transform, "theme_ALL"));
+        foreach (string t in Themes) glob.comp_theme.l_btns.Add(ThemeBtn(glob.comp_theme.go_root.transform, t));
+        glob.comp_theme.btn_buyAll = ThemeBtn(glob.comp_theme.go_root.transform, "ALL");
         glob.comp_popup_bundle = View<PopupPackageComponent>(glob.transform, "Popup_Bundle", vc);
         glob.comp_gift_code = View<PopupGiftCodeComponent>(glob.transform, "Gift_Code", vc);
         Fill(glob);
+    }
+
+    // A theme's button: the select button is its own panel; the prices and the buy buttons sit in the buy panel
+    // (theme_RU/go_buy/btn_coin), shown only while the theme is for sale; the sale tags start closed.
+    static ThemeComponent_Btn ThemeBtn(Transform _parent, string _theme)
+    {
+        ThemeComponent_Btn b = Add<ThemeComponent_Btn>(_parent, "theme_" + _theme);
+        if (_theme != "ALL") b.s_theme = _theme;
+        Fill(b);
+        b.go_select = b.btn_select.gameObject;
+        foreach (Component c in new Component[] { b.lbl_iap, b.lbl_coin, b.btn_iap, b.btn_coin }) c.transform.SetParent(b.go_buy.transform, false);
+        b.go_sale.SetActive(false);
+        b.go_sale_coin.SetActive(false);
+        return b;
     }
 
     // ---- "loading" ----
@@ -140,6 +176,8 @@ public static class Scenes
         GenericMenuViewController vc = Add<GenericMenuViewController>(root, "viewController");
         vc.gameObject.tag = "MenuViewController";
         vc.l_menuViews = ViewTable();
+        // The theme's UI camera handles the touches (UICamera.eventHandler: an IAP purchase runs on it).
+        Add<UICamera>(root, "cam").gameObject.AddComponent<Camera>();
 
         TileViewController tiles = Board(root, "tileView_self", 4);
         List<TileViewController_Ghost> ghosts = new List<TileViewController_Ghost>();
@@ -155,9 +193,11 @@ public static class Scenes
         UIController ui = Add<UIController>(root);
         ui.viewController = vc;
         ui.tileView = tiles;
+        ui.statusBar = new StatusBarHidden();
         Transform views = Placeholders.Child(root, "Views").transform;
         ui.comp_game = View<GameComponent>(views, "Game", vc);
         ui.comp_game.view = tiles;
+        Powers(ui.comp_game);
         ui.comp_wheel = View<WheelComponent>(views, "Wheel", vc);
         ui.comp_gallery_info = View<GalleryInfoComponent>(views, "Gallery_Info", vc);
         ui.comp_popup = View<PopupComponent>(views, "Popup", vc);
@@ -172,14 +212,20 @@ public static class Scenes
         ui.comp_popup_mp = View<MPComponent_Popup>(views, "Popup_MP", vc);
         ui.comp_headstart_up = View<HeadstartComponent_Upgrade>(views, "Headstart_Upgrade", vc);
         ui.comp_headstart_dc = View<HeadstartComponent_DC>(views, "Headstart_DC", vc);
-        View<GalleryComponent>(views, "Gallery", vc);
+        Gallery(View<GalleryComponent>(views, "Gallery", vc), ui, _theme);
+        Wheel(ui.comp_wheel);
         View<GameOverComponent>(views, "GameOver", vc);
         View<ResultComponent>(views, "Result", vc);
         View<GenericMenuViewComponent>(views, "Connecting", vc);
         View<GenericMenuViewComponent>(views, "Logging_In", vc);
         View<GenericMenuViewComponent>(views, "Theme_Loading_Game", vc);
         Fill(ui);
-        Wheel(ui.comp_wheel);
+        // The gem and coin trails: their particles and their flight.
+        foreach (TrailVFX trail in new[] { ui.trail_gem, ui.trail_coin })
+        {
+            trail.ps = new[] { Add<ParticleSystem>(trail.transform, "ps") };
+            Clips(trail.anim, TrailVFX.EFF);
+        }
         // The result's "new record" badge (art in the scene), as a label that the screen shows.
         Add<UILabel>(views.GetComponentInChildren<ResultComponent>(true).go_newRecord.transform, "lbl_newRecord").text = "New record";
 
@@ -198,7 +244,11 @@ public static class Scenes
         mp.comp_web = View<WebviewComponent>(views, "Webview", vc);
         Fill(mp);
 
-        Fill(Add<UfoController>(root));
+        // The saucer is the Game view's UFO button, in a holder that the UfoController shows while it flies.
+        UfoController ufo = Add<UfoController>(root);
+        ufo.go_ufo = ui.comp_game.btn_ufo.gameObject;
+        ufo.go_ufo.transform.SetParent(Placeholders.Child(ui.comp_game.go_root.transform, "ufo").transform, false);
+        Clips(Fill(ufo).anim, "Play");
         EffectsController eff = Add<EffectsController>(root);
         eff.view = view;
         Placeholders.FillLists(Fill(eff).eff, 4);
@@ -207,6 +257,98 @@ public static class Scenes
         debug.view = tiles;
         debug.ui = ui;
         Fill(debug);
+        // The debug panel: its buttons and inputs have labels (an option button shows its state on its label); its sky is
+        // the board's, with tints for the day.
+        foreach (UIButtonColors b in debug.p_settings.parent.GetComponentsInChildren<UIButtonColors>(true))
+            Add<UILabel>(b.transform, "lbl");
+        Add<UILabel>(debug.p_settings.item_label.transform, "lbl");
+        foreach (UIInput i in debug.p_settings.parent.GetComponentsInChildren<UIInput>(true)) Labelled(i);
+        debug.p_settings.sky = tiles.sky;
+        debug.p_settings.sky.tints_tile.AddRange(new[] { Color.white, new Color(1f, 0.8f, 0.6f), new Color(0.4f, 0.45f, 0.7f), new Color(0.9f, 0.85f, 1f) });
+    }
+
+    // The gallery: a button per building level, holding the building, a "?" until it is reached and a "new" marker.
+    // The gallery's detail page and the headstart upgrade offer show the theme's buildings.
+    static void Gallery(GalleryComponent _gallery, UIController _ui, string _theme)
+    {
+        List<TileView> buildings = new List<TileView>();
+        for (int i = 1; i <= GameSettings.Instance.i_levels; i++)
+        {
+            TileView prefab = Fill(Host.NewPrefab(_theme + "_building_" + i).AddComponent<TileView>());
+            prefab.spr_building.sprite = ResourceController.Instance.GetBuildingSprite(_theme, i);
+            prefab.lbl_lvl.text = i.ToString();
+            buildings.Add(prefab);
+
+            GenericMenuViewBtn b = Add<GenericMenuViewBtn>(_gallery.go_root.transform, "building_" + i);
+            b.menuViewBtnType = "Generic";
+            b.gameObject.AddComponent<BoxCollider>();
+            _gallery.l_btns.Add(b);
+            TileView tile = Fill(Add<TileView>(b.transform, "tile"));
+            tile.spr_building.sprite = prefab.spr_building.sprite;
+            tile.lbl_lvl.text = i.ToString();
+            _gallery.l_tiles.Add(tile);
+            _gallery.l_unknown.Add(Add<UILabel>(b.transform, "unknown").gameObject);
+            _gallery.l_unknown[i - 1].GetComponent<UILabel>().text = "?";
+            _gallery.l_new.Add(Add<UILabel>(b.transform, "new").gameObject);
+            _gallery.l_new[i - 1].GetComponent<UILabel>().text = "new";
+        }
+        _ui.comp_gallery_info.l_prefabs = buildings;
+        _ui.comp_gallery_info.panel_scroll.gameObject.AddComponent<UIScrollView>();
+        _ui.comp_headstart_up.l_prefabs = buildings;
+    }
+
+    // The prize wheel: five slices, each with its label; the spin's speeds; the spin, ad and ask buttons in the
+    // holders that the wheel shows and hides.
+    static void Wheel(WheelComponent _w)
+    {
+        WheelController wc = _w.wheel;
+        for (int i = 0; i < 5; i++)
+        {
+            WheelReward r = Add<WheelReward>(wc.board.trans_parent, "slice_" + i);
+            r.trans_pivot = Placeholders.Child(r.transform, "trans_pivot").transform;
+            r.lbl = Add<UILabel>(r.trans_pivot, "lbl_reward");
+            r.lbl_alwaysShown = Add<UILabel>(r.trans_pivot, "lbl_reward_always");
+            r.spr = Add<UISprite>(r.trans_pivot, "spr");
+            Clips(Fill(r).anim, "Reward");
+            wc.l_rewards.Add(r);
+        }
+        wc.col_bg = new[] { Color.white, Color.white, Color.white, Color.white, Color.white };
+        wc.curve_gainVelocity = new AnimationCurve(new Keyframe(0, 0, 1, 1), new Keyframe(1, 1, 1, 1));
+        wc.range_gainVelocityTime = new Range_Float { from = 0.5f, to = 1f };
+        wc.range_gainFinalVelocity = new Range_Float { from = 720f, to = 900f };
+        wc.range_loseVelocity_flat = new Range_Float { from = 200f, to = 300f };
+        wc.range_loseFinalVelocity_flat = new Range_Float { from = 180f, to = 240f };
+        wc.range_loseVelocityTime_curve = new Range_Int { from = 2, to = 3 };
+        Clips(wc.anim, "Reward");
+        Clips(_w.anim, "closeDialog");
+        Clips(_w.anim_ask, "start", "close");
+        _w.btn.transform.SetParent(Placeholders.Child(_w.go_root.transform, "go_btn").transform, false);
+        _w.btn_AD.transform.SetParent(Placeholders.Child(_w.go_root.transform, "go_btn_AD").transform, false);
+        _w.go_AD_close.transform.SetParent(_w.go_AD.transform, false);
+        _w.btn_AD_close.transform.SetParent(_w.go_AD_close.transform, false);
+        _w.btn_yes.transform.SetParent(_w.go_ask.transform, false);
+        _w.btn_no.transform.SetParent(_w.go_ask.transform, false);
+    }
+
+    // The game view's power bar and confirm bar: a power button is itself the button, in go_power, its cost in go_cost
+    // and its free count in go_free; confirm and cancel each have a parent of their own in go_confirm.
+    static void Powers(GameComponent _g)
+    {
+        foreach (DebugTestUIPowerBtn p in new[] { _g.btn_rewind, _g.btn_remove, _g.btn_remove2, _g.btn_upgrade })
+        {
+            p.transform.SetParent(_g.go_power.transform, false);
+            UnityEngine.Object.DestroyImmediate(p.btn.gameObject);
+            UnityEngine.Object.DestroyImmediate(p.col.gameObject);
+            p.btn = p.gameObject.AddComponent<GenericMenuViewBtn>();
+            p.btn.menuViewBtnType = "Generic";
+            p.col = p.gameObject.AddComponent<BoxCollider>();
+            p.lbl_cost.transform.SetParent(p.go_cost.transform, false);
+            p.lbl_free.transform.SetParent(p.go_free.transform, false);
+        }
+        _g.btn_confirm.transform.SetParent(Placeholders.Child(_g.go_confirm.transform, "confirm").transform, false);
+        _g.btn_confirm_cancel.transform.SetParent(Placeholders.Child(_g.go_confirm.transform, "cancel").transform, false);
+        _g.spr_desc_select.transform.SetParent(_g.go_desc_select.transform, false);
+        _g.lbl_desc_select.transform.SetParent(_g.go_desc_select.transform, false);
     }
 
     // Which components each view shows (the scene data of the view stack).
@@ -274,7 +416,9 @@ public static class Scenes
         TileViewController.TileViewPool pool = new TileViewController.TileViewPool { parent = Placeholders.Child(_parent, _name).transform, items = new List<TileView>() };
         for (int i = 0; i < _count; i++)
         {
-            TileView v = Fill(Add<TileView>(pool.parent, "tile"));
+            TileView v = Add<TileView>(pool.parent, "tile");
+            v.twn_swap = Add<TweenTransformVariant>(v.transform, "twn_swap"); // DoSwap sets it as the variant
+            Fill(v);
             Clips(v.anim, "Create", "CreateBySkill", "Destroy", "DestroyBySkill", "Merged", "Move", "Swap");
             pool.items.Add(v);
         }
@@ -295,34 +439,6 @@ public static class Scenes
         return Fill(g);
     }
 
-    // The prize wheel: each button in the panel that it shows and hides, five slices and their colours, and the spin's
-    // speeds and curves (inspector values).
-    static void Wheel(WheelComponent _c)
-    {
-        _c.btn.transform.SetParent(_c.go_noAD.transform, false);
-        _c.btn_AD.transform.SetParent(_c.go_AD.transform, false);
-        _c.btn_AD_close.transform.SetParent(_c.go_AD_close.transform, false);
-        _c.btn_yes.transform.SetParent(_c.go_ask.transform, false);
-        _c.btn_no.transform.SetParent(_c.go_ask.transform, false);
-        Clips(_c.anim, "closeDialog");
-        WheelController _w = _c.wheel;
-        for (int i = 0; i < 5; i++)
-        {
-            WheelReward r = Fill(Add<WheelReward>(_w.board.trans_parent, "reward_" + i));
-            Clips(r.anim, "Reward");
-            _w.l_rewards.Add(r);
-        }
-        _w.col_bg = new[] { Color.red, Color.yellow, Color.green, Color.cyan, Color.blue };
-        Clips(_w.anim, "Reward");
-        _w.curve_gainVelocity = AnimationCurve.Linear(0, 0, 1, 1);
-        _w.curve_pinAngle = AnimationCurve.EaseInOut(0, 1, 1, 0);
-        _w.range_gainVelocityTime = new Range_Float { from = 0.5f, to = 1f };
-        _w.range_gainFinalVelocity = new Range_Float { from = 720, to = 1080 };
-        _w.range_loseVelocity_flat = new Range_Float { from = 360, to = 540 };
-        _w.range_loseFinalVelocity_flat = new Range_Float { from = 360, to = 540 };
-        _w.range_loseVelocityTime_curve = new Range_Int(2, 3);
-    }
-
     // A view component, known to the view stack by its name.
     static T View<T>(Transform _parent, string _name, GenericMenuViewController _vc, params string[] _clips) where T : GenericMenuViewComponent
     {
@@ -332,6 +448,12 @@ public static class Scenes
         c.anim = Add<UITweenerAnimation>(c.transform, "anim");
         Clips(c.anim, _clips);
         return Fill(c);
+    }
+
+    // An input shows its text on its label: input_join on lbl_input_join.
+    static void Labelled(UIInput _input)
+    {
+        _input.label = Add<UILabel>(_input.transform, "lbl_" + _input.name);
     }
 
     static void Clips(UITweenerAnimation _anim, params string[] _names)

@@ -229,7 +229,7 @@ namespace UnityEngine
         }
 
         // By name, or by path "a/b/c" matched on the trailing names ("/a/b" = from a root); active objects only.
-        internal static GameObject Find(string path)
+        internal static GameObject Find(string path, Func<GameObject, bool> accept = null)
         {
             if (string.IsNullOrEmpty(path)) return null;
             bool anchored = path.StartsWith("/");
@@ -244,7 +244,7 @@ namespace UnityEngine
                     if (t == null || t.name != parts[i]) { ok = false; break; }
                     if (i > 0) t = t.m_parent;
                 }
-                if (ok && (!anchored || t.m_parent == null)) return go;
+                if (ok && (!anchored || t.m_parent == null) && (accept == null || accept(go))) return go;
             }
             return null;
         }

@@ -12,7 +12,7 @@ public class GameOverTests
     // The high score that the debug panel's 15-tile board sets, with its score.
     const int Board15Score = 83950;
 
-    // The power each continue reward uses (a selection opens for Remove and Upgrade).
+    // The power each continue reward uses.
     static readonly Dictionary<UFOReward, GC.GC_Power.Type> Power = new Dictionary<UFOReward, GC.GC_Power.Type>
     {
         { UFOReward.Remove, GC.GC_Power.Type.Remove }, { UFOReward.Renew, GC.GC_Power.Type.Remove2 },
@@ -45,11 +45,11 @@ public class GameOverTests
         Session s = ToGameOver(3);
         GameHost.Wait(1.5f);
         Assert.Equal("Wheel", s.Top);
-        Assert.NotNull(Host.Find("go_AD/btn_AD"));
-        Assert.Null(Host.Find("go_noAD/btn"));
+        Assert.NotNull(Host.Find("go_btn_AD/btn_AD"));
+        Assert.Null(Host.Find("go_btn/btn"));
         GameHost.Wait(6);
         Assert.Equal("Popup", s.Top);
-        Assert.Contains("lbl_no: Ignore", s.Screen);
+        Assert.Contains("lbl_no: " + Localization.Get("ignore"), s.Screen);
         Assert.True(GameHost.Tap("btn_no"));
         GameHost.Wait(2);
         Assert.Equal("GameOver", s.Top);
@@ -74,22 +74,29 @@ public class GameOverTests
         Session s = ToGameOver(0);
         GameHost.Wait(1.5f);
         Assert.Equal("Wheel", s.Top);
-        Assert.Contains("lbl_title: NoMoreMove", s.Screen);
+        Assert.Contains("lbl_title: " + Localization.Get("noMoreMove"), s.Screen);
 
         List<GC.GC_Power.Type> used = new List<GC.GC_Power.Type>();
         Action<GC.GC_Power.Type> onUsed = used.Add;
-        Action<List<Vector2>, GC.GC_Power.Type> onSelect = (_l, _t) => used.Add(_t);
         GC.GC_Power.OnUsedPower += onUsed;
-        GameController.OnOpenSelection += onSelect;
         try
         {
-            Assert.True(GameHost.Tap("go_noAD/btn"));
+            Assert.True(GameHost.Tap("go_btn/btn"));
             for (int i = 0; i < 30 && s.Top == "Wheel"; i++) GameHost.Wait(0.5f);
+            GameHost.Wait(1);
+            // Remove and Upgrade ask for their target (with no way out): the first cell offered, confirmed.
+            if (GameController.Instance.gc_power.b_openedSelection)
+            {
+                string cell = Enumerable.Range(0, 16).Select(i => i % 4 + "_" + i / 4 + "/btn").First(c => Host.Find(c) != null);
+                Assert.Null(Host.Find("btn_confirm_cancel"));
+                Assert.True(GameHost.Tap(cell));
+                Assert.True(GameHost.Tap("btn_confirm"));
+                GameHost.Wait(1);
+            }
         }
         finally
         {
             GC.GC_Power.OnUsedPower -= onUsed;
-            GameController.OnOpenSelection -= onSelect;
         }
         Assert.Equal("Game", s.Top);
 
@@ -100,6 +107,7 @@ public class GameOverTests
         Assert.True(w.board.b_finished);
         Assert.InRange(w.board.f_angle / 360, from, from + chances[k]);
         Assert.Equal(new[] { Power[w.param.l_rewards[k]] }, used);
+        Assert.Equal(GameState.Playing, GameController.Instance.m_state);
         Assert.Equal(1, PlayerData.Instance.i_cont_used);
         Assert.True(GameController.Instance.gc_continue.b_used);
         s.NoErrors();
