@@ -151,7 +151,7 @@ public class PriceController : MonoBehaviour {
             return new PriceData { type = PriceType.Free };
 
         if (_ID == Chars.wolverine)
-            return new PriceData { type = PriceType.MPCoin, i_coin = GameSettingsController.Instance.d_mpCharLvl[_currentLvl + 1].i_price_mpCoin };
+            return new PriceData { type = PriceType.MPCoin, i_mpCoin = GameSettingsController.Instance.d_mpCharLvl[_currentLvl + 1].i_price_mpCoin };
         if (_ID == Chars.flash)
             return new PriceData { type = PriceType.Coin, i_coin = GameSettingsController.Instance.d_mpCharLvl[_currentLvl + 1].i_price_coin };
         if (_ID == Chars.catwoman) {
@@ -160,7 +160,7 @@ public class PriceController : MonoBehaviour {
             return new PriceData { type = PriceType.IAP, s_iapID = "coinPack2" };
         }
         if (_ID == Chars.joker)
-            return new PriceData { type = PriceType.MPCoin, i_coin = GameSettingsController.Instance.d_mpCharLvl[_currentLvl + 1].i_price_mpCoin };
+            return new PriceData { type = PriceType.MPCoin, i_mpCoin = GameSettingsController.Instance.d_mpCharLvl[_currentLvl + 1].i_price_mpCoin };
 
         return new PriceData { type = PriceType.Free };
     }
@@ -311,12 +311,14 @@ public class PriceController : MonoBehaviour {
 
     #region API_Skin.
     public bool IsSkinOnSale(string _sID) {
+        if (m_cs.b_isLoggedIn && !m_cs.b_dryRun) {
             // The indexer throws on an unknown skin ID before the null check can run.
             SkinProfile _sp = m_cs.cache_gameProfile.d_skinProfile[_sID];
             if (_sp != null && _sp.sale != null) {
                 // Checks only the time window, so a sale of type None still counts as on sale.
                 return TimeController.Instance.IsWithinTime(_sp.sale.d_start, _sp.sale.d_end);
             }
+        }
         return false;
     }
 

@@ -47,14 +47,14 @@ public static class Scenes
         LocalizationController loc = Add<LocalizationController>(root);
         loc.csv = new TextAsset(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Data", "Localization.csv")));
         Fill(loc);
-        Fill(Add<AudioSet>(root));
+        Fill(new GameObject("AudioSet").AddComponent<AudioSet>());
         Fill(Add<PriceController>(root));
         Fill(Add<EnergyController>(root));
         Fill(Add<SessionController>(root));
         Fill(Add<PUNConnection>(root));
         Fill(Add<PUNRoomHandler>(root));
-        // The Photon tester overlay: its content folds under go_hide, the log and info panes hold their labels, a row
-        // of the player list has its name and colour.
+        // The Photon tester overlay: its content but the player list folds under go_hide, the log and info panes hold
+        // their labels, a row of the player list has its name and colour.
         PUNConnectionTester tester = Add<PUNConnectionTester>(root);
         PUNConnectionTester.Page_PUN pun = tester.p_pun;
         pun.prefab_name = Host.NewPrefab("prefab_name");
@@ -62,7 +62,8 @@ public static class Scenes
         Add<UISprite>(pun.prefab_name.transform, "spr_color");
         Fill(tester);
         foreach (Transform t in new List<Transform>(pun.go_parent.GetComponentsInChildren<Transform>(true)))
-            if (t.parent == pun.go_parent.transform && t != pun.go_hide.transform && t != pun.btn_hide.transform) t.SetParent(pun.go_hide.transform, false);
+            if (t.parent == pun.go_parent.transform && t != pun.go_hide.transform && t != pun.btn_hide.transform && t != pun.grid_name.transform)
+                t.SetParent(pun.go_hide.transform, false);
         pun.lbl_log.transform.SetParent(pun.go_log.transform, false);
         pun.lbl_info.transform.SetParent(pun.go_info.transform, false);
         foreach (UIInput i in tester.GetComponentsInChildren<UIInput>(true)) Labelled(i);
@@ -126,7 +127,7 @@ public static class Scenes
         glob.cam = Add<UICamera>(glob.transform, "cam");
         glob.cam.gameObject.AddComponent<Camera>();
         glob.comp_start = View<StartComponent>(glob.transform, "Start", vc, "TitleStartOpen", "TitleStartClose", "StartOpen", "StartClose");
-        glob.comp_top = View<TopComponent>(glob.transform, "Top", vc);
+        glob.comp_top = View<TopComponent>(glob.transform, "Top", vc, "start", "DiscountInGame", "DiscountOutGame");
         // The gallery, daily and achievement buttons sit in the holders that the bar shows or hides.
         glob.comp_top.btn_gallery.transform.SetParent(glob.comp_top.go_gallery.transform, false);
         glob.comp_top.btn_daily.transform.SetParent(glob.comp_top.go_daily.transform, false);
@@ -207,7 +208,10 @@ public static class Scenes
         ui.comp_ufo_iap = View<UFOIAPComponent>(views, "UFO_IAP", vc);
         ui.comp_popup_rating = View<PopupRatingComponent>(views, "Popup_Rating", vc);
         ui.comp_popup_comment = View<PopupCommentComponent>(views, "Popup_Comment", vc);
-        ui.comp_surv = View<MPComponent_Surv>(views, "Surv", vc);
+        ui.comp_surv = Placeholders.FillLists(View<MPComponent_Surv>(views, "Surv", vc), 4);
+        Clips(ui.comp_surv.anim_time, "countDown");
+        Clips(ui.comp_surv.anim_arrow, "changeDirection");
+        foreach (MPView_Surv v in ui.comp_surv.l_views) { Clips(v.anim, "GameOver"); Clips(v.anim_skill, "Start"); }
         ui.comp_mp_top = View<MPComponent_Top>(views, "MP_Top", vc);
         ui.comp_popup_mp = View<MPComponent_Popup>(views, "Popup_MP", vc);
         ui.comp_headstart_up = View<HeadstartComponent_Upgrade>(views, "Headstart_Upgrade", vc);
@@ -232,15 +236,24 @@ public static class Scenes
         UIController_MP mp = Add<UIController_MP>(root);
         mp.comp_top = ui.comp_mp_top;
         mp.comp_surv = ui.comp_surv;
-        mp.comp_main = View<MPComponent_Main>(views, "MP_Main", vc);
-        mp.comp_char = View<MPComponent_Char>(views, "MP_Char", vc);
-        mp.comp_skin = View<MPComponent_Skin>(views, "MP_Skin", vc);
+        mp.comp_main = View<MPComponent_Main>(views, "MP_Main", vc, "matchOpen", "matchClose", "customOpen", "customClose");
+        // The MP views' lists (skills, energy hearts, player slots) hold up to the maximum energy of 5.
+        mp.comp_char = Placeholders.FillLists(View<MPComponent_Char>(views, "MP_Char", vc, "changeChar", "levelup", "unlockChar"), 5);
+        Clips(mp.comp_char.twn_tut, "Tutorial_1", "Tutorial_2", "Tutorial_End");
+        mp.comp_skin = Placeholders.FillLists(View<MPComponent_Skin>(views, "MP_Skin", vc, "changeChar", "unlockSkin"), 5);
+        Clips(mp.comp_skin.twn_tut, "Tutorial_1", "Tutorial_End");
         mp.comp_join = View<MPComponent_Join>(views, "MP_Join", vc);
-        mp.comp_lobby = View<MPComponent_Lobby>(views, "MP_Lobby", vc);
-        mp.comp_result = View<MPComponent_Result>(views, "MP_Result", vc);
-        mp.comp_result_place = View<MPComponent_Result_Place>(views, "MP_Result_Place", vc);
-        mp.comp_result_lvl = View<MPComponent_Result_Lvl>(views, "MP_Result_Lvl", vc);
-        mp.comp_result_char = View<MPComponent_Result_Char>(views, "MP_Result_Char", vc);
+        // An input shows its text on its label.
+        mp.comp_join.input_pw.label = mp.comp_join.lbl_pw;
+        mp.comp_main.input_name.label = mp.comp_main.lbl_name;
+        mp.comp_lobby = Placeholders.FillLists(View<MPComponent_Lobby>(views, "MP_Lobby", vc), 4);
+        foreach (MPComponent_Lobby_PlayerDisplay d in mp.comp_lobby.l_display) Clips(d.anim, "animation_0");
+        mp.comp_lobby.btn_start.gameObject.AddComponent<UIButtonColors>();
+        mp.comp_result = Placeholders.FillLists(View<MPComponent_Result>(views, "MP_Result", vc, "nextBtn"), 4);
+        foreach (MPComponent_Result_PlayerDisplay d in mp.comp_result.l_display) Clips(d.anim, "Show", "ShowReward");
+        mp.comp_result_place = View<MPComponent_Result_Place>(views, "MP_Result_Place", vc, "winOpen", "loseOpen", "nextBtn");
+        mp.comp_result_lvl = View<MPComponent_Result_Lvl>(views, "MP_Result_Lvl", vc, "levelup", "nextBtn");
+        mp.comp_result_char = View<MPComponent_Result_Char>(views, "MP_Result_Char", vc, "adsBtnOpen", "adsBtnClose", "nextBtn", "resetcharExp", "charAddExp");
         mp.comp_web = View<WebviewComponent>(views, "Webview", vc);
         Fill(mp);
 
@@ -406,8 +419,12 @@ public static class Scenes
         tv.shadow_mover = Add<SpriteRenderer>(tv.transform, "shadow_mover").gameObject.AddComponent<TestSpriteLogger>();
         tv.shadow_mover.spr.sprite = Placeholders.BlankSprite("shadow");
         tv.anim = Fill(Add<UITweenerAnimation>(tv.transform, "anim"));
-        Clips(tv.anim, "Start", "Start_MP");
+        Clips(tv.anim, "Start", "Start_MP", "Swap", "ShakeL", "ShakeR", "ShakeT", "ShakeB");
         Fill(tv);
+        Indicators<ItemDropIndicator_Tag>(tv.pool_tags, 16);
+        Indicators<ItemDropIndicator_Highlight>(tv.pool_highlight, 16);
+        // A pool that runs dry (the ghost boards in a match) copies these prefabs.
+        foreach (TileView p in new[] { tv.prefab_tile_building, tv.prefab_tile_base, tv.prefab_tile_stone, tv.prefab_tile_diamond, tv.prefab_tile_bomb, tv.prefab_tile_indicator }) TileClips(p);
         return tv;
     }
 
@@ -419,10 +436,24 @@ public static class Scenes
             TileView v = Add<TileView>(pool.parent, "tile");
             v.twn_swap = Add<TweenTransformVariant>(v.transform, "twn_swap"); // DoSwap sets it as the variant
             Fill(v);
-            Clips(v.anim, "Create", "CreateBySkill", "Destroy", "DestroyBySkill", "Merged", "Move", "Swap");
+            TileClips(v);
             pool.items.Add(v);
         }
         return pool;
+    }
+
+    // A tile's animations; a bomb's ticking loops, slow and then, in its last seconds, fast.
+    static void TileClips(TileView _v)
+    {
+        Clips(_v.anim, "Create", "CreateBySkill", "Destroy", "DestroyBySkill", "Merged", "Move", "Swap");
+        _v.anim_bomb.AddClip(new AnimationClip { wrapMode = WrapMode.Loop }, "BombAnimation1");
+        _v.anim_bomb.AddClip(new AnimationClip { wrapMode = WrapMode.Loop }, "BombAnimation2");
+    }
+
+    // The drop indicators (tags and tile highlights) that the board hands out in turn.
+    static void Indicators<T>(TileViewController.IndicatorPool _pool, int _count) where T : ItemDropIndicator
+    {
+        for (int i = 0; i < _count; i++) _pool.items.Add(Fill(Add<T>(_pool.parent, "indicator")));
     }
 
     static TileViewController_Ghost Ghost(Transform _parent, TileViewController _self, int _i)
@@ -436,7 +467,9 @@ public static class Scenes
         g.pool_stones = Pool(g.go_parent.transform, "pool_stones", 8);
         g.pool_diamonds = Pool(g.go_parent.transform, "pool_diamonds", 8);
         g.pool_bombs = Pool(g.go_parent.transform, "pool_bombs", 8);
-        return Fill(g);
+        Fill(g);
+        Clips(g.anim, "Start", "Start_MP", "Swap");
+        return g;
     }
 
     // A view component, known to the view stack by its name.
