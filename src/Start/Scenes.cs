@@ -230,6 +230,8 @@ public static class Scenes
             trail.ps = new[] { Add<ParticleSystem>(trail.transform, "ps") };
             Clips(trail.anim, TrailVFX.EFF);
         }
+        // The result's "new record" badge (art in the scene), as a label that the screen shows.
+        Add<UILabel>(views.GetComponentInChildren<ResultComponent>(true).go_newRecord.transform, "lbl_newRecord").text = "New record";
 
         UIController_MP mp = Add<UIController_MP>(root);
         mp.comp_top = ui.comp_mp_top;
