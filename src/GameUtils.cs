@@ -815,6 +815,11 @@ public class GameUtils {
         return false;
     }
 
+    // The store's product of a price: by its product string when set, otherwise by its product ID, as it is bought.
+    public static CN_PB.Product GetIAPProduct(PriceData _price) {
+        return string.IsNullOrEmpty(_price.s_iap) ? IAPController.GetInstance().getStoreKitProductByID(_price.s_iapID) : IAPController.GetInstance().getStoreKitProduct(_price.s_iap);
+    }
+
     public static IEnumerator MakeIAPPurchase(PriceData _price, System.Action<CN_PB.Product, string> _success = null, System.Action _fail = null, System.Action _cancel = null) {
         // Waits one frame before calling the store.
         yield return null;

@@ -288,7 +288,7 @@ public class MPComponent_Char : GenericMenuViewComponent
             if (charLvlupPrice.type == PriceType.IAP)
             {
                 go_char_lvl_up_IAP.SetActive(true);
-                lbl_char_lvl_up_IAP.text = IAPController.GetInstance().getStoreKitProduct(charLvlupPrice.s_iap).metadata.localizedPriceString;
+                lbl_char_lvl_up_IAP.text = GameUtils.GetIAPProduct(charLvlupPrice).metadata.localizedPriceString;
             }
             else if (charLvlupPrice.type == PriceType.Coin)
             {
@@ -374,7 +374,7 @@ public class MPComponent_Char : GenericMenuViewComponent
             if (charUnlockPrice.type == PriceType.IAP)
             {
                 go_char_unlock_IAP.SetActive(true);
-                lbl_char_unlock_IAP.text = IAPController.GetInstance().getStoreKitProduct(charUnlockPrice.s_iap).metadata.localizedPriceString;
+                lbl_char_unlock_IAP.text = GameUtils.GetIAPProduct(charUnlockPrice).metadata.localizedPriceString;
             }
             else if (charUnlockPrice.type == PriceType.Coin)
             {

@@ -217,7 +217,7 @@ public class MPComponent_Skin : GenericMenuViewComponent{
 			if (price.type == PriceType.IAP) {
 				go_char_unlock_IAP.SetActive (true);
 				// The label shows the store's localized price string for the IAP product.
-				lbl_char_unlock_IAP.text = IAPController.GetInstance ().getStoreKitProduct (price.s_iap).metadata.localizedPriceString;
+				lbl_char_unlock_IAP.text = GameUtils.GetIAPProduct (price).metadata.localizedPriceString;
 			} else if (price.type == PriceType.Coin) {
 				go_char_unlock_coin.SetActive (true);
 				lbl_char_unlock_coin.text = price.i_coin.ToString ();

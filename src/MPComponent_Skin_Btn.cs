@@ -87,7 +87,7 @@ public class MPComponent_Skin_Btn : MonoBehaviour {
 
 			if (price.type == PriceType.IAP) {
 				go_buy_IAP.SetActive (true);
-				lbl_buy_IAP.text = IAPController.GetInstance().getStoreKitProduct (price.s_iap).metadata.localizedPriceString;
+				lbl_buy_IAP.text = GameUtils.GetIAPProduct (price).metadata.localizedPriceString;
 			} else if (price.type == PriceType.AD) {
 				go_watch_AD.SetActive (true);
 				// Remaining ads is the required count minus ads already watched for this key.

@@ -747,7 +747,7 @@ public class UIController_MP : MonoBehaviour
                 {
                     // The price label comes from the store product for this IAP ID, so the store
                     // catalogue must already hold that product when this popup opens.
-                    uiMain.NewSkinPopup(IAPController.GetInstance().getStoreKitProduct(_price.s_iap).metadata.localizedPriceString, () =>
+                    uiMain.NewSkinPopup(GameUtils.GetIAPProduct(_price).metadata.localizedPriceString, () =>
                     {
                         uiMain.RemoveViewOnTop();
                         Skin_Buy(_sID, true);

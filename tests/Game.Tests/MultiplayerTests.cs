@@ -143,6 +143,17 @@ public class MultiplayerTests
         Assert.False(Data.IsCharLocked(Chars.flash));
         Assert.Equal(1000, Data.i_coins);
 
+        // Catwoman is sold by purchase: her price shows, and the store answers unpaid.
+        TapChild("grid_char_btn_US", 2, "btn_click");
+        GameHost.Wait(1);
+        Assert.Equal(Chars.catwoman, PlayerPrefs.GetString("s_lastSelectedChar"));
+        Assert.Contains("lbl_char_unlock_IAP: " + IAPController.GetInstance().getStoreKitProductByID("coinPack2").metadata.localizedPriceString, s.Screen);
+        GameHost.Tap("btn_char_unlock");
+        GameHost.Wait(2);
+        Assert.True(Data.IsCharLocked(Chars.catwoman));
+        Assert.Contains("lbl_msg: " + Localization.Get("purchase_failed"), s.Screen);
+        s.Key("Escape");
+
         // Wolverine with a full exp bar: level 2 costs 100 MP coins.
         TapChild("grid_char_btn_US", 0, "btn_click");
         Data.GetCharData(Chars.wolverine).f_exp = 100;
