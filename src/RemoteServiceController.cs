@@ -25,6 +25,9 @@ public class RemoteServiceController : MonoBehaviour
 			s_instance = _go.AddComponent<RemoteServiceController>();
 		}
 		b_fetching = true;
+		// The startup overlay shows when the config was asked for and when it came.
+		if (StartupTest.Instance != null)
+			StartupTest.Instance.f_time_atStartup_GetAppConfig = Time.realtimeSinceStartup;
 		s_instance.StartCoroutine(_Fetch());
 	}
 
@@ -46,6 +49,8 @@ public class RemoteServiceController : MonoBehaviour
 	{
 		yield return null;
 		b_fetching = false;
+		if (StartupTest.Instance != null)
+			StartupTest.Instance.f_time_atStartup_FinishGetAppConfig = Time.realtimeSinceStartup;
 
 		string _error = AppConfigController.GetInstance().Load();
 		if (_error == null)

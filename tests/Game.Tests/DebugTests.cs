@@ -177,13 +177,15 @@ public class DebugTests
         s.NoErrors();
     }
 
-    // J41: the startup overlay shows the awake time and the running time; stages nothing records stay 0.
+    // J41: the startup overlay shows the awake time, when the app config was asked for and came, and the running time.
     [Fact]
     public void StartupOverlayShowsItsTimes()
     {
         Session s = new Session().Boot(5);
         Assert.Contains("lbl_time_awake: Awake: 0\n", s.Screen);
-        Assert.Contains("lbl_time_start: Start: 0\nlbl_time_GetAppConfig: Get Config: 0\nlbl_time_FinishGetAppConfig: Load Scene: 0\n", s.Screen);
+        float asked = float.Parse(Label("lbl_time_GetAppConfig").Substring("Get Config: ".Length), System.Globalization.CultureInfo.InvariantCulture);
+        float came = float.Parse(Label("lbl_time_FinishGetAppConfig").Substring("Load Scene: ".Length), System.Globalization.CultureInfo.InvariantCulture);
+        Assert.True(asked > 0 && came > asked);
         float before = float.Parse(Label("lbl_time_current"), System.Globalization.CultureInfo.InvariantCulture);
         GameHost.Wait(2);
         float after = float.Parse(Label("lbl_time_current"), System.Globalization.CultureInfo.InvariantCulture);
