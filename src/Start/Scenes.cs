@@ -128,10 +128,13 @@ public static class Scenes
         glob.cam.gameObject.AddComponent<Camera>();
         glob.comp_start = View<StartComponent>(glob.transform, "Start", vc, "TitleStartOpen", "TitleStartClose", "StartOpen", "StartClose");
         glob.comp_top = View<TopComponent>(glob.transform, "Top", vc, "start", "DiscountInGame", "DiscountOutGame");
-        // The gallery, daily and achievement buttons sit in the holders that the bar shows or hides.
-        glob.comp_top.btn_gallery.transform.SetParent(glob.comp_top.go_gallery.transform, false);
-        glob.comp_top.btn_daily.transform.SetParent(glob.comp_top.go_daily.transform, false);
-        glob.comp_top.btn_ach.transform.SetParent(glob.comp_top.go_ach.transform, false);
+        // The bar's buttons sit in the holders that it shows or hides.
+        TopComponent top = glob.comp_top;
+        foreach (KeyValuePair<GenericMenuViewBtn, GameObject> b in new Dictionary<GenericMenuViewBtn, GameObject> {
+            { top.btn_gallery, top.go_gallery }, { top.btn_daily, top.go_daily }, { top.btn_ach, top.go_ach }, { top.btn_home, top.go_home },
+            { top.btn_settings, top.go_settings }, { top.btn_theme, top.go_theme }, { top.btn_themeSale, top.go_themeSale },
+            { top.btn_gift, top.go_gift }, { top.btn_shop, top.go_shop } })
+            b.Key.transform.SetParent(b.Value.transform, false);
         glob.comp_ach = View<AchievementComponent>(glob.transform, "Achievement", vc);
         glob.comp_ach.scroll_item = glob.comp_ach.panel_item.gameObject.AddComponent<UIScrollView>();
         AchievementItemView row = glob.comp_ach.prefab_item;
