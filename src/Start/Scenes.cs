@@ -347,7 +347,8 @@ public static class Scenes
     }
 
     // The game view's power bar and confirm bar: a power button is itself the button, in go_power, its cost in go_cost
-    // and its free count in go_free; confirm and cancel each have a parent of their own in go_confirm.
+    // and its free count in go_free; confirm and cancel each have a parent of their own in go_confirm. The tutorial
+    // overlay and the double-gem badge hold their parts.
     static void Powers(GameComponent _g)
     {
         foreach (DebugTestUIPowerBtn p in new[] { _g.btn_rewind, _g.btn_remove, _g.btn_remove2, _g.btn_upgrade })
@@ -365,6 +366,10 @@ public static class Scenes
         _g.btn_confirm_cancel.transform.SetParent(Placeholders.Child(_g.go_confirm.transform, "cancel").transform, false);
         _g.spr_desc_select.transform.SetParent(_g.go_desc_select.transform, false);
         _g.lbl_desc_select.transform.SetParent(_g.go_desc_select.transform, false);
+        // The tutorial's text and pictures sit in its overlay, the double-gem time in its badge.
+        foreach (Component c in new Component[] { _g.lbl_tutorial, _g.go_tut1.transform, _g.go_tut2.transform })
+            c.transform.SetParent(_g.go_tutorial.transform, false);
+        _g.lbl_double_coin.transform.SetParent(_g.go_double_coin.transform, false);
     }
 
     // Which components each view shows (the scene data of the view stack).
