@@ -127,6 +127,10 @@ public static class Scenes
         glob.cam = Add<UICamera>(glob.transform, "cam");
         glob.cam.gameObject.AddComponent<Camera>();
         glob.comp_start = View<StartComponent>(glob.transform, "Start", vc, "TitleStartOpen", "TitleStartClose", "StartOpen", "StartClose");
+        // The title's buttons and the continue panel's, each in the layer that ShowCont slides in and out.
+        StartComponent start = glob.comp_start;
+        foreach (GenericMenuViewBtn b in new[] { start.btn_sp, start.btn_mp }) b.transform.SetParent(start.go_title.transform, false);
+        foreach (GenericMenuViewBtn b in new[] { start.btn_sp_back, start.btn_sp_new, start.btn_sp_cont }) b.transform.SetParent(start.go_sp.transform, false);
         glob.comp_top = View<TopComponent>(glob.transform, "Top", vc, "start", "DiscountInGame", "DiscountOutGame");
         // The bar's buttons sit in the holders that it shows or hides.
         TopComponent top = glob.comp_top;

@@ -23,7 +23,8 @@ public class ResumeTests
         s.PastTutorial();
         s.Key("Escape");
         GameHost.Tap("btn_sp");
-        GameHost.Tap("btn_sp_cont");
+        GameHost.Wait(1);
+        Assert.True(GameHost.Tap("btn_sp_cont"));
         GameHost.Wait(1);
         s.Key("UpArrow");
         int[,] board = s.Board;
