@@ -152,6 +152,7 @@ public class ASCSDKBridge : MonoBehaviour
         {
            // 兑换失败               
            Utils.Callback<bool, int>(_gift_callback, false, 0);
+           return;
         }
         switch(type)
         {

@@ -100,12 +100,12 @@ public class ASCSDKInterface : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Refuses every code, on a later frame: message "0", nothing given (no gift bag type).
+	/// Refuses every code, on a later frame: message "0", nothing given.
 	/// </summary>
 	public void ExchangeGift(string _code)
 	{
 		Debug.Log("ASCSDK (not here): gift code " + _code + " refused");
-		StartCoroutine(Later(() => { if (OnGetGiftInfo != null) OnGetGiftInfo(0, "0", (GiftBagType)(-1)); }));
+		StartCoroutine(Later(() => { if (OnGetGiftInfo != null) OnGetGiftInfo(0, "0", GiftBagType.Other); }));
 	}
 
 	public void Evaluation() { Debug.Log("ASCSDK (not here): rating page"); }
