@@ -133,7 +133,6 @@ public abstract class UITweener : MonoBehaviour
 	}
 
 	public void PlayForward() { Play(true); }
-	public void PlayReverse() { Play(false); }
 
 	/// Plays from the current factor in the given direction; a disabled tweener is enabled and
 	/// waits its delay again.

@@ -197,16 +197,6 @@ public static class PhotonNetwork
         Later(() => Disconnected(null));
     }
 
-    /// <summary>Stand-in only: the connection drops; a later frame raises OnConnectionFail (or
-    /// OnFailedToConnectToPhoton while connecting), OnLeftRoom if in a room, then OnDisconnectedFromPhoton.</summary>
-    public static void SimulateLostConnection()
-    {
-        if (state == ClientState.PeerCreated || state == ClientState.Disconnected || state == ClientState.Disconnecting) return;
-        epoch++;
-        state = ClientState.Disconnecting;
-        Later(() => Disconnected(DisconnectCause.DisconnectByClientTimeout));
-    }
-
     static void Disconnected(DisconnectCause? cause)
     {
         epoch++;

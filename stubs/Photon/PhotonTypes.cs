@@ -51,7 +51,6 @@ public class Room
     }
 
     public string Name { get; private set; }
-    public int PlayerCount { get { return players.Count; } }
     public byte MaxPlayers { get; set; }
     public bool IsOpen { get; set; }
     public bool IsVisible { get; set; }

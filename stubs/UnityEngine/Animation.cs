@@ -9,7 +9,6 @@ namespace UnityEngine
     public class AnimationClip : Object
     {
         public float length;
-        public float frameRate = 60f;
         public WrapMode wrapMode;
         public bool legacy = true;
     }
@@ -21,7 +20,6 @@ namespace UnityEngine
         float m_startTime;
 
         public AnimationClip clip;
-        public bool playAutomatically = true;
         public WrapMode wrapMode;
 
         public void AddClip(AnimationClip clip, string newName)
@@ -31,9 +29,6 @@ namespace UnityEngine
             m_clips.Add(clip);
             if (this.clip == null) this.clip = clip;
         }
-
-        public void RemoveClip(string clipName) { m_clips.RemoveAll(c => c.name == clipName); }
-        public int GetClipCount() { return m_clips.Count; }
 
         public AnimationClip GetClip(string name)
         {

@@ -54,10 +54,8 @@ namespace UnityEngine
         }
 
         public void Play() { m_playing = true; m_pausedAt = -1f; m_startTime = Time.unscaledTime; }
-        public void PlayDelayed(float delay) { Play(); m_startTime += delay; }
         public void Stop() { m_playing = false; m_pausedAt = -1f; }
         public void Pause() { if (isPlaying) m_pausedAt = Elapsed; }
-        public void UnPause() { if (m_pausedAt >= 0f) { m_startTime = Time.unscaledTime - m_pausedAt; m_pausedAt = -1f; } }
 
         // A one-shot is fire and forget: it does not change isPlaying.
         public void PlayOneShot(AudioClip clip) { }

@@ -154,11 +154,5 @@ namespace UnityEngine
             foreach (GameObject go in Engine.AllObjects()) if (go.activeInHierarchy && go.m_tag == tag) return go;
             return null;
         }
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            List<GameObject> list = new List<GameObject>();
-            foreach (GameObject go in Engine.AllObjects()) if (go.activeInHierarchy && go.m_tag == tag) list.Add(go);
-            return list.ToArray();
-        }
     }
 }

@@ -16,7 +16,6 @@ namespace UnityEngine.Networking.Types
     {
         public byte[] array = new byte[64];
         public bool IsValid() { return false; }
-        public string GetByteString() { return Convert.ToBase64String(array); }
     }
 }
 
@@ -30,17 +29,12 @@ namespace UnityEngine.Networking.Match
         public NetworkID networkId = NetworkID.Invalid;
         public NetworkAccessToken accessToken = new NetworkAccessToken();
         public NodeID nodeId = NodeID.Invalid;
-        public bool usingRelay;
     }
 
     public class MatchInfoSnapshot
     {
         public NetworkID networkId = NetworkID.Invalid;
-        public NodeID hostNodeId = NodeID.Invalid;
         public string name;
-        public int maxSize;
-        public int currentSize;
-        public bool isPrivate;
     }
 
     // No matchmaking service: each request answers with failure on the next frame.
@@ -98,7 +92,6 @@ namespace UnityEngine.Networking
     public class ConnectionConfig
     {
         readonly List<QosType> m_Channels = new List<QosType>();
-        public int ChannelCount { get { return m_Channels.Count; } }
         public byte AddChannel(QosType value) { m_Channels.Add(value); return (byte)(m_Channels.Count - 1); }
     }
 
@@ -120,11 +113,6 @@ namespace UnityEngine.Networking
 
         public static SourceID GetSourceID() { return (SourceID)(ulong)Environment.MachineName.GetHashCode(); }
         public static void SetAccessTokenForNetwork(NetworkID netId, NetworkAccessToken accessToken) { s_tokens[netId] = accessToken; }
-        public static NetworkAccessToken GetAccessTokenForNetwork(NetworkID netId)
-        {
-            NetworkAccessToken t;
-            return s_tokens.TryGetValue(netId, out t) ? t : new NetworkAccessToken();
-        }
     }
 
     // No transport: hosts open, but nothing connects, nothing is sent and nothing arrives.
@@ -223,7 +211,6 @@ namespace UnityEngine.Networking
     {
         public int connectionId = -1;
         public string address = "";
-        public bool isReady;
     }
 
     public static class NetworkServer
@@ -242,12 +229,8 @@ namespace UnityEngine.Networking
     {
         public bool isLocalPlayer { get { return false; } }
         public bool isServer { get { return false; } }
-        public bool isClient { get { return false; } }
-        public bool hasAuthority { get { return false; } }
         public NetworkInstanceId netId { get { return new NetworkInstanceId(0); } }
 
-        public virtual void OnStartServer() { }
-        public virtual void OnStartClient() { }
         public virtual void OnStartLocalPlayer() { }
         public virtual void OnStartAuthority() { }
         public virtual bool OnSerialize(NetworkWriter writer, bool initialState) { return false; }
@@ -260,17 +243,14 @@ namespace UnityEngine.Networking
         public byte slot;
 
         public virtual void OnClientEnterLobby() { }
-        public virtual void OnClientExitLobby() { }
         public virtual void OnClientReady(bool readyState) { }
 
         public void SendReadyToBeginMessage() { readyToBegin = true; }
-        public void SendNotReadyToBeginMessage() { readyToBegin = false; }
     }
 
     public class NetworkManager : MonoBehaviour
     {
         public string networkAddress = "localhost";
-        public int networkPort = 7777;
         public string networkSceneName = "";
         public NetworkMatch matchMaker;
 
@@ -287,7 +267,6 @@ namespace UnityEngine.Networking
 
         public void StopHost() { }
         public void StopClient() { }
-        public void StopServer() { }
 
         // No server: the scene name is only recorded.
         public virtual void ServerChangeScene(string newSceneName) { networkSceneName = newSceneName; }
@@ -302,8 +281,6 @@ namespace UnityEngine.Networking
 
     public class NetworkLobbyManager : NetworkManager
     {
-        public int maxPlayers = 4;
-        public string lobbyScene = "";
         public string playScene = "";
         public NetworkLobbyPlayer[] lobbySlots = new NetworkLobbyPlayer[4];
 

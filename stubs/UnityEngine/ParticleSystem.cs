@@ -1,4 +1,4 @@
-// Stand-in for Unity's ParticleSystem: holds its settings and the particles the code emits or sets; nothing is simulated.
+// Stand-in for Unity's ParticleSystem: holds its settings and the particles the code sets; nothing is simulated.
 using System;
 using System.Collections.Generic;
 
@@ -36,7 +36,6 @@ namespace UnityEngine
 
             public bool enabled { get { return m_ps.m_emissionEnabled; } set { m_ps.m_emissionEnabled = value; } }
             public MinMaxCurve rate { get { return m_ps.m_rate; } set { m_ps.m_rate = value; } }
-            public MinMaxCurve rateOverTime { get { return m_ps.m_rate; } set { m_ps.m_rate = value; } }
         }
 
         public struct Particle
@@ -73,7 +72,6 @@ namespace UnityEngine
 
         public int particleCount { get { return m_particles.Count; } }
         public bool isPlaying { get { return m_playing; } }
-        public bool isStopped { get { return !m_playing && m_particles.Count == 0; } }
 
         // Playback position in seconds of game time since Play.
         public float time { get { return m_playing ? Time.time - m_startTime : 0f; } set { m_startTime = Time.time - value; } }
@@ -99,20 +97,6 @@ namespace UnityEngine
         {
             m_particles.Clear();
             if (withChildren) ForChildren(ps => ps.m_particles.Clear());
-        }
-
-        public void Emit(int count)
-        {
-            for (int i = 0; i < count && m_particles.Count < maxParticles; i++)
-            {
-                Particle p = new Particle();
-                p.position = transform != null ? transform.position : Vector3.zero;
-                p.axisOfRotation = Vector3.forward;
-                p.size = 1f;
-                p.startLifetime = p.remainingLifetime = m_duration;
-                p.startColor = m_startColor;
-                m_particles.Add(p);
-            }
         }
 
         public int GetParticles(Particle[] particles)

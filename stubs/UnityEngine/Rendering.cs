@@ -47,7 +47,6 @@ namespace UnityEngine
 
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-        public string[] shaderKeywords { get { return new List<string>(m_keywords).ToArray(); } set { m_keywords = new HashSet<string>(value); } }
 
         T Get<T>(int id, T fallback) { object v; return m_props.TryGetValue(id, out v) && v is T ? (T)v : fallback; }
 
@@ -81,9 +80,6 @@ namespace UnityEngine
 
         public void EnableKeyword(string keyword) { m_keywords.Add(keyword); }
         public void DisableKeyword(string keyword) { m_keywords.Remove(keyword); }
-        public bool IsKeywordEnabled(string keyword) { return m_keywords.Contains(keyword); }
-
-        public void CopyPropertiesFromMaterial(Material mat) { m_props = new Dictionary<int, object>(mat.m_props); m_keywords = new HashSet<string>(mat.m_keywords); }
     }
 
     public class Texture : Object
@@ -94,7 +90,6 @@ namespace UnityEngine
         public virtual int height { get { return m_height; } set { m_height = value; } }
         public FilterMode filterMode = FilterMode.Bilinear;
         public TextureWrapMode wrapMode = TextureWrapMode.Repeat;
-        public int anisoLevel = 1;
     }
 
     public class Texture3D : Texture
@@ -121,10 +116,7 @@ namespace UnityEngine
         public void SetPixel(int x, int y, Color color) { m_pixels[Index(x, y)] = color; }
         int Index(int x, int y) { return Mathf.Clamp(y, 0, m_height - 1) * m_width + Mathf.Clamp(x, 0, m_width - 1); }
 
-        public Color32[] GetPixels32() { return (Color32[])m_pixels.Clone(); }
         public void SetPixels32(Color32[] colors) { Array.Copy(colors, m_pixels, Math.Min(colors.Length, m_pixels.Length)); }
-        public Color[] GetPixels() { return Array.ConvertAll(m_pixels, c => (Color)c); }
-        public void SetPixels(Color[] colors) { for (int i = 0; i < colors.Length && i < m_pixels.Length; i++) m_pixels[i] = colors[i]; }
 
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }
@@ -192,8 +184,6 @@ namespace UnityEngine
         public static RenderTexture active;
 
         public bool Create() { return true; }
-        public void Release() { }
-        public bool IsCreated() { return true; }
 
         public static RenderTexture GetTemporary(int width, int height) { return new RenderTexture(width, height, 0); }
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer) { return new RenderTexture(width, height, depthBuffer); }
@@ -236,14 +226,6 @@ namespace UnityEngine
 
         public void Clear() { vertices = new Vector3[0]; normals = new Vector3[0]; uv = new Vector2[0]; colors = new Color[0]; triangles = new int[0]; }
 
-        public void RecalculateBounds()
-        {
-            if (vertices.Length == 0) { bounds = new Bounds(); return; }
-            Bounds b = new Bounds(vertices[0], Vector3.zero);
-            foreach (Vector3 v in vertices) b.Encapsulate(v);
-            bounds = b;
-        }
-
         // Face normals summed into the vertices, then normalized.
         public void RecalculateNormals()
         {
@@ -272,9 +254,6 @@ namespace UnityEngine
 
         public bool enabled = true;
         public int sortingOrder;
-        public string sortingLayerName = "Default";
-        public int sortingLayerID;
-        public bool isVisible { get { return enabled && gameObject != null && gameObject.activeInHierarchy; } }
 
         public Material sharedMaterial
         {
@@ -327,23 +306,17 @@ namespace UnityEngine
             if (index >= m_weights.Length) Array.Resize(ref m_weights, index + 1);
             m_weights[index] = value;
         }
-
-        public float GetBlendShapeWeight(int index) { return index < m_weights.Length ? m_weights[index] : 0f; }
     }
 
     public class SpriteRenderer : Renderer
     {
         public Sprite sprite;
         public Color color = Color.white;
-        public bool flipX;
-        public bool flipY;
     }
 
     public class TrailRenderer : Renderer
     {
         public float time = 5f;
-        public float startWidth = 1f;
-        public float endWidth = 1f;
         public void Clear() { }
     }
 

@@ -16,7 +16,6 @@ namespace UnityEngine
     {
         public Material material;
         public bool dynamic = true;
-        public int fontSize;
     }
 
     // A text asset made in code from its text (as Unity's constructor does).
@@ -37,8 +36,6 @@ namespace UnityEngine
         public string text = "";
         public Color color = Color.white;
         public Font font;
-        public int fontSize;
-        public float characterSize = 1f;
         public TextAnchor anchor;
     }
 
@@ -63,8 +60,6 @@ namespace UnityEngine.UI
     {
         public string text = "";
         public Color color = Color.white;
-        public int fontSize = 14;
         public Font font;
-        public TextAnchor alignment;
     }
 }

@@ -91,17 +91,11 @@ namespace UnityEngine
             return t;
         }
 
-        public int GetSiblingIndex()
-        {
-            return m_parent != null ? m_parent.m_children.IndexOf(this) : Engine.RootList(gameObject).IndexOf(gameObject);
-        }
         public void SetSiblingIndex(int index)
         {
             if (m_parent != null) Move(m_parent.m_children, this, index);
             else Move(Engine.RootList(gameObject), gameObject, index);
         }
-        public void SetAsFirstSibling() { SetSiblingIndex(0); }
-        public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
         static void Move<T>(List<T> list, T item, int index)
         {
             list.Remove(item);
