@@ -56,16 +56,6 @@ public class GameOverTests
         return s;
     }
 
-    static string Log(Action _a)
-    {
-        TextWriter out_ = Console.Out;
-        StringWriter w = new StringWriter();
-        Console.SetOut(w);
-        try { _a(); }
-        finally { Console.SetOut(out_); }
-        return w.ToString();
-    }
-
     // J11: the first game over offers the free continue wheel; it spins, stops on the reward it chose, and that
     // reward's power is used.
     [Fact]
@@ -149,10 +139,10 @@ public class GameOverTests
     {
         Session s = ToGameOverView();
         int score = GameController.Instance.gc_score.score;
-        Assert.Contains("Share sheet (not here): share a screenshot", Log(() => GameHost.Tap("btn_shareScreenshot")));
+        Assert.Contains("Share sheet (not here): share a screenshot", Session.Logged(() => GameHost.Tap("btn_shareScreenshot")));
         GameHost.Tap("btn_return");
         GameHost.Wait(2);
-        Assert.Contains("Share sheet (not here): share the score " + score, Log(() => GameHost.Tap("btn_share")));
+        Assert.Contains("Share sheet (not here): share the score " + score, Session.Logged(() => GameHost.Tap("btn_share")));
 
         Assert.True(GameHost.Tap("Result/go_root/btn_home"));
         GameHost.Wait(2);

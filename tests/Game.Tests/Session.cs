@@ -73,4 +73,15 @@ public sealed class Session
         foreach (int v in _b) if (v != 0) n++;
         return n;
     }
+
+    // What the game logs while _a runs.
+    public static string Logged(Action _a)
+    {
+        System.IO.TextWriter before = Console.Out;
+        System.IO.StringWriter log = new System.IO.StringWriter();
+        Console.SetOut(log);
+        try { _a(); }
+        finally { Console.SetOut(before); }
+        return log.ToString();
+    }
 }

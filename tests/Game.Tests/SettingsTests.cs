@@ -12,16 +12,6 @@ using Xunit;
 // J22, J23, J25-J29: settings, language, notifications, rating and feedback, gift code, leaderboard and share, quit.
 public class SettingsTests
 {
-    // What the game logs while _a runs.
-    static string Logged(Action _a)
-    {
-        TextWriter before = Console.Out;
-        StringWriter log = new StringWriter();
-        Console.SetOut(log);
-        try { _a(); }
-        finally { Console.SetOut(before); }
-        return log.ToString();
-    }
 
     static bool Scheduled(string _data) { return NotificationManager.Scheduled.Any(n => n.CallbackData == _data); }
 
@@ -160,7 +150,7 @@ public class SettingsTests
     {
         Session s = AskedForRating();
         int coins = PlayerData.Instance.i_coins;
-        string log = Logged(() => { GameHost.Tap("Popup_Rating/go_root/btn_yes"); GameHost.Wait(1); });
+        string log = Session.Logged(() => { GameHost.Tap("Popup_Rating/go_root/btn_yes"); GameHost.Wait(1); });
         Assert.Contains("ASCSDK (not here): rating page", log);
         Assert.Equal(coins + 200, PlayerData.Instance.i_coins);
         Assert.Equal("Popup_Gem", s.Top);
@@ -246,7 +236,7 @@ public class SettingsTests
     public void LeaderboardAndShareAreLogged()
     {
         Session s = Session.OnStart();
-        string log = Logged(() => { GameHost.Tap("btn_leaderboard"); GameHost.Tap("btn_share"); GameHost.Wait(1); });
+        string log = Session.Logged(() => { GameHost.Tap("btn_leaderboard"); GameHost.Tap("btn_share"); GameHost.Wait(1); });
         Assert.Contains("Leaderboard (not here): not signed in", log);
         Assert.Contains("Share sheet (not here): share text", log);
         Assert.Equal("Start", s.Top);
@@ -258,7 +248,7 @@ public class SettingsTests
     public void BackOnStartQuitsThroughTheSdk()
     {
         Session s = Session.OnStart();
-        string log = Logged(() => { GameHost.Key("Escape"); GameHost.Wait(1); });
+        string log = Session.Logged(() => { GameHost.Key("Escape"); GameHost.Wait(1); });
         Assert.Contains("ASCSDK: exit", log);
         Assert.True(Host.QuitRequested);
         Assert.False(GameHost.Command("wait 1"));
