@@ -1,6 +1,6 @@
 // Stand-in for the SimpleAndroidNotifications plugin's NotificationManager: the device's local notifications. It keeps
 // what is scheduled (one per id: a later one with the same id replaces it) and logs what is scheduled and cancelled;
-// nothing is shown and nothing fires. It sits beside the plugin's NotificationCallback, which the game's code holds.
+// nothing is shown and nothing fires. The plugin's own NotificationCallback (in the game's folder) is compiled beside it.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
