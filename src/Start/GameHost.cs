@@ -20,6 +20,16 @@ public static class GameHost
 
     public static void Wait(float _seconds) { Host.Run(_seconds); }
 
+    // The phone sends the app to the background (true) or brings it back (false); then a frame.
+    public static void Pause(bool _paused)
+    {
+        Host.SetPaused(_paused);
+        Host.Frame();
+    }
+
+    // Closes the app as Application.Quit does: OnApplicationQuit, PlayerPrefs saved.
+    public static void Quit() { Application.Quit(); }
+
     public static void Key(string _name)
     {
         Host.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), _name));
@@ -139,7 +149,9 @@ public static class GameHost
             case "type": Type(w[1], w.Length > 2 ? w[2] : ""); break;
             case "slide": Slide(w[1], float.Parse(w[2], CultureInfo.InvariantCulture)); break;
             case "screen": Console.Write(Screen()); break;
-            case "quit": return false;
+            case "pause": Pause(true); break;
+            case "resume": Pause(false); break;
+            case "quit": Quit(); break;
             default: Console.WriteLine("unknown command " + w[0]); break;
         }
         return !Host.QuitRequested;

@@ -1,4 +1,5 @@
 // The start: boots the game as its scenes would, then reads the host's commands, one a line, from standard input.
+// The end of input closes the app.
 using System;
 
 public static class Program
@@ -8,5 +9,6 @@ public static class Program
         GameHost.Boot();
         string line;
         while ((line = Console.ReadLine()) != null && GameHost.Command(line)) { }
+        GameHost.Quit();
     }
 }

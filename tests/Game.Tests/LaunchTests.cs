@@ -15,7 +15,7 @@ public class LaunchTests
 
 public class ResumeTests
 {
-    // J1: a launch with a game in progress (saved when the app went to the background) resumes it.
+    // J1: a launch with a game in progress (saved when the app went to the background, then closed) resumes it.
     [Fact]
     public void LaunchWithAGameInProgressResumesIt()
     {
@@ -28,7 +28,8 @@ public class ResumeTests
         GameHost.Wait(1);
         s.Key("UpArrow");
         int[,] board = s.Board;
-        UnityEngine.Host.SetPaused(true);
+        Assert.True(GameHost.Command("pause"));
+        Assert.Contains("notif_7days", Session.Logged(() => Assert.False(GameHost.Command("quit"))));
         s.Boot(5);
         Assert.Equal("Game", s.Top);
         Assert.True(Session.Same(board, s.Board));
