@@ -1442,9 +1442,9 @@ public class UIController : GenericMenuViewControllerEnum<UIView, UIBtn>
         comp_popup_gem.Init(Localization.Get("ask_watch_ads_buy_item"),_gem,Localization.Get("cancel"),()=>
             {
                 //Prevent rejection
-                if(comp_ufo_gem.f_invalidateTimer>0)
+                if(comp_popup_gem.f_invalidateTimer>0)
                     return;
-                comp_ufo_gem.f_invalidateTimer = 1f;
+                comp_popup_gem.f_invalidateTimer = 1f;
 
                 AnalyticsController.LogEvent("no_more_gems_ad");
                 AdsController.Instance.ShowIncentivizedAd(()=>

@@ -742,7 +742,7 @@ namespace GC{
                 var _daily_win = this.selfPlayer.i_place == 1 && DailyRewardController.Instance.b_cachedFirstWin;
 
                 if(_daily_win && ClientServerController.Instance.b_dryRun){
-                    PlayerData.Instance.d_dailyReward = DailyRewardController.Instance.GetNextFirstWinTime();
+                    PlayerData.Instance.d_firstWin = DailyRewardController.Instance.GetNextFirstWinTime();
                     DailyRewardController.Instance.RefreshFirstWin();
                 }
 

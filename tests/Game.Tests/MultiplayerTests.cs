@@ -349,6 +349,36 @@ public class MultiplayerTests
         s.NoErrors();
     }
 
+    // J37: a public win pays the first-win bonus, which then waits eight hours: a second win in a row pays none, and
+    // neither moves the daily reward's time. The AIs forfeit, so the own board is the last one left.
+    [Fact]
+    public void FirstWinBonusIsPaidOnceAndLeavesTheDailyReward()
+    {
+        Session s = MpMain();
+        double daily = Data.d_dailyReward;
+        GameHost.Tap("btn_public");
+        GameHost.Wait(2);
+        foreach (int bonus in new[] { GameSettings.Instance.GetMPCoin_FW(1), 0 })
+        {
+            Assert.True(GameHost.Tap("MP_Char/go_root/btn_next"));
+            GameHost.Wait(2);
+            Go();
+            GameHost.Wait(10);
+            foreach (PlayerState ai in Mp.l_players.Where(p => p.b_AI).ToList()) Mp.SendForfeit(ai.s_uID);
+            GameHost.Wait(5);
+            Assert.Equal(1, Mp.selfPlayer.i_place);
+            Assert.Equal(bonus, Mp.resultData.i_coin_gain_fw);
+            Assert.Equal(daily, Data.d_dailyReward);
+            foreach (string next in new[] { "MP_Result_Place/go_root/btn_next", "MP_Result/go_root/btn_public_next", "MP_Result_Lvl/go_root/btn_next", "btn_replay" })
+            {
+                GameHost.Tap(next);
+                GameHost.Wait(3);
+            }
+            Assert.Equal("MP_Char", s.Top);
+        }
+        s.NoErrors();
+    }
+
     // J38: a lost connection in a lobby fails it; in a private match it offers the reconnect, whose rejoin finds
     // the room gone and goes back to MP_Main; a public match against AIs alone plays on locally.
     [Fact]

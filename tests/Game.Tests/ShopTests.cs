@@ -46,6 +46,17 @@ public class ShopTests
         GameHost.Wait(2);
         Assert.Equal("Game", s.Top);
         Assert.Equal(450, PlayerData.Instance.i_coins);
+        // A second such popup in the session pays too.
+        s.Key("UpArrow");
+        s.Key("LeftArrow");
+        PlayerData.Instance.i_coins = 50;
+        GameHost.Tap("btn_rewind");
+        GameHost.Wait(1);
+        GameHost.Tap("Popup_Gem/go_root/btn_AD");
+        GameHost.Wait(1);
+        Assert.Equal(550, PlayerData.Instance.i_coins);
+        GameHost.Tap("Popup_Gem/go_root/btn_ok");
+        GameHost.Wait(2);
 
         s.Key("UpArrow");
         s.Key("LeftArrow");

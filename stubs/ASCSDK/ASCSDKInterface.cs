@@ -1,6 +1,6 @@
 // Stand-in for the publisher SDK (ASCSDKInterface): login, payment, ads, rating, exit and gift codes are not here.
-// It sits in src/ rather than stubs/ because its callbacks carry the game's own enums CallBackStatus and GiftBagType
-// (Enum.cs), which the stand-in library cannot see. A payment always answers unpaid (only a test may set
+// Its callbacks carry the game's own enums CallBackStatus and GiftBagType (Enum.cs), which the stand-in library cannot
+// see, so the game's project compiles this folder. A payment always answers unpaid (only a test may set
 // d_answerPaid), a gift code is refused, a rewarded video reports that it was watched.
 using System;
 using System.Collections;

@@ -1,6 +1,6 @@
 // Stand-in for the cross-promotion service (CrossPromotionViewController): there are no promoted games here, so no panel
-// shows; it logs what it was asked, and a panel asked to show reports itself disabled. It sits in src/ rather than
-// stubs/ because it takes the game's own enums CrossPromotionViewState and CrossPromotionViewBtnType (Enum.cs).
+// shows; it logs what it was asked, and a panel asked to show reports itself disabled. It takes the game's own enums
+// CrossPromotionViewState and CrossPromotionViewBtnType (Enum.cs), so the game's project compiles this folder.
 using System;
 using System.Collections;
 using UnityEngine;
