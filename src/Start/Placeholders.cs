@@ -45,7 +45,8 @@ public static class Placeholders
                 if (v is Object ? (Object)v != null : v != null) continue;
                 // A number tween runs on its label: twn_score on lbl_score. It waits until the game plays it (an enabled
                 // one would count the label from 0 to 0 at once).
-                FieldInfo lbl = f.FieldType == typeof(TweenLabel) ? t.GetField("lbl_" + f.Name.Substring(f.Name.IndexOf('_') + 1)) : null;
+                // (twn_coins on lbl_coin where the label's name is singular).
+                FieldInfo lbl = f.FieldType == typeof(TweenLabel) ? t.GetField("lbl_" + f.Name.Substring(f.Name.IndexOf('_') + 1)) ?? t.GetField("lbl_" + f.Name.Substring(f.Name.IndexOf('_') + 1).TrimEnd('s')) : null;
                 UILabel label = lbl != null ? lbl.GetValue(_obj) as UILabel : null;
                 TweenLabel tween = label != null ? label.gameObject.AddComponent<TweenLabel>() : null;
                 if (tween != null) tween.enabled = false;
@@ -75,7 +76,9 @@ public static class Placeholders
                 for (int i = 0; i < _count; i++)
                 {
                     object p = Make(item, f.Name, _parent, 3);
-                    if (p is UITweenerAnimation) ((UITweenerAnimation)p).l_animations.Add(new UITweenerCollection { s_name = "Play" });
+                    // An item plays its "Play" clip (a pass view, an effect).
+                    UITweenerAnimation anim = p is Component ? ((Component)p).GetComponentInChildren<UITweenerAnimation>(true) : null;
+                    if (anim != null) anim.l_animations.Add(new UITweenerCollection { s_name = "Play" });
                     if (p != null) ((System.Collections.IList)v).Add(p);
                 }
             }

@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 
 public static class Scenes
@@ -246,6 +247,10 @@ public static class Scenes
         mp.comp_main = View<MPComponent_Main>(views, "MP_Main", vc, "matchOpen", "matchClose", "customOpen", "customClose");
         // The MP views' lists (skills, energy hearts, player slots) hold up to the maximum energy of 5.
         mp.comp_char = Placeholders.FillLists(View<MPComponent_Char>(views, "MP_Char", vc, "changeChar", "levelup", "unlockChar"), 5);
+        // A listed character's skill list (Chars.ids order) holds an item per skill with a demo.
+        for (int i = 0; i < Chars.ids.Length; i++)
+            foreach (ResourceController.YTEntry e in ResourceController.Instance.l_ytEntries.FindAll(e => e.s_cID == Chars.ids[i]))
+                mp.comp_char.l_skill[i].l_items.Add(SkillItem(mp.comp_char.l_skill[i].transform, e.i_index));
         Clips(mp.comp_char.twn_tut, "Tutorial_1", "Tutorial_2", "Tutorial_End");
         mp.comp_skin = Placeholders.FillLists(View<MPComponent_Skin>(views, "MP_Skin", vc, "changeChar", "unlockSkin"), 5);
         Clips(mp.comp_skin.twn_tut, "Tutorial_1", "Tutorial_End");
@@ -262,11 +267,15 @@ public static class Scenes
         mp.comp_result_lvl = View<MPComponent_Result_Lvl>(views, "MP_Result_Lvl", vc, "levelup", "nextBtn");
         mp.comp_result_char = View<MPComponent_Result_Char>(views, "MP_Result_Char", vc, "adsBtnOpen", "adsBtnClose", "nextBtn", "resetcharExp", "charAddExp");
         mp.comp_web = View<WebviewComponent>(views, "Webview", vc);
+        // The first-win bonus on the MP menu: ready, or the time left.
+        MPComponent_WinBonus bonus = View<MPComponent_WinBonus>(views, "MP_WinBonus", vc);
+        bonus.lbl_timeleft.transform.SetParent(bonus.go_off.transform, false);
         Fill(mp);
 
         // The saucer is the Game view's UFO button, in a holder that the UfoController shows while it flies.
         UfoController ufo = Add<UfoController>(root);
         ufo.go_ufo = ui.comp_game.btn_ufo.gameObject;
+        (ufo.twn = Add<TweenPosition>(ufo.transform, "twn")).enabled = false;
         ufo.go_ufo.transform.SetParent(Placeholders.Child(ui.comp_game.go_root.transform, "ufo").transform, false);
         Clips(Fill(ufo).anim, "Play");
         EffectsController eff = Add<EffectsController>(root);
@@ -285,6 +294,30 @@ public static class Scenes
         foreach (UIInput i in debug.p_settings.parent.GetComponentsInChildren<UIInput>(true)) Labelled(i);
         debug.p_settings.sky = tiles.sky;
         debug.p_settings.sky.tints_tile.AddRange(new[] { Color.white, new Color(1f, 0.8f, 0.6f), new Color(0.4f, 0.45f, 0.7f), new Color(0.9f, 0.85f, 1f) });
+        // The panel's frame stats, under its "Stat" holder: each field has a digit object per digit and place.
+        GameObject stat = Placeholders.Child(debug.p_settings.opts.go_stat.transform, "TestStatUI");
+        stat.SetActive(false);
+        TestStatUI stats = stat.AddComponent<TestStatUI>();
+        foreach (FieldInfo f in typeof(TestStatUI).GetFields())
+            if (f.FieldType == typeof(TestStatUINumField)) f.SetValue(stats, Placeholders.FillLists(Add<TestStatUINumField>(stat.transform, f.Name), 10));
+        stat.SetActive(true);
+
+        // The idle saver (a move only marks the save pending) and the graphics quality switch.
+        FrameRateController frame = Add<FrameRateController>(root);
+        frame.uiController = ui;
+        frame.viewController = tiles;
+        frame.ufoController = ufo;
+        frame.inputController = InputController.Instance;
+        Fill(Add<QualityController>(root));
+    }
+
+    // A skill of a character's list: its details tween and the clips that open and close them.
+    static MPComponent_Char_Skill_Item SkillItem(Transform _list, int _index)
+    {
+        MPComponent_Char_Skill_Item item = Add<MPComponent_Char_Skill_Item>(_list, "skill_" + _index);
+        item.twn_details = Add<TweenScale>(item.transform, "twn_details");
+        Clips(Fill(item).anim, "Details", "Details_Active", "Close", "Details_Close");
+        return item;
     }
 
     // The gallery: a button per building level, holding the building, a "?" until it is reached and a "new" marker.
@@ -394,7 +427,7 @@ public static class Scenes
             new[] { "Daily_Reward", "Daily_Reward" }, new[] { "UFO_Gem", "UFO_Gem" }, new[] { "UFO_IAP", "UFO_IAP" },
             new[] { "Headstart_DC", "Headstart_DC" }, new[] { "Headstart_Upgrade", "Headstart_Upgrade" },
             new[] { "Gift_Code", "Gift_Code" }, new[] { "Connecting", "Connecting" }, new[] { "Logging_In", "Logging_In" },
-            new[] { "MP_Main", "MP_Main", "MP_Top" }, new[] { "MP_Char", "MP_Char", "MP_Top" }, new[] { "MP_Skin", "MP_Skin", "MP_Top" },
+            new[] { "MP_Main", "MP_Main", "MP_Top", "MP_WinBonus" }, new[] { "MP_Char", "MP_Char", "MP_Top" }, new[] { "MP_Skin", "MP_Skin", "MP_Top" },
             new[] { "MP_Join", "MP_Join", "MP_Top" }, new[] { "MP_Lobby", "MP_Lobby" }, new[] { "MP_Result", "MP_Result" },
             new[] { "MP_Result_Place", "MP_Result_Place" }, new[] { "MP_Result_Lvl", "MP_Result_Lvl" },
             new[] { "MP_Result_Char", "MP_Result_Char" }, new[] { "Webview", "Webview" },
@@ -423,9 +456,9 @@ public static class Scenes
                 tv.trans_tiles.Add(cell);
             }
         tv.pool_buildings = Pool(tv.go_parent.transform, "pool_buildings", 24);
-        tv.pool_stones = Pool(tv.go_parent.transform, "pool_stones", 8);
-        tv.pool_diamonds = Pool(tv.go_parent.transform, "pool_diamonds", 8);
-        tv.pool_bombs = Pool(tv.go_parent.transform, "pool_bombs", 8);
+        tv.pool_stones = Pool(tv.go_parent.transform, "pool_stones", 24);
+        tv.pool_diamonds = Pool(tv.go_parent.transform, "pool_diamonds", 24);
+        tv.pool_bombs = Pool(tv.go_parent.transform, "pool_bombs", 24);
         for (int i = 0; i < 16; i++)
             tv.l_lightSch.Add(new TileViewController.LightSchedule { range_night_start = new Range_Float(), range_night_end = new Range_Float() });
         tv.shadow_mover = Add<SpriteRenderer>(tv.transform, "shadow_mover").gameObject.AddComponent<TestSpriteLogger>();

@@ -26,8 +26,14 @@ public class ResumeTests
         GameHost.Wait(1);
         Assert.True(GameHost.Tap("btn_sp_cont"));
         GameHost.Wait(1);
+        // Five idle seconds save the moves: a relaunch without a pause resumes them.
         s.Key("UpArrow");
+        GameHost.Wait(8);
         int[,] board = s.Board;
+        s.Boot(5);
+        Assert.True(Session.Same(board, s.Board));
+        s.Key("LeftArrow");
+        board = s.Board;
         Assert.True(GameHost.Command("pause"));
         Assert.Contains("notif_7days", Session.Logged(() => Assert.False(GameHost.Command("quit"))));
         s.Boot(5);

@@ -126,6 +126,14 @@ public class MultiplayerTests
         Assert.Equal("MP_Char", s.Top);
         Assert.Equal(4, Host.Find("grid_char_btn_US").transform.childCount);
         Assert.Contains("lbl_char_lvl: 1", s.Screen);
+        // The first time, the tutorial leads through a skill's details to its demo, which plays in the web view.
+        Assert.True(GameHost.Tap("skill_0/btn_details"));
+        GameHost.Wait(1);
+        Assert.True(GameHost.Tap("skill_0/btn_demo"));
+        GameHost.Wait(1);
+        Assert.Equal("Webview", s.Top);
+        s.Key("Escape");
+        Assert.Equal("MP_Char", s.Top);
 
         TapChild("grid_char_btn_US", 1, "btn_click");
         GameHost.Wait(1);
@@ -171,6 +179,8 @@ public class MultiplayerTests
         GameHost.Wait(1);
         Assert.Equal(2, Data.GetCharData(Chars.wolverine).i_lvl);
         Assert.Equal(50, Data.i_mpCoins);
+        GameHost.Wait(1);
+        Assert.Contains("lbl_mpCoin: 50", s.Screen);
 
         EnergyController.Instance.UseEnergy(Chars.wolverine);
         Assert.Equal(4, Data.GetCharData(Chars.wolverine).i_energyLeft);
@@ -287,6 +297,9 @@ public class MultiplayerTests
             }
             Assert.True(moved > 5);
 
+            // Stones land on every cell of the own board: its pool holds a stone for each.
+            for (int x = 0; x < 4; x++)
+                for (int y = 0; y < 4; y++) GameController.Instance.gc_surv.AddStone(Mp.selfPlayer.s_uID, x, y, 1, 1, CreateType.Pass);
             PlayerState ai = Mp.l_players.First(p => p.b_AI);
             int[] aiBoard = Levels(GameController.Instance.gc_tileMap.TileMapOf(ai.s_uID));
             bool stones = false;
