@@ -139,13 +139,19 @@ public static class Scenes
             { top.btn_settings, top.go_settings }, { top.btn_theme, top.go_theme }, { top.btn_themeSale, top.go_themeSale },
             { top.btn_gift, top.go_gift }, { top.btn_shop, top.go_shop } })
             b.Key.transform.SetParent(b.Value.transform, false);
+        // The theme sale flag holds its picture, price and time.
+        Into(top.go_themeSale, top.spr_themeSale, top.lbl_themeSale_price, top.lbl_themeSale_timeLeft);
         glob.comp_ach = View<AchievementComponent>(glob.transform, "Achievement", vc);
         glob.comp_ach.scroll_item = glob.comp_ach.panel_item.gameObject.AddComponent<UIScrollView>();
         AchievementItemView row = glob.comp_ach.prefab_item;
         row.btn_reward.gameObject.AddComponent<UIButtonColors>();
         row.lbl_reward_coin.transform.SetParent(row.go_reward_coin.transform, false);
+        row.spr_reward_coin.transform.SetParent(row.go_reward_coin.transform, false);
         row.lbl_reward_mpCoin.transform.SetParent(row.go_reward_mpCoin.transform, false);
         glob.comp_setting = View<SettingsComponent>(glob.transform, "Settings", vc);
+        // The Play Games and restore buttons sit in the holders that the settings show or hide.
+        Into(glob.comp_setting.go_gpgs, glob.comp_setting.btn_gpgs, glob.comp_setting.spr_gpgs);
+        Into(glob.comp_setting.go_restore, glob.comp_setting.btn_restore);
         View<SettingsLanguageComponent>(glob.transform, "Settings_Language", vc);
         glob.comp_shop = View<ShopComponent>(glob.transform, "IAP", vc);
         glob.comp_shop.btn_AD.AddComponent<UIButtonColors>();
@@ -153,12 +159,14 @@ public static class Scenes
         foreach (string t in Themes) glob.comp_theme.l_btns.Add(ThemeBtn(glob.comp_theme.go_root.transform, t));
         glob.comp_theme.btn_buyAll = ThemeBtn(glob.comp_theme.go_root.transform, "ALL");
         glob.comp_popup_bundle = View<PopupPackageComponent>(glob.transform, "Popup_Bundle", vc);
+        Into(glob.comp_popup_bundle.go_discount, glob.comp_popup_bundle.lbl_discount);
         glob.comp_gift_code = View<PopupGiftCodeComponent>(glob.transform, "Gift_Code", vc);
         Fill(glob);
     }
 
     // A theme's button: the select button is its own panel; the prices and the buy buttons sit in the buy panel
-    // (theme_RU/go_buy/btn_coin), shown only while the theme is for sale; the sale tags start closed.
+    // (theme_RU/go_buy/btn_coin), shown only while the theme is for sale; the sale tags, with their discount and
+    // time, start closed.
     static ThemeComponent_Btn ThemeBtn(Transform _parent, string _theme)
     {
         ThemeComponent_Btn b = Add<ThemeComponent_Btn>(_parent, "theme_" + _theme);
@@ -166,6 +174,8 @@ public static class Scenes
         Fill(b);
         b.go_select = b.btn_select.gameObject;
         foreach (Component c in new Component[] { b.lbl_iap, b.lbl_coin, b.btn_iap, b.btn_coin }) c.transform.SetParent(b.go_buy.transform, false);
+        Into(b.go_sale, b.lbl_sale, b.lbl_saleTimeLimit, b.table_sale);
+        Into(b.go_sale_coin, b.lbl_sale_coin, b.lbl_saleTimeLimit_coin, b.table_sale_coin);
         b.go_sale.SetActive(false);
         b.go_sale_coin.SetActive(false);
         return b;
@@ -225,6 +235,7 @@ public static class Scenes
         ui.comp_headstart_dc = View<HeadstartComponent_DC>(views, "Headstart_DC", vc);
         Gallery(View<GalleryComponent>(views, "Gallery", vc), ui, _theme);
         Wheel(ui.comp_wheel);
+        Popups(ui);
         View<GameOverComponent>(views, "GameOver", vc);
         View<ResultComponent>(views, "Result", vc);
         View<GenericMenuViewComponent>(views, "Connecting", vc);
@@ -263,6 +274,7 @@ public static class Scenes
         mp.comp_result_char = View<MPComponent_Result_Char>(views, "MP_Result_Char", vc, "adsBtnOpen", "adsBtnClose", "nextBtn", "resetcharExp", "charAddExp");
         mp.comp_web = View<WebviewComponent>(views, "Webview", vc);
         Fill(mp);
+        Multiplayer(mp);
 
         // The saucer is the Game view's UFO button, in a holder that the UfoController shows while it flies.
         UfoController ufo = Add<UfoController>(root);
@@ -348,6 +360,104 @@ public static class Scenes
         _w.btn_AD_close.transform.SetParent(_w.go_AD_close.transform, false);
         _w.btn_yes.transform.SetParent(_w.go_ask.transform, false);
         _w.btn_no.transform.SetParent(_w.go_ask.transform, false);
+    }
+
+    // The popups' buttons and labels, each in the holder that its Init shows or hides: yes and ad in the two-button
+    // panel (Popup_Gem/go_root/go_double/go_Yes/btn_yes), ok in the one-button panel; an ad button holds its sprite
+    // and collider.
+    static void Popups(UIController _ui)
+    {
+        PopupComponent p = _ui.comp_popup;
+        Into(p.go_double, p.go_yes.transform, p.go_ad.transform, p.btn_no, p.lbl_no);
+        Into(p.go_yes, p.btn_yes, p.lbl_yes);
+        Into(p.go_ad, p.btn_ad);
+        Into(p.btn_ad.gameObject, p.spr_ad, p.col_ad);
+        Into(p.go_single, p.btn_ok, p.lbl_ok);
+        PopupGemComponent g = _ui.comp_popup_gem;
+        Into(g.go_double, g.go_Yes.transform, g.go_AD.transform, g.btn_no, g.lbl_no);
+        Into(g.go_Yes, g.btn_yes, g.lbl_yes);
+        Into(g.go_AD, g.btn_AD);
+        Into(g.btn_AD.gameObject, g.spr_ad, g.col_ad);
+        Into(g.go_single, g.btn_ok, g.lbl_ok);
+        foreach (UFOGemComponent u in new[] { _ui.comp_daily_reward, _ui.comp_ufo_gem })
+        {
+            Into(u.go_double, u.btn_noAD, u.btn_AD);
+            Into(u.btn_AD.gameObject, u.spr_ad, u.col_ad);
+            Into(u.go_single, u.btn_ok, u.lbl_ok);
+        }
+        MPComponent_Popup m = _ui.comp_popup_mp;
+        Into(m.go_sad, m.lbl_sad, m.btn_ad);
+        Into(m.go_skin, m.lbl_price, m.btn_skin);
+    }
+
+    // The multiplayer views' parts, each in the holder that the view shows or hides: the prices of a level-up, an
+    // unlock or a skin in their panels (MP_Char/go_root/go_char_unlock/go_char_unlock_coin/lbl_char_unlock_coin),
+    // the refill, energy, store, next and tutorial panels, the lobby's host and join buttons, the results' buttons
+    // and places, the menu's match and custom panels, the match's stone timer and idle warning.
+    static void Multiplayer(UIController_MP _mp)
+    {
+        MPComponent_Char c = _mp.comp_char;
+        Into(c.go_char_lvl_up, c.btn_char_lvlUp, c.go_char_lvl_up_IAP.transform, c.go_char_lvl_up_coin.transform, c.go_char_lvl_up_mpCoin.transform, c.go_char_lvl_up_sale.transform);
+        Into(c.go_char_lvl_up_IAP, c.lbl_char_lvl_up_IAP);
+        Into(c.go_char_lvl_up_coin, c.lbl_char_lvl_up_coin, c.spr_char_lvl_up_coin);
+        Into(c.go_char_lvl_up_mpCoin, c.lbl_char_lvl_up_mpCoin);
+        Into(c.go_char_lvl_up_sale, c.lbl_char_lvl_up_sale, c.lbl_char_lvl_up_sale_time);
+        Into(c.go_char_unlock, c.btn_char_unlock, c.go_char_unlock_IAP.transform, c.go_char_unlock_coin.transform, c.go_char_unlock_mpCoin.transform, c.go_char_unlock_sale.transform);
+        Into(c.go_char_unlock_IAP, c.lbl_char_unlock_IAP);
+        Into(c.go_char_unlock_coin, c.lbl_char_unlock_coin, c.spr_char_unlock_coin);
+        Into(c.go_char_unlock_mpCoin, c.lbl_char_unlock_mpCoin);
+        Into(c.go_char_unlock_sale, c.lbl_char_unlock_sale, c.lbl_char_unlock_sale_time);
+        Into(c.go_char_energy, c.btn_char_energy_refill, c.go_char_energy_full.transform, c.go_char_energy_used.transform, c.go_char_energy_empty.transform);
+        Into(c.go_char_energy_full, c.l_energy_full.ToArray());
+        Into(c.go_char_energy_used, c.l_energy_used.ToArray());
+        Into(c.go_char_energy_used, c.lbl_char_energy_used_recharge);
+        Into(c.go_char_energy_empty, c.l_energy_empty.ToArray());
+        Into(c.go_char_energy_empty, c.lbl_char_energy_empty_recharge);
+        Into(c.go_char_app, c.btn_char_app, c.tex_char_app);
+        Into(c.prefab_char_btn.go_sale, c.prefab_char_btn.lbl_sale, c.prefab_char_btn.lbl_saleTimeLimit);
+        MPComponent_Skin s = _mp.comp_skin;
+        Into(s.go_char_lv, s.lbl_char_lv);
+        Into(s.go_char_unlock, s.btn_char_unlock, s.go_char_unlock_IAP.transform, s.go_char_unlock_coin.transform, s.go_char_unlock_mpCoin.transform, s.go_char_unlock_sale.transform);
+        Into(s.go_char_unlock_IAP, s.lbl_char_unlock_IAP);
+        Into(s.go_char_unlock_coin, s.lbl_char_unlock_coin);
+        Into(s.go_char_unlock_mpCoin, s.lbl_char_unlock_mpCoin);
+        Into(s.go_char_unlock_sale, s.lbl_char_unlock_sale, s.lbl_char_unlock_sale_time);
+        Into(s.go_char_energy, s.btn_char_energy_refill);
+        Into(s.go_char_energy_left, s.l_char_energy_left.ToArray());
+        Into(s.go_char_energy_left, s.lbl_char_energy_left);
+        Into(s.go_char_app, s.btn_char_app, s.tex_char_app);
+        Into(s.go_next, s.btn_next, s.lbl_next);
+        Into(s.twn_tut.gameObject, s.btn_tut);
+        // A skin button: its price and buy button in the panel of that price, the buy panel shown while it is selected.
+        MPComponent_Skin_Btn k = s.prefab_char_btn;
+        Into(k.go_buy, k.go_buy_IAP.transform, k.go_buy_mpCoin.transform, k.go_watch_AD.transform);
+        Into(k.go_buy_IAP, k.lbl_buy_IAP, k.btn_buy);
+        Into(k.go_buy_mpCoin, k.lbl_buy_mpCoin, k.btn_buy_coin);
+        Into(k.go_watch_AD, k.lbl_AD_remaining, k.btn_ad);
+        Into(k.go_sale, k.go_sale_discount.transform, k.go_sale_mpcoin.transform, k.lbl_sale_time);
+        Into(k.go_sale_discount, k.lbl_sale);
+        MPComponent_Lobby l = _mp.comp_lobby;
+        Into(l.go_room_no, l.lbl_room_no);
+        Into(l.go_start, l.btn_start, l.btn_cancel);
+        Into(l.go_join, l.btn_join_cancel, l.go_forceStart.transform);
+        Into(l.go_forceStart, l.btn_join_forceStart);
+        MPComponent_Result r = _mp.comp_result;
+        Into(r.go_public, r.go_public_next.transform);
+        Into(r.go_public_next, r.btn_public_next);
+        Into(r.go_private, r.btn_private_rematch, r.btn_private_home);
+        Into(r.go_private, r.l_vote.ToArray());
+        foreach (MPComponent_Result_PlayerDisplay d in r.l_display) Into(d.go_reward, d.lbl_reward);
+        Into(_mp.comp_result_place.go_lose, _mp.comp_result_place.lbl_loserPlace, _mp.comp_result_place.lbl_loserPlaceTh);
+        MPComponent_Result_Lvl v = _mp.comp_result_lvl;
+        Into(v.go_mul_coin_up, v.lbl_mul_coin_up);
+        Into(v.go_mul_charExp_up, v.lbl_mul_charExp_up);
+        Into(v.go_next, v.btn_next);
+        Into(_mp.comp_result_char.go_ad, _mp.comp_result_char.btn_ad, _mp.comp_result_char.btn_ad_no);
+        Into(_mp.comp_result_char.go_next, _mp.comp_result_char.btn_replay, _mp.comp_result_char.btn_home);
+        Into(_mp.comp_main.go_public, _mp.comp_main.btn_public, _mp.comp_main.btn_private);
+        Into(_mp.comp_main.go_private, _mp.comp_main.btn_join, _mp.comp_main.btn_host, _mp.comp_main.btn_private_back);
+        Into(_mp.comp_surv.go_stone_time, _mp.comp_surv.sld_stone_time);
+        Into(_mp.comp_surv.go_idle, _mp.comp_surv.spr_idle, _mp.comp_surv.spr_idle_overlay);
     }
 
     // The game view's power bar and confirm bar: a power button is itself the button, in go_power, its cost in go_cost
@@ -499,6 +609,12 @@ public static class Scenes
     static void Labelled(UIInput _input)
     {
         _input.label = Add<UILabel>(_input.transform, "lbl_" + _input.name);
+    }
+
+    // Puts the parts into the holder that the code shows or hides with them.
+    static void Into(GameObject _holder, params Component[] _parts)
+    {
+        foreach (Component c in _parts) c.transform.SetParent(_holder.transform, false);
     }
 
     static void Clips(UITweenerAnimation _anim, params string[] _names)

@@ -200,7 +200,7 @@ public class BonusTests
         GameHost.Wait(1);
         Assert.Equal("Daily_Reward", s.Top);
         Assert.Contains("lbl_coins: 300", s.Screen);
-        Assert.True(GameHost.Tap("Daily_Reward/go_root/btn_ok"));
+        Assert.True(GameHost.Tap("Daily_Reward/go_root/go_single/btn_ok"));
         GameHost.Wait(2);
         Assert.Equal(gems + 300, PlayerData.Instance.i_coins);
         DateTime next = Ixnonia.Utils.UnixTimeStampToDateTime_Local(PlayerData.Instance.d_dailyReward);

@@ -31,7 +31,7 @@ public class MultiplayerTests
     // The skin screen's go: the first time through its tutorial, whose tap leads on.
     static void Go()
     {
-        Assert.True(GameHost.Tap("MP_Skin/go_root/btn_next"));
+        Assert.True(GameHost.Tap("MP_Skin/go_root/go_next/btn_next"));
         GameHost.Wait(1.5f);
         GameHost.Tap("btn_tut");
         GameHost.Wait(2);
@@ -97,7 +97,7 @@ public class MultiplayerTests
             GameHost.Wait(1);
             Assert.Contains("views: Start > Popup", s.Screen);
             Assert.Contains(Localization.Get("no_internet"), s.Screen);
-            GameHost.Tap("Popup/go_root/btn_ok");
+            GameHost.Tap("Popup/go_root/go_single/btn_ok");
             GameHost.Wait(1);
             ConnectionTester.Instance.b_hasConnection = true;
 
@@ -193,11 +193,11 @@ public class MultiplayerTests
         GameHost.Wait(1);
         Assert.Equal(GameUtils.DefaultSkin(Chars.wolverine), UIController_MP.Instance.s_lastSelectedCharSkin);
         Assert.Contains("lbl_AD_remaining: 5", s.Screen);
-        for (int i = 0; i < 4; i++) { TapChild("MP_Skin/go_root/grid_char_btn", 2, "btn_ad"); GameHost.Wait(2); }
+        for (int i = 0; i < 4; i++) { TapChild("MP_Skin/go_root/grid_char_btn", 2, "go_buy/go_watch_AD/btn_ad"); GameHost.Wait(2); }
         Assert.Equal(4, Data.GetCurrentAdCount("s1_3"));
         Assert.Contains("lbl_AD_remaining: 1", s.Screen);
         Assert.True(Data.IsCharSkinLocked(Chars.wolverine, "s1_3"));
-        TapChild("MP_Skin/go_root/grid_char_btn", 2, "btn_ad");
+        TapChild("MP_Skin/go_root/grid_char_btn", 2, "go_buy/go_watch_AD/btn_ad");
         GameHost.Wait(2);
         Assert.False(Data.IsCharSkinLocked(Chars.wolverine, "s1_3"));
         Assert.Equal("s1_3", PlayerPrefs.GetString("s_lastSelectedCharSkin"));
@@ -243,14 +243,14 @@ public class MultiplayerTests
         Assert.Contains("lbl_room_no: Room # " + PUNConnection.Instance.s_cachedRoomID, s.Screen);
         GameHost.Wait(10);
         Assert.Equal("MP_Lobby", s.Top);
-        GameHost.Tap("MP_Lobby/go_root/btn_start");
+        GameHost.Tap("MP_Lobby/go_root/go_start/btn_start");
         GameHost.Wait(5);
         Assert.Equal("Game_mp", s.Top);
         Assert.Equal(3, Mp.l_players.Count(p => p.b_AI && !string.IsNullOrEmpty(p.s_name)));
 
         s = MpMain();
         ToSkin("btn_join");
-        GameHost.Tap("MP_Skin/go_root/btn_next");
+        GameHost.Tap("MP_Skin/go_root/go_next/btn_next");
         GameHost.Wait(1.5f);
         GameHost.Tap("btn_tut");
         GameHost.Wait(2);
@@ -326,10 +326,10 @@ public class MultiplayerTests
         GameHost.Tap("MP_Result_Place/go_root/btn_next");
         GameHost.Wait(3);
         Assert.Equal("MP_Result", s.Top);
-        GameHost.Tap("MP_Result/go_root/btn_public_next");
+        GameHost.Tap("MP_Result/go_root/go_public/go_public_next/btn_public_next");
         GameHost.Wait(3);
         Assert.Equal("MP_Result_Lvl", s.Top);
-        GameHost.Tap("MP_Result_Lvl/go_root/btn_next");
+        GameHost.Tap("MP_Result_Lvl/go_root/go_next/btn_next");
         GameHost.Wait(3);
         Assert.Equal("MP_Result_Char", s.Top);
         Assert.Contains("lbl_coin_gain: +" + coins, s.Screen);
@@ -365,16 +365,16 @@ public class MultiplayerTests
         Assert.DoesNotContain("MP_Lobby", s.Screen.Split('\n')[0]);
         s.Key("Escape");
 
-        GameHost.Tap("MP_Skin/go_root/btn_next");
+        GameHost.Tap("MP_Skin/go_root/go_next/btn_next");
         GameHost.Wait(2);
-        GameHost.Tap("MP_Lobby/go_root/btn_start");
+        GameHost.Tap("MP_Lobby/go_root/go_start/btn_start");
         GameHost.Wait(8);
         Assert.Equal("Game_mp", s.Top);
         GameHost.Tap("btn_lost");
         GameHost.Wait(2);
         Assert.Contains("views: Game_mp > Logging_In > Popup", s.Screen);
         Assert.Contains(Localization.Get("disconnected"), s.Screen);
-        GameHost.Tap("Popup/go_root/btn_yes");
+        GameHost.Tap("Popup/go_root/go_double/go_yes/btn_yes");
         GameHost.Wait(3);
         Assert.Contains("views: Start > MP_Main > Popup", s.Screen);
         Assert.Contains(Localization.Get("cant_reconnect"), s.Screen);

@@ -154,7 +154,7 @@ public class SettingsTests
         Assert.Contains("ASCSDK (not here): rating page", log);
         Assert.Equal(coins + 200, PlayerData.Instance.i_coins);
         Assert.Equal("Popup_Gem", s.Top);
-        GameHost.Tap("Popup_Gem/go_root/btn_ok");
+        GameHost.Tap("Popup_Gem/go_root/go_single/btn_ok");
         GameHost.Wait(2);
 
         s.Boot();
@@ -225,7 +225,7 @@ public class SettingsTests
         Assert.Equal("Popup", s.Top);
         Assert.Contains("lbl_msg: 兑换失败", s.Screen);
         Assert.Equal(coins, PlayerData.Instance.i_coins);
-        GameHost.Tap("Popup/go_root/btn_ok");
+        GameHost.Tap("Popup/go_root/go_single/btn_ok");
         GameHost.Wait(1);
         Assert.Equal("Start", s.Top);
         s.NoErrors();

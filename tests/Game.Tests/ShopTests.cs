@@ -20,7 +20,7 @@ public class ShopTests
         Assert.Equal(coins + 500, PlayerData.Instance.i_coins);
         Assert.Equal(1, PlayerPrefs.GetInt("session_ads"));
         Assert.Equal(1, PlayerData.Instance.i_watchedAds);
-        GameHost.Tap("Popup_Gem/go_root/btn_ok");
+        GameHost.Tap("Popup_Gem/go_root/go_single/btn_ok");
         GameHost.Wait(2);
         Assert.Equal("IAP", s.Top);
         s.NoErrors();
@@ -39,10 +39,10 @@ public class ShopTests
         GameHost.Tap("btn_rewind");
         GameHost.Wait(1);
         Assert.Equal("Popup_Gem", s.Top);
-        GameHost.Tap("Popup_Gem/go_root/btn_AD");
+        GameHost.Tap("Popup_Gem/go_root/go_double/go_AD/btn_AD");
         GameHost.Wait(1);
         Assert.Equal(550, PlayerData.Instance.i_coins);
-        GameHost.Tap("Popup_Gem/go_root/btn_ok");
+        GameHost.Tap("Popup_Gem/go_root/go_single/btn_ok");
         GameHost.Wait(2);
         Assert.Equal("Game", s.Top);
         Assert.Equal(450, PlayerData.Instance.i_coins);
@@ -54,7 +54,7 @@ public class ShopTests
         GameHost.Tap("btn_rewind");
         GameHost.Wait(1);
         Assert.Contains("lbl_msg: " + Localization.Get("not_enough_gems"), s.Screen);
-        GameHost.Tap("Popup_Gem/go_root/btn_yes");
+        GameHost.Tap("Popup_Gem/go_root/go_double/go_Yes/btn_yes");
         GameHost.Wait(1);
         Assert.Equal("IAP", s.Top);
         Assert.Equal(100, PlayerData.Instance.i_coins);
