@@ -382,7 +382,7 @@ public class MultiplayerTests
             Assert.Equal(1, Mp.selfPlayer.i_place);
             Assert.Equal(bonus, Mp.resultData.i_coin_gain_fw);
             Assert.Equal(daily, Data.d_dailyReward);
-            foreach (string next in new[] { "MP_Result_Place/go_root/btn_next", "MP_Result/go_root/btn_public_next", "MP_Result_Lvl/go_root/btn_next", "btn_replay" })
+            foreach (string next in new[] { "MP_Result_Place/go_root/btn_next", "MP_Result/go_root/go_public/go_public_next/btn_public_next", "MP_Result_Lvl/go_root/go_next/btn_next", "btn_ad_no", "btn_replay" })
             {
                 GameHost.Tap(next);
                 GameHost.Wait(3);

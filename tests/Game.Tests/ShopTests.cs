@@ -52,10 +52,10 @@ public class ShopTests
         PlayerData.Instance.i_coins = 50;
         GameHost.Tap("btn_rewind");
         GameHost.Wait(1);
-        GameHost.Tap("Popup_Gem/go_root/btn_AD");
+        GameHost.Tap("Popup_Gem/go_root/go_double/go_AD/btn_AD");
         GameHost.Wait(1);
         Assert.Equal(550, PlayerData.Instance.i_coins);
-        GameHost.Tap("Popup_Gem/go_root/btn_ok");
+        GameHost.Tap("Popup_Gem/go_root/go_single/btn_ok");
         GameHost.Wait(2);
 
         s.Key("UpArrow");
