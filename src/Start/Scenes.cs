@@ -493,8 +493,8 @@ public static class Scenes
         Into(_mp.comp_surv.go_idle, _mp.comp_surv.spr_idle, _mp.comp_surv.spr_idle_overlay);
     }
 
-    // The game view's power bar and confirm bar: a power button is itself the button, in go_power, its cost in go_cost
-    // and its free count in go_free; confirm and cancel each have a parent of their own in go_confirm. The tutorial
+    // The game view's power bar and confirm bar: a power button is itself the button, in go_power (a single-player
+    // part, in go_sp_B), its cost in go_cost and its free count in go_free; confirm and cancel each have a parent of their own in go_confirm. The tutorial
     // overlay and the double-gem badge hold their parts.
     static void Powers(GameComponent _g)
     {
@@ -509,6 +509,7 @@ public static class Scenes
             p.lbl_cost.transform.SetParent(p.go_cost.transform, false);
             p.lbl_free.transform.SetParent(p.go_free.transform, false);
         }
+        _g.go_power.transform.SetParent(_g.go_sp_B.transform, false);
         _g.btn_confirm.transform.SetParent(Placeholders.Child(_g.go_confirm.transform, "confirm").transform, false);
         _g.btn_confirm_cancel.transform.SetParent(Placeholders.Child(_g.go_confirm.transform, "cancel").transform, false);
         _g.spr_desc_select.transform.SetParent(_g.go_desc_select.transform, false);
