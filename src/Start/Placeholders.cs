@@ -43,10 +43,10 @@ public static class Placeholders
                     FillFields(v, part.transform, _depth - 1);
                 }
                 if (v is Object ? (Object)v != null : v != null) continue;
-                // A number tween runs on its label: twn_score on lbl_score. It waits until the game plays it (an enabled
-                // one would count the label from 0 to 0 at once).
-                // (twn_coins on lbl_coin where the label's name is singular).
-                FieldInfo lbl = f.FieldType == typeof(TweenLabel) ? t.GetField("lbl_" + f.Name.Substring(f.Name.IndexOf('_') + 1)) ?? t.GetField("lbl_" + f.Name.Substring(f.Name.IndexOf('_') + 1).TrimEnd('s')) : null;
+                // A number tween runs on its label: twn_score on lbl_score, twn_coins on lbl_coin where the label's name is
+                // singular. It waits until the game plays it (an enabled one would count the label from 0 to 0 at once).
+                string lblName = "lbl_" + f.Name.Substring(f.Name.IndexOf('_') + 1);
+                FieldInfo lbl = f.FieldType == typeof(TweenLabel) ? t.GetField(lblName) ?? t.GetField(lblName.TrimEnd('s')) : null;
                 UILabel label = lbl != null ? lbl.GetValue(_obj) as UILabel : null;
                 TweenLabel tween = label != null ? label.gameObject.AddComponent<TweenLabel>() : null;
                 if (tween != null) tween.enabled = false;

@@ -65,8 +65,8 @@ public static class Scenes
         foreach (Transform t in new List<Transform>(pun.go_parent.GetComponentsInChildren<Transform>(true)))
             if (t.parent == pun.go_parent.transform && t != pun.go_hide.transform && t != pun.btn_hide.transform && t != pun.grid_name.transform)
                 t.SetParent(pun.go_hide.transform, false);
-        pun.lbl_log.transform.SetParent(pun.go_log.transform, false);
-        pun.lbl_info.transform.SetParent(pun.go_info.transform, false);
+        Into(pun.go_log, pun.lbl_log);
+        Into(pun.go_info, pun.lbl_info);
         foreach (UIInput i in tester.GetComponentsInChildren<UIInput>(true)) Labelled(i);
         Fill(Add<StartupTest>(root));
         Fill(Add<GameController>(root));
@@ -130,8 +130,8 @@ public static class Scenes
         glob.comp_start = View<StartComponent>(glob.transform, "Start", vc, "TitleStartOpen", "TitleStartClose", "StartOpen", "StartClose");
         // The title's buttons and the continue panel's, each in the layer that ShowCont slides in and out.
         StartComponent start = glob.comp_start;
-        foreach (GenericMenuViewBtn b in new[] { start.btn_sp, start.btn_mp }) b.transform.SetParent(start.go_title.transform, false);
-        foreach (GenericMenuViewBtn b in new[] { start.btn_sp_back, start.btn_sp_new, start.btn_sp_cont }) b.transform.SetParent(start.go_sp.transform, false);
+        Into(start.go_title, start.btn_sp, start.btn_mp);
+        Into(start.go_sp, start.btn_sp_back, start.btn_sp_new, start.btn_sp_cont);
         glob.comp_top = View<TopComponent>(glob.transform, "Top", vc, "start", "DiscountInGame", "DiscountOutGame");
         // The bar's buttons sit in the holders that it shows or hides.
         TopComponent top = glob.comp_top;
@@ -146,9 +146,8 @@ public static class Scenes
         glob.comp_ach.scroll_item = glob.comp_ach.panel_item.gameObject.AddComponent<UIScrollView>();
         AchievementItemView row = glob.comp_ach.prefab_item;
         row.btn_reward.gameObject.AddComponent<UIButtonColors>();
-        row.lbl_reward_coin.transform.SetParent(row.go_reward_coin.transform, false);
-        row.spr_reward_coin.transform.SetParent(row.go_reward_coin.transform, false);
-        row.lbl_reward_mpCoin.transform.SetParent(row.go_reward_mpCoin.transform, false);
+        Into(row.go_reward_coin, row.lbl_reward_coin, row.spr_reward_coin);
+        Into(row.go_reward_mpCoin, row.lbl_reward_mpCoin);
         glob.comp_setting = View<SettingsComponent>(glob.transform, "Settings", vc);
         // The Play Games and restore buttons sit in the holders that the settings show or hide.
         Into(glob.comp_setting.go_gpgs, glob.comp_setting.btn_gpgs, glob.comp_setting.spr_gpgs);
@@ -174,7 +173,7 @@ public static class Scenes
         if (_theme != "ALL") b.s_theme = _theme;
         Fill(b);
         b.go_select = b.btn_select.gameObject;
-        foreach (Component c in new Component[] { b.lbl_iap, b.lbl_coin, b.btn_iap, b.btn_coin }) c.transform.SetParent(b.go_buy.transform, false);
+        Into(b.go_buy, b.lbl_iap, b.lbl_coin, b.btn_iap, b.btn_coin);
         Into(b.go_sale, b.lbl_sale, b.lbl_saleTimeLimit, b.table_sale);
         Into(b.go_sale_coin, b.lbl_sale_coin, b.lbl_saleTimeLimit_coin, b.table_sale_coin);
         b.go_sale.SetActive(false);
@@ -280,7 +279,7 @@ public static class Scenes
         mp.comp_web = View<WebviewComponent>(views, "Webview", vc);
         // The first-win bonus on the MP menu: ready, or the time left.
         MPComponent_WinBonus bonus = View<MPComponent_WinBonus>(views, "MP_WinBonus", vc);
-        bonus.lbl_timeleft.transform.SetParent(bonus.go_off.transform, false);
+        Into(bonus.go_off, bonus.lbl_timeleft);
         Fill(mp);
         Multiplayer(mp);
 
@@ -389,10 +388,9 @@ public static class Scenes
         Clips(_w.anim_ask, "start", "close");
         _w.btn.transform.SetParent(Placeholders.Child(_w.go_root.transform, "go_btn").transform, false);
         _w.btn_AD.transform.SetParent(Placeholders.Child(_w.go_root.transform, "go_btn_AD").transform, false);
-        _w.go_AD_close.transform.SetParent(_w.go_AD.transform, false);
-        _w.btn_AD_close.transform.SetParent(_w.go_AD_close.transform, false);
-        _w.btn_yes.transform.SetParent(_w.go_ask.transform, false);
-        _w.btn_no.transform.SetParent(_w.go_ask.transform, false);
+        Into(_w.go_AD, _w.go_AD_close.transform);
+        Into(_w.go_AD_close, _w.btn_AD_close);
+        Into(_w.go_ask, _w.btn_yes, _w.btn_no);
     }
 
     // The popups' buttons and labels, each in the holder that its Init shows or hides: yes and ad in the two-button
@@ -506,18 +504,16 @@ public static class Scenes
             p.btn = p.gameObject.AddComponent<GenericMenuViewBtn>();
             p.btn.menuViewBtnType = "Generic";
             p.col = p.gameObject.AddComponent<BoxCollider>();
-            p.lbl_cost.transform.SetParent(p.go_cost.transform, false);
-            p.lbl_free.transform.SetParent(p.go_free.transform, false);
+            Into(p.go_cost, p.lbl_cost);
+            Into(p.go_free, p.lbl_free);
         }
-        _g.go_power.transform.SetParent(_g.go_sp_B.transform, false);
+        Into(_g.go_sp_B, _g.go_power.transform);
         _g.btn_confirm.transform.SetParent(Placeholders.Child(_g.go_confirm.transform, "confirm").transform, false);
         _g.btn_confirm_cancel.transform.SetParent(Placeholders.Child(_g.go_confirm.transform, "cancel").transform, false);
-        _g.spr_desc_select.transform.SetParent(_g.go_desc_select.transform, false);
-        _g.lbl_desc_select.transform.SetParent(_g.go_desc_select.transform, false);
+        Into(_g.go_desc_select, _g.spr_desc_select, _g.lbl_desc_select);
         // The tutorial's text and pictures sit in its overlay, the double-gem time in its badge.
-        foreach (Component c in new Component[] { _g.lbl_tutorial, _g.go_tut1.transform, _g.go_tut2.transform })
-            c.transform.SetParent(_g.go_tutorial.transform, false);
-        _g.lbl_double_coin.transform.SetParent(_g.go_double_coin.transform, false);
+        Into(_g.go_tutorial, _g.lbl_tutorial, _g.go_tut1.transform, _g.go_tut2.transform);
+        Into(_g.go_double_coin, _g.lbl_double_coin);
     }
 
     // Which components each view shows (the scene data of the view stack).
