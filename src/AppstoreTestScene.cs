@@ -11,7 +11,9 @@ public class AppstoreTestScene : MonoBehaviour
 		{
 			if (!Application.isEditor)
 			{
-				#if (UNITY_IPHONE || UNITY_ANDROID)
+				#if UNITY_IPHONE
+					Singleton<AppstoreHandler>.Instance.openAppInStore(m_appID_IOS);
+				#elif UNITY_ANDROID
 					Singleton<AppstoreHandler>.Instance.openAppInStore(m_appID_Android);
 				#endif
 			}
