@@ -675,14 +675,35 @@ public class ClientServerController : MonoBehaviour
 
     private void HandleFinishedRequest(HTTPRequest originalRequest, HTTPResponse response, System.Action _success, System.Action<int, string> _failure)
     {
+        if (response == null)
+        {
+            Debug.LogError("Request finished without a response.");
+            Ixnonia.Utils.Callback(_failure, 0, "Request finished without a response.");
+            return;
+        }
+
         Debug.Log(response.DataAsText);
         Debug.Log(response.StatusCode);
         Debug.Log(response.Message);
 
-        JObject json = JObject.Parse(response.DataAsText);
+        JObject json = null;
+
+        try
+        {
+            json = JObject.Parse(response.DataAsText);
+        }
+        catch (Exception e)
+        {
+            Debug.LogError("Invalid response: " + e.Message);
+            Ixnonia.Utils.Callback(_failure, 0, "Invalid response: " + e.Message);
+            return;
+        }
 
         if (json == null)
+        {
+            Ixnonia.Utils.Callback(_failure, 0, "Invalid response.");
             return;
+        }
 
         if (json["error"] != null)
         {
@@ -730,6 +751,11 @@ public class ClientServerController : MonoBehaviour
             }
 
             Ixnonia.Utils.Callback(_success);
+        }
+        else
+        {
+            Debug.LogError("Response has neither error nor result.");
+            Ixnonia.Utils.Callback(_failure, 0, "Response has neither error nor result.");
         }
     }
 
