@@ -132,10 +132,6 @@ public class DebugSettings
         }
 
         Instance.b_sky = false;
-
-		// _Instance ends up as Default() after every load, whatever was read from PlayerPrefs
-		// above.
-		_Instance = Default ();
     }
 
     /// <summary>
