@@ -378,6 +378,7 @@ public partial class DebugTestUIController : MonoBehaviour {
         }
         [Space(50)]
         public SettingsOptBtns opts;
+        GameObject go_globalUI;
 
         public void Init(DebugTestUIController controller)
         {
@@ -474,7 +475,9 @@ public partial class DebugTestUIController : MonoBehaviour {
                 opts.btn_UI.GetComponentInChildren<UILabel>().text = "UI:\n" + (opts.b_UI ? "off" : "on");
                 for (int i = 0; i < opts.l_UI.Count; i++)
                     Ixnonia.Utils.SetActive(opts.l_UI[i], !opts.b_UI);
-                GameObject.FindGameObjectWithTag("GlobalUI").SetActive(!opts.b_UI);
+                if (go_globalUI == null)
+                    go_globalUI = GameObject.FindGameObjectWithTag("GlobalUI");
+                go_globalUI.SetActive(!opts.b_UI);
             });
             opts.btn_UI.GetComponentInChildren<UILabel>().text = "UI:\n" + (opts.b_UI ? "off" : "on");
             opts.btn_tile.SetCallback(() => {

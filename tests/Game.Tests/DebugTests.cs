@@ -27,7 +27,7 @@ public class DebugTests
         s.NoErrors();
     }
 
-    // J39: an option switches what it names off, and a second tap on again. With ads off, a rewarded ad pays at
+    // J39: an option switches what it names off, and a second tap on again (the UI option brings the global UI back). With ads off, a rewarded ad pays at
     // once, without the SDK and without counting a watched ad.
     [Fact]
     public void OptionsSwitchOffAndOnAgain()
@@ -50,6 +50,11 @@ public class DebugTests
         Assert.False(AdsController.d_disable);
         Assert.False(UfoController.d_disable);
         Assert.Contains("lbl: Ads: on", s.Screen);
+        GameObject glob = GameObject.FindGameObjectWithTag("GlobalUI");
+        GameHost.Tap("btn_UI");
+        Assert.False(glob.activeSelf);
+        GameHost.Tap("btn_UI");
+        Assert.True(glob.activeSelf);
         s.NoErrors();
     }
 
