@@ -67,13 +67,13 @@ public class DisableGridItemIfNonOverlap : MonoBehaviour {
 
 		if (b_updated == true) {
 
-			Rect outter = new Rect( panel.finalClipRegion.x - panel.finalClipRegion.z * 0.5f, panel.finalClipRegion.y + panel.finalClipRegion.w * 0.5f, panel.baseClipRegion.z, panel.baseClipRegion.w);
+			Rect outter = new Rect( panel.finalClipRegion.x - panel.finalClipRegion.z * 0.5f, panel.finalClipRegion.y - panel.finalClipRegion.w * 0.5f, panel.baseClipRegion.z, panel.baseClipRegion.w);
 
 			for ( int i = 0 ; i < l_children.Count ; i++ ) {
 
 				Vector3 v3_tempPos = panel.transform.InverseTransformPoint( l_children[i].position );
 
-				Rect inner = new Rect( v3_tempPos.x - grid.cellWidth * 0.5f, v3_tempPos.y + grid.cellHeight * 0.5f, grid.cellWidth, grid.cellHeight );
+				Rect inner = new Rect( v3_tempPos.x - grid.cellWidth * 0.5f, v3_tempPos.y - grid.cellHeight * 0.5f, grid.cellWidth, grid.cellHeight );
 
 				bool b_overlaps = outter.Overlaps( inner );
 
