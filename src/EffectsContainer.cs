@@ -246,12 +246,13 @@ public class EffectsContainer : MonoBehaviour
 		public void Play(Transform _target){
 			l_vfx [i_index].gameObject.SetActive (true);
 			l_vfx [i_index].transform.position = _target.position;
+			UITweenerAnimation _vfx = l_vfx [i_index];
 			DOTween.Sequence ()
 				.Append (l_vfx [i_index].DOPlayTweenAnimation ("Play", true, true))
 				.AppendCallback (() => {
-					// i_index is read when the callback runs, after it has advanced, so this hides
-					// a different instance from the one that played.
-					l_vfx[i_index].gameObject.SetActive(false);
+					// The instance is captured before i_index advances, so this hides the one
+					// that played.
+					_vfx.gameObject.SetActive(false);
 				});
 			i_index = (i_index + 1) % l_vfx.Count;
 		}
