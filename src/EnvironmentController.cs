@@ -288,24 +288,36 @@ public class EnvironmentController : MonoBehaviour
                 ParticleSystem.MinMaxCurve dd1 = ps.emission.rate;
                 dd1.constantMin = range_rate.from;
                 dd1.constantMax = range_rate.to;
+                ParticleSystem.EmissionModule em1 = ps.emission;
+                em1.rate = dd1;
                 ParticleSystem.MinMaxCurve dd2 = ps_back_1.emission.rate;
                 dd2.constantMin = range_rate_back.from;
                 dd2.constantMax = range_rate_back.to;
+                ParticleSystem.EmissionModule em2 = ps_back_1.emission;
+                em2.rate = dd2;
                 ParticleSystem.MinMaxCurve dd3 = ps_back_2.emission.rate;
-                dd2.constantMin = range_rate_back.from;
-                dd2.constantMax = range_rate_back.to;
+                dd3.constantMin = range_rate_back.from;
+                dd3.constantMax = range_rate_back.to;
+                ParticleSystem.EmissionModule em3 = ps_back_2.emission;
+                em3.rate = dd3;
             }
             else
             {
                 ParticleSystem.MinMaxCurve dd1 = ps.emission.rate;
                 dd1.constantMin = range_rate_smaller.from;
                 dd1.constantMax = range_rate_smaller.to;
+                ParticleSystem.EmissionModule em1 = ps.emission;
+                em1.rate = dd1;
                 ParticleSystem.MinMaxCurve dd2 = ps_back_1.emission.rate;
                 dd2.constantMin = range_rate_back_smaller.from;
                 dd2.constantMax = range_rate_back_smaller.to;
+                ParticleSystem.EmissionModule em2 = ps_back_1.emission;
+                em2.rate = dd2;
                 ParticleSystem.MinMaxCurve dd3 = ps_back_2.emission.rate;
-                dd2.constantMin = range_rate_back_smaller.from;
-                dd2.constantMax = range_rate_back_smaller.to;
+                dd3.constantMin = range_rate_back_smaller.from;
+                dd3.constantMax = range_rate_back_smaller.to;
+                ParticleSystem.EmissionModule em3 = ps_back_2.emission;
+                em3.rate = dd3;
             }
         }
 
@@ -533,12 +545,16 @@ public class EnvironmentController : MonoBehaviour
                 ParticleSystem.MinMaxCurve dd1 = ps.emission.rate;
                 dd1.constantMin = range_rate.from;
                 dd1.constantMax = range_rate.to;
+                ParticleSystem.EmissionModule em1 = ps.emission;
+                em1.rate = dd1;
             }
             else
             {
                 ParticleSystem.MinMaxCurve dd1 = ps.emission.rate;
                 dd1.constantMin = range_rate_smaller.from;
                 dd1.constantMax = range_rate_smaller.to;
+                ParticleSystem.EmissionModule em1 = ps.emission;
+                em1.rate = dd1;
             }
         }
         UIUnityRenderer rend;
