@@ -211,6 +211,11 @@ namespace GC
 		{
 			List<string> l_mergingIDs = null;
 
+			_mergingIDs_UP.Clear ();
+			_mergingIDs_DOWN.Clear ();
+			_mergingIDs_LEFT.Clear ();
+			_mergingIDs_RIGHT.Clear ();
+
 			// Difficulty 1 does not collect merging tile IDs.
 			if (_aiType == 1)
 				_mergingIDs = null;
@@ -458,9 +463,9 @@ namespace GC
 								}
 							}
 
-							// A merged or blocked cell is closed, so the next tile can land only
-							// in the row below it.
-							lastEmptyRowAbove = row - 1;
+							// A merged cell is closed, so the next tile can land only in the row
+							// below it; otherwise this tile is the one the next tile meets.
+							lastEmptyRowAbove = (lastEmptyRowAbove != row && GameUtils.IsMergeable (occupyTile, tile)) ? row - 1 : row;
 						}
 						else
 						{
@@ -523,6 +528,10 @@ namespace GC
 								}
 							}
 						}
+						else
+						{
+							lastOccupyRowBelow = row;
+						}
 					}
 				}
 			}
@@ -580,6 +589,10 @@ namespace GC
 								}
 							}
 						}
+						else
+						{
+							lastOccupyColLeft = col;
+						}
 					}
 				}
 			}
@@ -636,6 +649,10 @@ namespace GC
 									lastEmptyColRight = col;
 								}
 							}
+						}
+						else
+						{
+							lastEmptyColRight = col;
 						}
 					}
 				}
