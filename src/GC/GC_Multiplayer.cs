@@ -175,6 +175,8 @@ namespace GC{
 				this.l_players[i].b_votedRestart = false;
 				this.l_players[i].b_votedRestartNo = false;
                 this.l_players[i].f_idleTimer = 0f;
+				this.l_players[i].b_win = false;
+				this.l_players[i].f_finish = 0f;
 			}
 
 			this.room.l_bombs.Clear();
@@ -387,8 +389,7 @@ namespace GC{
 
 			var _l_players_count = this.l_players.Count;
 
-			// Drops players missing from the incoming list. cache_players is not cleared here, so
-			// later lookups by ID can still return a removed player.
+			// Drops players missing from the incoming list, along with their cache_players entry.
 			for(int i = _l_players_count; i-- > 0;){
 				if(_players.Find(delegate(PlayerState __x) { 
 					return __x.s_uID == this.l_players[i].s_uID; 
@@ -396,6 +397,7 @@ namespace GC{
 					Debug.Log("Remove player: " + this.l_players[i].s_uID);
 
 					this.m_gc.gc_ghost.RemoveGhostEntry(this.l_players[i].s_uID);
+					this.cache_players.Remove(this.l_players[i].s_uID);
 					this.l_players.RemoveAt(i);
 				}
 			}
@@ -685,7 +687,7 @@ namespace GC{
 
 			// Same result build as in SendFinish. A finish for an unknown ID still reaches here
 			// and can complete the match.
-			if(this.GetUnfinishedPlayers() == 0){
+			if(this.GetUnfinishedPlayers() == 0 && this.selfPlayer != null){
 				ResultData _result = this.resultData;
 				CharData _char = PlayerData.Instance.GetCharData(this.selfPlayer.s_cID);
 
