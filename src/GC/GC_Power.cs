@@ -218,8 +218,8 @@ namespace GC
             {
                 for (int _j = 0; _j < m_gc.gc_tileMap.self_tileMap.size_y; _j++)
                 {
-                    if (m_gc.gc_tileMap.self_tileMap.ll_tiles[_i][_j].b_empty &&
-                        GameUtils.GetTileType(m_gc.gc_tileMap.self_tileMap.ll_tiles[_i][_j].level) == TileType.Stone)
+                    if (m_gc.gc_tileMap.self_tileMap.ll_tiles[_i][_j].b_empty ||
+                        GameUtils.GetTileType(m_gc.gc_tileMap.self_tileMap.ll_tiles[_i][_j].level) != TileType.Stone)
                         _selectableTiles.Add(new Vector2(_i, _j));
                 }
             }
@@ -342,6 +342,11 @@ namespace GC
 
             if (OnUsedPower != null)
                 OnUsedPower(Type.Shuffle);
+            if (!_b_isFree)
+            {
+                Ixnonia.Utils.Callback(OnUsedPowerPaid, Type.Shuffle);
+                PlayerData.Instance.i_coins -= GameSettings.Instance.i_cost_shuffle;
+            }
 
             m_gc.Shuffle();
 
