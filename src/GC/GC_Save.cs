@@ -189,6 +189,7 @@ namespace GC
             m_gc.gc_tileMap.Init(_progress.map, _progress.map.i_ID_index);
             m_gc.gc_stack.l_stack = _progress.l_stack;
             m_gc.gc_score.score = _progress.i_score;
+            m_gc.gc_time.f_time = _progress.f_time;
             m_gc.gc_power.i_used_remove = progress.i_used_remove;
             m_gc.gc_power.i_used_remove2 = progress.i_used_remove2;
             m_gc.gc_power.i_used_rewind = progress.i_used_rewind;
