@@ -728,8 +728,8 @@ public class GC_TileMap : _Abs {
 	/// <summary>
 	/// Snapshots every Tile object, then puts fresh Tile objects in the grid so that reads and
 	/// writes never overlap. Each old tile's ID, level and belong are copied to its rotated cell.
-	/// Only the board width goes to RotateBoard, so the board is assumed to be square. bID is not
-	/// copied here.
+	/// Only the board width goes to RotateBoard, so the board is assumed to be square. bID is
+	/// copied as well.
 	/// </summary>
 	public void RotateTiles(TileMap _tileMap, Dictionary<string, Tile> _d_tileInstances, bool _AC = false) {
 		// remember all
@@ -761,6 +761,7 @@ public class GC_TileMap : _Abs {
 
 			_tileMap.ll_tiles[(int)target.x][(int)target.y].Create(
                                                             kvp.Value.ID, kvp.Value.level, kvp.Value.belong);
+			_tileMap.ll_tiles[(int)target.x][(int)target.y].bID = kvp.Value.bID;
 			if (kvp.Value.ID != null)
 			{
 				// Empty tiles have a null ID and are not in the dictionary, so only the occupied
