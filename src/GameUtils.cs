@@ -112,10 +112,19 @@ public class GameUtils {
     /// </summary>
     public static bool CheckVersion(string _v, string _and, string _ios) {
         if (Application.platform == RuntimePlatform.Android) {
-            return (VersionNumber(_v) >= VersionNumber(_and));
+            int parts = Mathf.Max(_v.Split('.').Length, _and.Split('.').Length);
+            return (VersionNumber(_v, parts) >= VersionNumber(_and, parts));
         } else {
-            return (VersionNumber(_v) >= VersionNumber(_ios));
+            int parts = Mathf.Max(_v.Split('.').Length, _ios.Split('.').Length);
+            return (VersionNumber(_v, parts) >= VersionNumber(_ios, parts));
         }
+    }
+
+    private static int VersionNumber(string _v, int _parts) {
+        while (_v.Split('.').Length < _parts) {
+            _v += ".0";
+        }
+        return VersionNumber(_v);
     }
 
     public static string AchSpriteName(string _id) {

@@ -83,7 +83,8 @@ public class MultiplayerTests
         s.NoErrors();
     }
 
-    // J31: without a connection, or on a version below the multiplayer minimum, btn_mp stays on Start with a popup.
+    // J31: without a connection, or on a version below the multiplayer minimum (also one given in fewer parts), btn_mp
+    // stays on Start with a popup.
     [Fact]
     public void MpMenuNeedsAConnectionAndTheMinimumVersion()
     {
@@ -105,6 +106,12 @@ public class MultiplayerTests
             GameHost.Tap("btn_mp");
             GameHost.Wait(1);
             Assert.Contains("views: Start > Popup", s.Screen);
+            Assert.Contains(Localization.Get("require_update"), s.Screen);
+            GameHost.Tap("Popup/go_root/go_double/btn_no");
+            GameHost.Wait(1);
+            config.s_mp_min_ver_Android = config.s_mp_min_ver_iOS = "2.2";
+            GameHost.Tap("btn_mp");
+            GameHost.Wait(1);
             Assert.Contains(Localization.Get("require_update"), s.Screen);
         }
         finally
