@@ -85,10 +85,11 @@ public class GenericMenuViewBtn : MonoBehaviour
       List<string> __l = menuViewController_runtime.getExistingShowingComponentsOfCurrentView();
       if (comp_belong != null && __l.Contains(comp_belong.menuViewComponentType))
       {
-        // During a menu tween the click is buffered with its callback rather than dropped.
+        // During a menu tween the click is buffered with its callback rather than dropped,
+        // unless b_dontBuffer is set.
         if (menuViewController_runtime.IsTweening)
         {
-          if (comp_belong != null)
+          if (comp_belong != null && !b_dontBuffer)
             menuViewController_runtime.BufferClick(comp_belong.menuViewComponentType, menuViewBtnType, menuViewBtnArg, a_callback);
         }
         else
