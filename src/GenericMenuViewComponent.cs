@@ -212,6 +212,8 @@ public class GenericMenuViewComponent : MonoBehaviour
 
 	void _OnFinishHide()
 	{
+		m_b_finishedHiding = true;
+
 		if(OnFinishedHiding_internal != null)
 		{
 			OnFinishedHiding_internal(menuViewComponentType);
