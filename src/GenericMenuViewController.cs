@@ -102,7 +102,7 @@ public class ViewTweenHelper : GenericMenuTweenHelper
 		// early when the state is unchanged and would never report back.
 		for(int i = l_ongoingHidingComponents.Count-1; i >= 0; --i)
 		{
-			if(!controller.d_allMenuViewComponent[l_ongoingHidingComponents[i]].isShowing)
+			if(controller.d_allMenuViewComponent.ContainsKey(l_ongoingHidingComponents[i]) && !controller.d_allMenuViewComponent[l_ongoingHidingComponents[i]].isShowing)
 			{
 				ComponentHiddenCheck(l_ongoingHidingComponents[i]);
 			}
@@ -110,7 +110,7 @@ public class ViewTweenHelper : GenericMenuTweenHelper
 		
 		for(int i = l_ongoingShowingComponents.Count-1; i >= 0; --i)
 		{
-			if(controller.d_allMenuViewComponent[l_ongoingShowingComponents[i]].isShowing)
+			if(controller.d_allMenuViewComponent.ContainsKey(l_ongoingShowingComponents[i]) && controller.d_allMenuViewComponent[l_ongoingShowingComponents[i]].isShowing)
 			{
 				ComponentShownCheck(l_ongoingShowingComponents[i]);
 			}
@@ -142,7 +142,7 @@ public class ViewTweenHelper : GenericMenuTweenHelper
 			else
 			{
 				DebugLog.LogError("menu component not found in map: "+l_ongoingShowingComponents[i]);
-				ComponentShownCheck(l_ongoingHidingComponents[i]);
+				ComponentShownCheck(l_ongoingShowingComponents[i]);
 			}
 		}
 	}
