@@ -47,8 +47,19 @@ public class LocalizationController : MonoBehaviour
     // in case it's getting set before initialization
     string overrideLanguage = PlayerData.Instance.s_lang;
 
-    // set default language to s.chinese
-    SetCurrentLanguage(CHINESE_SIM);
+    if (!string.IsNullOrEmpty(overrideLanguage))
+    {
+      Localization.language = overrideLanguage;
+      if (OnLocalizationUpdate != null)
+      {
+        OnLocalizationUpdate();
+      }
+    }
+    else
+    {
+      // set default language to s.chinese
+      SetCurrentLanguage(CHINESE_SIM);
+    }
   }
 
   // set current language settings
@@ -157,7 +168,10 @@ public class LocalizationController : MonoBehaviour
   void OnDestroy()
   {
     removeListeners();
-    Instance = null;
+    if (Instance == this)
+    {
+      Instance = null;
+    }
   }
 
   void Update()
