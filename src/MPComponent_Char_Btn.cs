@@ -69,6 +69,7 @@ public class MPComponent_Char_Btn : MonoBehaviour {
         else {
             go_lockBubble.SetActive(false);
             go_sale.SetActive(false);
+            sale = null;
         }
     }
 
