@@ -49,7 +49,7 @@ public class MPComponent_Result_Char : GenericMenuViewComponent
         tex_char.mainTexture = ResourceController.Instance.GetCharIcon(_data.s_cID, _data.s_sID);
         tex_char.MakePixelPerfect();
         // At max level the bar stays full, which also avoids reading exp-for-level-up at the cap.
-        if(_data.i_curCharLvl >= GameSettings.Instance.GetCharMaxLvl())
+        if(_data.i_orgCharLvl >= GameSettings.Instance.GetCharMaxLvl())
         {
             sld_char_exp.value = 1;
         }
@@ -162,8 +162,8 @@ public class MPComponent_Result_Char : GenericMenuViewComponent
                 {
                     sld_char_exp.value = __f;
                 },
-                m_data.f_orgCharExp / GameSettings.Instance.GetCharExpForLvlUp(m_data.s_cID, m_data.i_orgCharLvl),
-                m_data.f_curCharExp / GameSettings.Instance.GetCharExpForLvlUp(m_data.s_cID, m_data.i_curCharLvl),
+                m_data.i_orgCharLvl >= GameSettings.Instance.GetCharMaxLvl() ? 1f : m_data.f_orgCharExp / GameSettings.Instance.GetCharExpForLvlUp(m_data.s_cID, m_data.i_orgCharLvl),
+                m_data.i_curCharLvl >= GameSettings.Instance.GetCharMaxLvl() ? 1f : m_data.f_curCharExp / GameSettings.Instance.GetCharExpForLvlUp(m_data.s_cID, m_data.i_curCharLvl),
                 duration));
         }
 
