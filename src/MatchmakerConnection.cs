@@ -159,8 +159,14 @@ public class MatchmakerConnection : ConnectionAdaptor
     {
         Log("Joining private match");
         _a_join = _a_joined;
-        // Private rooms are found by listing the domain equal to the room number. Convert.ToInt32
-        // throws if the entered ID is not numeric.
+        // Private rooms are found by listing the domain equal to the room number. An entered ID
+        // that is not numeric is reported to the caller as a failed join.
+        int _domain;
+        if (!int.TryParse(_serverID, out _domain))
+        {
+            _a_join.Invoke(false);
+            return;
+        }
         Find(delegate (bool __b, List<string> __l)
         {
             if (__b && __l.Count > 0)
@@ -176,7 +182,7 @@ public class MatchmakerConnection : ConnectionAdaptor
             {
                 _a_join.Invoke(false);
             }
-        }, Convert.ToInt32(_serverID), "private"); ;
+        }, _domain, "private"); ;
     }
 
     public void Rehost(NetworkID id, Action<bool> _a)
@@ -376,8 +382,10 @@ public class MatchmakerConnection : ConnectionAdaptor
             return;
         
 
-        // The state reset happens in OnConnectionDropped once the matchmaker answers, not here.
-        m_NetworkMatch.DropConnection(matchInfo.networkId, matchInfo.nodeId, 0, OnConnectionDropped);
+        // The state is reset here at once through OnConnectionDropped, so a late matchmaker answer
+        // cannot touch a match started after this call.
+        m_NetworkMatch.DropConnection(matchInfo.networkId, matchInfo.nodeId, 0, (__b, __s) => { });
+        OnConnectionDropped(true, string.Empty);
     }
 
     public override void DisconnectClient(string ID)
@@ -468,7 +476,7 @@ public class MatchmakerConnection : ConnectionAdaptor
         }
         else
         {
-            _a_host.Invoke(false);
+            _a_rehost.Invoke(false);
             Log("Create match failed: " + extendedInfo);
         }
     }
