@@ -290,7 +290,7 @@ public class MpComponent : GenericMenuViewComponent
             l_players[i].rank = i + 1;
             // Every player tied with the leader is marked as top, so several can show the leading
             // state at once.
-            d_statusViews[l_players[i].ID].SetRank(i_topScore == l_players[i].score);
+            if (d_statusViews.ContainsKey(l_players[i].ID)) d_statusViews[l_players[i].ID].SetRank(i_topScore == l_players[i].score);
         }
 
         // Example: top score 12300 gives a range of 10000 to 15000; a top score of 0 gives 0 to
