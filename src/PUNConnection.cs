@@ -403,7 +403,7 @@ public class PUNConnection : MonoBehaviour, IPunCallbacks
             };
         }
         else
-            _a(true);
+            _a(false);
     }
 
     public void Disconnect(bool _remainInactive, System.Action _a)
@@ -553,7 +553,7 @@ public class PUNConnection : MonoBehaviour, IPunCallbacks
     {
         Log("OnMasterClientSwitched: " + newMasterClient.ID + ", isLocal: " + newMasterClient.IsLocal);
         if (OnBecameHost != null) 
-			OnBecameHost(true);
+			OnBecameHost(newMasterClient.IsLocal);
     }
     
 	public void OnPhotonCreateRoomFailed(object[] codeAndMsg)
@@ -721,8 +721,8 @@ public class PUNConnection : MonoBehaviour, IPunCallbacks
 
     public void OnEventHandler(byte eventCode, object content, int senderId)
     {
-        // Calling ToString on the content throws if an event arrives with null content.
-        Log("OnEventHandler: " + eventCode + ", " + content.ToString() + " " + senderId);
+        // String concatenation logs null content as an empty string.
+        Log("OnEventHandler: " + eventCode + ", " + content + " " + senderId);
         if (OnMessage != null)
 			OnMessage(eventCode, content, senderId);
     }
