@@ -567,8 +567,9 @@ public class PUNConnectionTester : MonoBehaviour {
 
 			// Both starts use the same Photon server time. The same value goes to clients in
 			// message 8, so all devices count from one shared start time.
-			PUNRoomHandler.Instance.StartAsHost((float)PhotonNetwork.time);
-			var sync = m_gc.gc_surv.StartAsHost((float)PhotonNetwork.time);
+			float t = (float)PhotonNetwork.time;
+			PUNRoomHandler.Instance.StartAsHost(t);
+			var sync = m_gc.gc_surv.StartAsHost(t);
 			if (!PUNRoomHandler.Instance.b_isLocal) {
 				for (int i = 0; i < PhotonNetwork.otherPlayers.Length; i++) {
 					// A start message goes only to connections that have a player entry; other
@@ -581,20 +582,21 @@ public class PUNConnectionTester : MonoBehaviour {
 				}
 			}
 			connectionParam = null;
-			m_gc.Start_Survival(PhotonNetwork.time, PUNConnection.Instance.s_cachedRoomID);
+			m_gc.Start_Survival(t, PUNConnection.Instance.s_cachedRoomID);
 		}
 	}
 
 	public void PUN_Restart () {
 		if (PUNConnection.Instance.b_isHost && m_gc.gc_multiplayer.b_started) {
-			PUNRoomHandler.Instance.RestartAsHost((float)PhotonNetwork.time);
+			float t = (float)PhotonNetwork.time;
+			PUNRoomHandler.Instance.RestartAsHost(t);
 			PUNRoomHandler.Instance.ReplaceDisconnectedWithAIs();
-			var sync = m_gc.gc_surv.StartAsHost((float)PhotonNetwork.time);
+			var sync = m_gc.gc_surv.StartAsHost(t);
 			// Restart is broadcast as message 14 to everyone; clients handle it in PUN_Receive.
 			PUNConnection.Instance.Send(14, sync, _b => { 
 				p_pun.Log("restarted game at: " + PhotonNetwork.time);
 			});
-			m_gc.Restart_Survival(PhotonNetwork.time, PUNConnection.Instance.s_cachedRoomID);
+			m_gc.Restart_Survival(t, PUNConnection.Instance.s_cachedRoomID);
 		}
 	}
 
@@ -902,10 +904,10 @@ public class PUNConnectionTester : MonoBehaviour {
 				// Ids starting with "ai_" are computer players whose index is derived here; every
 				// other id takes its index from its Photon connection.
 				if (players[i].StartsWith("ai_")) {
-					// An AI's seat index is the live Photon player count plus the number after
-					// "ai_". With three humans connected, "ai_0" becomes index 3. int.Parse throws
+					// An AI's seat index is the live Photon player count plus one plus the number after
+					// "ai_". With three humans connected, "ai_0" becomes index 4. int.Parse throws
 					// if anything other than digits follows the prefix.
-					int index = PhotonNetwork.playerList.Length + int.Parse(players[i].Replace("ai_", string.Empty));
+					int index = PhotonNetwork.playerList.Length + 1 + int.Parse(players[i].Replace("ai_", string.Empty));
 					if (gc_mp.GetPlayerByID(players[i]).i_index != index) {
 						gc_mp.GetPlayerByID(players[i]).i_index = index;
 						gc_mp.UpdatePlayer(gc_mp.GetPlayerByID(players[i]));
