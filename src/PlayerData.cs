@@ -183,6 +183,14 @@ public class PlayerData {
 	public bool b_new_player_free = true;
 
 	public static Dictionary<int, bool> d_seenBuilding = new Dictionary<int, bool>();
+	private static string s_seenBuildingTheme;
+
+	private static void UseSeenBuildingTheme(string _theme) {
+		if (s_seenBuildingTheme != _theme) {
+			d_seenBuilding.Clear();
+			s_seenBuildingTheme = _theme;
+		}
+	}
 
 	public static PlayerData Instance {
 		get {
@@ -252,14 +260,15 @@ public class PlayerData {
 	}
 
 	/// <summary>
-	/// The cache is keyed by level only, not theme, so after the first lookup every theme gets the
-	/// same answer for that level.
+	/// The cache is keyed by level and holds one theme at a time; it is cleared when another theme
+	/// is asked for.
 	/// </summary>
 	public static bool HasSeenBuilding(int _i, string _theme) {
 		// unlocked already
 		if (_i <= 2) {
 			return true;
 		}
+		UseSeenBuildingTheme(_theme);
 
 		// all the info is already stored
 		if (d_seenBuilding.ContainsKey(_i)) {
@@ -277,6 +286,7 @@ public class PlayerData {
 		string addon = "_" + _theme;
 		addon = addon.Replace("_US", string.Empty);
 		UnityEngine.PlayerPrefs.SetInt("seen_" + _i + addon, 1);
+		UseSeenBuildingTheme(_theme);
 		d_seenBuilding[_i] = true;
 		if (PlayerDataController.OnSeenBuilding != null) {
 			PlayerDataController.OnSeenBuilding(_i);
