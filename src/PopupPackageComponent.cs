@@ -44,6 +44,7 @@ public class PopupPackageComponent : GenericMenuViewComponent
         if (entry.atlas_poster_desc != null)
         {
             Ixnonia.Utils.SetActive(spr_desc.gameObject, true);
+            spr_desc.atlas = entry.atlas_poster_desc;
             spr_desc.spriteName = entry.s_poster_desc + Ixnonia.Utils.LangToSuffix(Localization.language);
         }
         else
