@@ -153,7 +153,11 @@ public class CharProfile
         ///update
 
         ///fee
-        if (_j["fee"].Type == JTokenType.Null)
+        if (_j["fee"] == null)
+        {
+            // An absent fee keeps the current price values.
+        }
+        else if (_j["fee"].Type == JTokenType.Null)
         {
             priceType = PriceType.Free;
         }
@@ -568,10 +572,9 @@ public class GameProfile
 			}
 		}
 
-		// This guard already requires "so" and "so.skins" to be present and non-null, so the inner
-		// branch that clears skin sales can never run; a null "skins" never clears skin offers
-		// here.
-		if ((_j["so"] != null) && (_j["so"].Type != JTokenType.Null) && (_j["so"]["skins"] != null) && (_j["so"]["skins"].Type != JTokenType.Null))
+		// This guard only requires "so" to be present; a null "so" or a null "so.skins" clears
+		// skin offers here, while an absent "skins" key leaves them untouched.
+		if (_j["so"] != null)
 		{
 			if ( (_j[ "so" ].Type == JTokenType.Null) || ((_j[ "so" ][ "skins" ] != null) && (_j[ "so" ][ "skins" ].Type == JTokenType.Null)) )
 			{
