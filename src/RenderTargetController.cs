@@ -17,6 +17,13 @@ public class RenderTargetController : MonoBehaviour
     [ContextMenu("Enable")]
     public void EnableRenderTarget()
     {
+        if (tex != null)
+        {
+            cam_game.targetTexture = null;
+            tex.Release();
+            Destroy(tex);
+        }
+
         // RGB565 halves memory per pixel where supported; otherwise the default format is used.
         if (SystemInfo.SupportsRenderTextureFormat(RenderTextureFormat.RGB565))
         {
