@@ -257,7 +257,11 @@ public class ThemeComponent_Btn : MonoBehaviour {
 				} else {
 					// The discount has ended, so the button rebuilds at the current price, which
 					// hides the sale panel when the sale is no longer active.
-					InitBuy(a_iap, a_coin);
+					if (b_buyable_all) {
+						InitBuyAll(a_iap);
+					} else {
+						InitBuy(a_iap, a_coin);
+					}
 				}
 			}
 		}
