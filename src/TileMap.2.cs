@@ -601,7 +601,7 @@ public class GhostSync
 			bids [i] = bid ;
 		}
 		for ( int i = 0 ; i < 25 ; ++i ) {
-			belong[i] = Convert.ToInt32 ( _b[offset] );
+			belong[i] = (sbyte)_b[offset];
 			offset++;
 		}
 
@@ -635,7 +635,7 @@ public class GhostData
 		ExitGames.Client.Photon.Protocol.Serialize (t, _b, ref offset);
 		_b [offset++] = (byte) index;
 		if (ev != null) {
-			int count = ev.Serialize( offset + 1, _b );
+			int count = ev.Serialize( offset + 1, _b ) - offset - 1;
 			_b [offset] = (byte)count ;
 			offset += count ;
 			offset++;
@@ -645,7 +645,7 @@ public class GhostData
 		}
 
 		if (sync != null && _includeSync) {
-			int count = sync.Serialize( offset + 1, _b );
+			int count = sync.Serialize( offset + 1, _b ) - offset - 1;
 			_b [offset] = (byte)count;
 			offset += count;
 			offset++;
