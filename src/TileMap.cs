@@ -31,6 +31,7 @@ public class Tile
 	{
 		ID = _ID;
 		level = _level;
+		bID = -1;
 	}
 
 	public void CreateBomb(string _ID, int _bID, int _belong = -1)
