@@ -719,6 +719,7 @@ public class TileViewController : MonoBehaviour
             // Mirrors the Survival merge rule above, so such removals get no remove animation
             // here.
             if (GameController.Instance.m_mode == GameMode.Survival && _info.level >= DebugSettings.Instance.i_surv_building2stone_lvl) continue;
+            if (!d_tileViews.ContainsKey(_info.ID)) continue;
             TileView _toTile = d_tileViews[_info.ID];
             // A tile already consumed by a merge in this move is not removed a second time.
             if (_ls_destroyingView.Contains(_toTile) || _ls_destroyingViewBySkill.Contains(_toTile)) continue;
@@ -851,7 +852,7 @@ public class TileViewController : MonoBehaviour
             _seq.AppendInterval(_view.DoCreate(false));
             _seq.AppendCallback(() => 
             {
-                ReturnTileToPool(_view);
+                if (!_view.b_inUse) ReturnTileToPool(_view);
             });
         }
 
@@ -862,7 +863,7 @@ public class TileViewController : MonoBehaviour
             _seq.AppendInterval(_view.DoDestroyBySkill());
             _seq.AppendCallback(() => 
             {
-                ReturnTileToPool(_view);
+                if (!_view.b_inUse) ReturnTileToPool(_view);
             });
         }
         for (int _i = 0; _i < _ls_destroyingViewBySkill.Count; _i ++)
@@ -873,7 +874,7 @@ public class TileViewController : MonoBehaviour
             _seq.AppendInterval(_view.DoDestroyBySkill());
             _seq.AppendCallback(() => 
             {
-                ReturnTileToPool(_view);
+                if (!_view.b_inUse) ReturnTileToPool(_view);
             });
         }
 
