@@ -1233,9 +1233,9 @@ public class TileViewController_Ghost : MonoBehaviour
 
 		for (int i = 0; i < _keys_d_tileViews.Count; i++) {
 			TileView _tile = d_tileViews [_keys_d_tileViews [i]];
-			// The lower bound here is 0, so a level-0 tile reaches index Min(-1, ...) = -1 and the
-			// lookup throws.
-			if (_tile.i_lvl < 0) { continue; }
+			// The lower bound here is 1, so every tile that reaches the lookup uses an index of at
+			// least 0.
+			if (_tile.i_lvl < 1) { continue; }
 			if(l_lightSch [Mathf.Min(_tile.i_lvl - 1, l_lightSch.Count - 1)].b_alwaysOn) {
 				//always stay on
 				if (_tile.b_showingNight == false) {
