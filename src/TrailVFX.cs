@@ -53,9 +53,9 @@ public class TrailVFX:MonoBehaviour
 		}
 		else
 		{
-			// Without a trail the first particle system's time sets the wait, so ps must then hold
+			// Without a trail the first particle system's duration sets the wait, so ps must then hold
 			// at least one entry.
-			dur = ps[0].time;
+			dur = ps[0].main.duration;
 		}
 
 		// Waiting the trail lifetime lets the drawn tail fade out before the parent is moved back,
@@ -123,7 +123,7 @@ public class TrailVFX:MonoBehaviour
 		}
 		else
 		{
-			dur = ps[0].time;
+			dur = ps[0].main.duration;
 		}
 		// 0.3 seconds beyond the trail lifetime gives a margin before the reset, e.g. a 0.5 second
 		// trail waits 0.8 seconds.
