@@ -171,7 +171,7 @@ public class TweenTable : UITweener {
         }
         else
         {
-            CalculateItemInfos(ref duration);
+            CalculateItemInfos(ref duration, true, true, false);
         }
 
         int index = 0;
