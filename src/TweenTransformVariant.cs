@@ -83,7 +83,7 @@ public class TweenTransformVariant : TweenTransform
 
 	static public TweenTransform Begin (GameObject go, float duration, Transform from, Transform to)
 	{
-		TweenTransform comp = UITweener.Begin<TweenTransform>(go, duration);
+		TweenTransform comp = UITweener.Begin<TweenTransformVariant>(go, duration);
 		comp.from = from;
 		comp.to = to;
 
