@@ -76,7 +76,8 @@ public class UFOGemComponent : GenericMenuViewComponent {
 			_a_back.Invoke();
 		}
 
-		if (UIController.Instance.LateUpdate_EnterBtn(UIView.UFO_Gem)) {
+		if (UIController.Instance.LateUpdate_EnterBtn(UIView.UFO_Gem)
+			&& (!go_double.activeSelf || (btn_AD.gameObject.activeSelf && btn_AD.enabled && AdsController.Instance.CanShowIncentivizedAd()))) {
 			_a_confirm.Invoke();
 		}
 
