@@ -133,10 +133,12 @@ public class UIController_Global : MonoBehaviour
 		l_anchors.AddRange(bannerAnchors.GetComponentsInChildren<UIAnchor>(true));
 
 		// Event
-		SceneManager.sceneLoaded += delegate(Scene arg0, LoadSceneMode arg1)
-		{
-			cam.GetComponent<Camera>().enabled = (arg0.name == "loading");
-		};
+		SceneManager.sceneLoaded += _OnSceneLoaded;
+	}
+
+	void _OnSceneLoaded(Scene arg0, LoadSceneMode arg1)
+	{
+		cam.GetComponent<Camera>().enabled = (arg0.name == "loading");
 	}
 
 	// Use this for initialization
@@ -151,6 +153,7 @@ public class UIController_Global : MonoBehaviour
 	void OnDestroy()
 	{
 		removeListeners();
+		SceneManager.sceneLoaded -= _OnSceneLoaded;
 
 		Instance = null;
 	}
