@@ -222,6 +222,7 @@ public class UfoController:MonoBehaviour
 				{
 					RandomizeReward();
 				}
+				_setNextReward = false;
 				if( CanShowReward() )
 				{
 					// Toggling off then on restarts the saucer's OnEnable-driven setup even if it
