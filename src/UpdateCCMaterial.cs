@@ -74,9 +74,14 @@ public class UpdateCCMaterial : MonoBehaviour {
 
             // Integer division matches Awake, so a 1921-wide camera still compares equal to 960
             // and is not rebuilt every frame.
-            if (cam.targetTexture.width != mainCamera.pixelWidth / 2 || cam.targetTexture.height != mainCamera.pixelHeight / 2) {
+            if (cam.targetTexture == null || cam.targetTexture.width != mainCamera.pixelWidth / 2 || cam.targetTexture.height != mainCamera.pixelHeight / 2) {
+                RenderTexture old = cam.targetTexture;
                 RenderTexture rt = new RenderTexture(mainCamera.pixelWidth / 2, mainCamera.pixelHeight / 2, 16);
                 cam.targetTexture = rt;
+                if (old != null) {
+                    old.Release();
+                    Destroy(old);
+                }
 
 
 
