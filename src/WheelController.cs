@@ -91,10 +91,9 @@ public class WheelController : MonoBehaviour
             _sum += _chances[_i];
         }
 
-        // Only sums below 1 are normalised, so slices then fill the circle. Sums above 1 are kept,
-        // and the extra share is clamped away when the layout is built. A sum of 0 would divide by
-        // zero.
-        if (_sum < 1)
+        // Sums below or above 1 are normalised, so slices then fill the circle exactly. A sum of 0
+        // would divide by zero.
+        if (_sum != 1)
         {
             for (int _i = 0; _i < param.l_rewardChances.Count; _i++)
                 param.l_rewardChances[_i] /= _sum;
