@@ -125,8 +125,8 @@ public class PopupComponent : GenericMenuViewComponent
 	}
 
 	/// <summary>
-	/// Ad variant: the ad button replaces yes, enter triggers _a_yes, and there is no delay here
-	/// because f_timer and b_wait are left as they were.
+	/// Ad variant: the ad button replaces yes, enter triggers _a_yes while an ad can be shown, and
+	/// there is no delay here because f_timer and b_wait are left as they were.
 	/// </summary>
 	public void InitAD(string _msg, string _no, Action _a_yes, Action _a_no)
 	{
@@ -182,7 +182,7 @@ public class PopupComponent : GenericMenuViewComponent
 		{
 			_a_back();
 		}
-        if (UIController.Instance.LateUpdate_EnterBtn(UIView.Popup))
+        if (UIController.Instance.LateUpdate_EnterBtn(UIView.Popup) && (!b_ad || (AdsController.Instance.CanShowIncentivizedAd() && !AdsController.Instance.IsLoadingIncentivizedAd())))
 		{
 			_a_confirm();
 		}

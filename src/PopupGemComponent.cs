@@ -135,7 +135,7 @@ public class PopupGemComponent : GenericMenuViewComponent
 		{
 			_a_back();
 		}
-        if (UIController.Instance.LateUpdate_EnterBtn(UIView.Popup_Gem))
+        if (UIController.Instance.LateUpdate_EnterBtn(UIView.Popup_Gem) && (!b_ad || AdsController.Instance.CanShowIncentivizedAd()))
 		{
 			_a_confirm();
 		}
