@@ -54,14 +54,12 @@ public class StartupTest : MonoBehaviour
     #region listeners
     public void addListeners()
     {
-        // This subscription is not undone in removeListeners, so a destroyed instance stays
-        // attached to sceneLoaded.
         SceneManager.sceneLoaded += _SceneLoaded;
     }
 
     public void removeListeners()
     {
-
+        SceneManager.sceneLoaded -= _SceneLoaded;
     }
 
     void _SceneLoaded(Scene _scene, LoadSceneMode _mode)
