@@ -16,9 +16,8 @@ public static class Scenes
         Host.RegisterScene("boot", Boot);
         Host.RegisterScene("start", StartScene);
         Host.RegisterScene("loading", Loading);
-        foreach (string t in Themes)
+        foreach (string theme in Themes)
         {
-            string theme = t;
             Host.RegisterScene("game_" + theme, () => Game(theme));
         }
     }

@@ -114,7 +114,7 @@ public static class PhotonNetwork
     public static CloudRegionCode CloudRegion { get { return connected ? CloudRegionCode.eu : CloudRegionCode.none; } }
 
     /// <summary>Server time in seconds: the game's unscaled clock, 0 until the first connection.</summary>
-    public static double time { get { return timeSynced ? (double)Time.unscaledTime : 0d; } }
+    public static double time { get { return timeSynced ? Time.unscaledTime : 0d; } }
 
     // --- connecting ---
     public static bool ConnectUsingSettings(string gameVersion)

@@ -111,8 +111,7 @@ namespace UnityEngine
 
         internal static object CallByName(MonoBehaviour b, string name, object value)
         {
-            bool found;
-            return CallMessage(b, name, value, out found);
+            return CallMessage(b, name, value, out _);
         }
 
         internal static bool Send(GameObject go, string name, object value)
@@ -135,8 +134,7 @@ namespace UnityEngine
             foreach (MonoBehaviour b in s_behaviours.ToArray())
             {
                 if (b.m_destroyed || !b.m_awoken || !b.gameObject.activeInHierarchy) continue;
-                bool found;
-                CallMessage(b, name, value, out found);
+                CallMessage(b, name, value, out _);
             }
         }
 

@@ -77,8 +77,8 @@ public sealed class Session
     // What the game logs while _a runs.
     public static string Logged(Action _a)
     {
-        System.IO.TextWriter before = Console.Out;
-        System.IO.StringWriter log = new System.IO.StringWriter();
+        TextWriter before = Console.Out;
+        StringWriter log = new StringWriter();
         Console.SetOut(log);
         try { _a(); }
         finally { Console.SetOut(before); }
