@@ -1,6 +1,6 @@
 // The start: what each scene of the game holds, built in code (there are no scene files). Each scene is a method that
 // creates its root objects with the real components and sets the references and the few inspector values that the
-// jobs need; the rest gets blank placeholders (Placeholders.Fill).
+// game needs; the rest gets blank placeholders (Placeholders.Fill).
 using System;
 using System.Collections.Generic;
 using System.IO;

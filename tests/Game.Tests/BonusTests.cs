@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// J13-J17: the gallery, the UFO bonus, the headstart offers, the daily reward and the achievements.
+// The gallery, the UFO bonus, the headstart offers, the daily reward and the achievements.
 public class BonusTests
 {
     static readonly string[] Keys = { "UpArrow", "LeftArrow", "DownArrow", "RightArrow" };
@@ -58,7 +58,7 @@ public class BonusTests
         Until(() => _s.Top == "Game");
     }
 
-    // J13: a building reached in play shows "new" in the gallery; opening it shows its page and clears the mark.
+    // A building reached in play shows "new" in the gallery; opening it shows its page and clears the mark.
     [Fact]
     public void GalleryMarksANewBuildingUntilItIsOpened()
     {
@@ -87,7 +87,7 @@ public class BonusTests
         s.NoErrors();
     }
 
-    // J14: the saucer flies after its first interval; its free wheel spins and grants what it lands on.
+    // The saucer flies after its first interval; its free wheel spins and grants what it lands on.
     [Fact]
     public void UfoFreeWheelGrantsItsReward()
     {
@@ -104,7 +104,7 @@ public class BonusTests
         s.NoErrors();
     }
 
-    // J14: once the free saucers are used up, an ad saucer spins only after the ad, and closing it grants nothing;
+    // Once the free saucers are used up, an ad saucer spins only after the ad, and closing it grants nothing;
     // the saucer's discounted pack goes to the store, which answers unpaid.
     [Fact]
     public void UfoAdWheelAndPackOffer()
@@ -141,7 +141,7 @@ public class BonusTests
         s.NoErrors();
     }
 
-    // J15: a new game offers double gems for an ad; taking it starts the double-gem time. Unanswered, it closes.
+    // A new game offers double gems for an ad; taking it starts the double-gem time. Unanswered, it closes.
     [Fact]
     public void HeadstartDoubleGemsForAnAd()
     {
@@ -170,7 +170,7 @@ public class BonusTests
         s.NoErrors();
     }
 
-    // J15: with a level-6 building reached (and double gems running), the offer upgrades a building instead.
+    // With a level-6 building reached (and double gems running), the offer upgrades a building instead.
     [Fact]
     public void HeadstartUpgradesABuildingForAnAd()
     {
@@ -190,7 +190,7 @@ public class BonusTests
         s.NoErrors();
     }
 
-    // J16: the daily reward is offered, grants its gems once and is not offered again before the next noon.
+    // The daily reward is offered, grants its gems once and is not offered again before the next noon.
     [Fact]
     public void DailyRewardGrantsGemsOnceADay()
     {
@@ -216,7 +216,7 @@ public class BonusTests
         s.NoErrors();
     }
 
-    // J17: merges, UFO taps and paid items count; a finished achievement is claimed once for its gems, an
+    // Merges, UFO taps and paid items count; a finished achievement is claimed once for its gems, an
     // unfinished one not at all.
     [Fact]
     public void AchievementsCountAndAreClaimedOnce()

@@ -11,7 +11,7 @@ public class DebugTests
 
     static DebugTestUIController Panel { get { return DebugTestUIController.Instance; } }
 
-    // J39: btn_debug opens the panel with its options, its sliders and the startup timings.
+    // btn_debug opens the panel with its options, its sliders and the startup timings.
     [Fact]
     public void DebugButtonOpensThePanel()
     {
@@ -27,8 +27,8 @@ public class DebugTests
         s.NoErrors();
     }
 
-    // J39: an option switches what it names off, and a second tap on again (the UI option brings the global UI back). With ads off, a rewarded ad pays at
-    // once, without the SDK and without counting a watched ad.
+    // An option switches what it names off, and a second tap on again (the UI option brings the global UI back).
+    // With ads off, a rewarded ad pays at once, without the SDK and without counting a watched ad.
     [Fact]
     public void OptionsSwitchOffAndOnAgain()
     {
@@ -86,7 +86,7 @@ public class DebugTests
         s.NoErrors();
     }
 
-    // J39: a slider sets its DebugSettings value, widens its bounds to a value beyond them, keeps it in
+    // A slider sets its DebugSettings value, widens its bounds to a value beyond them, keeps it in
     // PlayerPrefs, and ignores text that is no number.
     [Fact]
     public void SliderEditsDebugSettingsAndKeepsThem()
@@ -107,7 +107,7 @@ public class DebugTests
         s.NoErrors();
     }
 
-    // J39: the panel's buttons set the 15-tile board, bring the UFO due with a gem reward, and force the game over.
+    // The panel's buttons set the 15-tile board, bring the UFO due with a gem reward, and force the game over.
     [Fact]
     public void PanelButtonsActOnTheGame()
     {
@@ -126,7 +126,7 @@ public class DebugTests
         Assert.Equal(GameState.Continue, GameController.Instance.m_state);
     }
 
-    // J40: the Photon tester opens folded at start; unfolded, its list button connects and, with the multiplayer
+    // The Photon tester opens folded at start; unfolded, its list button connects and, with the multiplayer
     // log on, the log and info panes show it; disconnect goes offline; clear empties the log; btn_hide folds it.
     [Fact]
     public void PhotonTesterConnectsAndLogs()
@@ -182,7 +182,7 @@ public class DebugTests
         s.NoErrors();
     }
 
-    // J41: the startup overlay shows the awake time, when the app config was asked for and came, and the running time.
+    // The startup overlay shows the awake time, when the app config was asked for and came, and the running time.
     [Fact]
     public void StartupOverlayShowsItsTimes()
     {

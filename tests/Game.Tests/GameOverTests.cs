@@ -56,7 +56,7 @@ public class GameOverTests
         return s;
     }
 
-    // J11: the first game over offers the free continue wheel; it spins, stops on the reward it chose, and that
+    // The first game over offers the free continue wheel; it spins, stops on the reward it chose, and that
     // reward's power is used.
     [Fact]
     public void TheContinueWheelStopsOnItsRewardAndUsesIt()
@@ -103,7 +103,7 @@ public class GameOverTests
         s.NoErrors();
     }
 
-    // J11: a refused continue finishes the game: GameOver, then Result with the score and "new record" when it beat
+    // A refused continue finishes the game: GameOver, then Result with the score and "new record" when it beat
     // the high score; the save is cleared, the high score kept, and a retry starts afresh under it.
     [Fact]
     public void GameOverLeadsToTheResultAndKeepsTheHighScore()
@@ -133,7 +133,7 @@ public class GameOverTests
         s.NoErrors();
     }
 
-    // J12: GameOver shares a screenshot, Result shares the score, and home returns to Start with no game to continue.
+    // GameOver shares a screenshot, Result shares the score, and home returns to Start with no game to continue.
     [Fact]
     public void ResultSharesTheScoreAndGoesHome()
     {

@@ -2,7 +2,7 @@ using Xunit;
 
 public class LaunchTests
 {
-    // J1: a fresh install boots through the splash and loading to the free theme pick over the Start view.
+    // A fresh install boots through the splash and loading to the free theme pick over the Start view.
     [Fact]
     public void FirstLaunchOffersTheFreeThemeOverStart()
     {
@@ -15,7 +15,7 @@ public class LaunchTests
 
 public class ResumeTests
 {
-    // J1: a launch with a game in progress (saved when the app went to the background, then closed) resumes it.
+    // A launch with a game in progress (saved when the app went to the background, then closed) resumes it.
     [Fact]
     public void LaunchWithAGameInProgressResumesIt()
     {

@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// J31-J38: the multiplayer menu, characters, skins, public and private matches against AIs over the Photon
+// The multiplayer menu, characters, skins, public and private matches against AIs over the Photon
 // stand-in, the Survival match, its results and the lost connection.
 public class MultiplayerTests
 {
@@ -60,7 +60,7 @@ public class MultiplayerTests
         Host.Frame();
     }
 
-    // J31: btn_mp logs in and opens MP_Main with level and name; a typed name is kept across a relaunch, an
+    // Btn_mp logs in and opens MP_Main with level and name; a typed name is kept across a relaunch, an
     // empty one is refused.
     [Fact]
     public void MpMenuShowsLevelAndKeepsAValidName()
@@ -83,7 +83,7 @@ public class MultiplayerTests
         s.NoErrors();
     }
 
-    // J31: without a connection, or on a version below the multiplayer minimum (also one given in fewer parts), btn_mp
+    // Without a connection, or on a version below the multiplayer minimum (also one given in fewer parts), btn_mp
     // stays on Start with a popup.
     [Fact]
     public void MpMenuNeedsAConnectionAndTheMinimumVersion()
@@ -122,7 +122,7 @@ public class MultiplayerTests
         }
     }
 
-    // J32: MP_Char lists the characters; a selection is kept; a coin price refuses too little and takes the coins;
+    // MP_Char lists the characters; a selection is kept; a coin price refuses too little and takes the coins;
     // the MP-coin level-up takes its price; a used energy point comes back over time.
     [Fact]
     public void CharacterScreenSellsByPriceAndRefillsEnergy()
@@ -196,7 +196,7 @@ public class MultiplayerTests
         s.NoErrors();
     }
 
-    // J33: MP_Skin lists the character's skins; a locked skin is not kept as the selection; the ad skin counts
+    // MP_Skin lists the character's skins; a locked skin is not kept as the selection; the ad skin counts
     // each ad watched and unlocks at its count.
     [Fact]
     public void SkinScreenUnlocksTheAdSkinByItsCount()
@@ -226,7 +226,7 @@ public class MultiplayerTests
         return _map.ll_tiles.SelectMany(c => c.Select(t => t.level)).ToArray();
     }
 
-    // J34: a public match finds no open room, creates one, the AIs fill its seats over time and the match starts
+    // A public match finds no open room, creates one, the AIs fill its seats over time and the match starts
     // on Game_mp with the three opponents' boards.
     [Fact]
     public void PublicMatchFillsTheRoomWithAIsAndStarts()
@@ -248,7 +248,7 @@ public class MultiplayerTests
         s.NoErrors();
     }
 
-    // J35: the host's lobby shows the room code and starts with AIs named after their characters; a join by a
+    // The host's lobby shows the room code and starts with AIs named after their characters; a join by a
     // code that matches no room says so and leaves the lobby.
     [Fact]
     public void PrivateHostStartsWithAIsAndAWrongCodeIsNotFound()
@@ -281,7 +281,7 @@ public class MultiplayerTests
         s.NoErrors();
     }
 
-    // J36: swipes play the own board, the AIs play theirs, merges pass stones to the others, skills fire, and the
+    // Swipes play the own board, the AIs play theirs, merges pass stones to the others, skills fire, and the
     // match plays out until one board is left.
     [Fact]
     public void SurvivalMatchPlaysOutToTheLastBoard()
@@ -326,7 +326,7 @@ public class MultiplayerTests
         finally { GC.GC_Skill.OnUseSkill -= count; }
     }
 
-    // J37: when the own board is lost the place shows, with the MP exp, character exp and MP coins of that place
+    // When the own board is lost the place shows, with the MP exp, character exp and MP coins of that place
     // (and a used energy point below first); the ad doubles the reward; replay goes back to the characters.
     [Fact]
     public void ResultsGiveThePlaceRewardAndTheAdDoublesIt()
@@ -369,7 +369,7 @@ public class MultiplayerTests
         s.NoErrors();
     }
 
-    // J37: a public win pays the first-win bonus, which then waits eight hours: a second win in a row pays none, and
+    // A public win pays the first-win bonus, which then waits eight hours: a second win in a row pays none, and
     // neither moves the daily reward's time. The AIs forfeit, so the own board is the last one left.
     [Fact]
     public void FirstWinBonusIsPaidOnceAndLeavesTheDailyReward()
@@ -399,7 +399,7 @@ public class MultiplayerTests
         s.NoErrors();
     }
 
-    // J38: a lost connection in a lobby fails it; in a private match it offers the reconnect, whose rejoin finds
+    // A lost connection in a lobby fails it; in a private match it offers the reconnect, whose rejoin finds
     // the room gone and goes back to MP_Main; a public match against AIs alone plays on locally.
     [Fact]
     public void LostConnectionFailsTheLobbyAndOffersTheReconnect()

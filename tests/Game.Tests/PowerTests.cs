@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// J6-J10: the powers of the game view, bought with gems (J6-J9) or granted by a reward (J10).
+// The powers of the game view, bought with gems or granted by a reward.
 public class PowerTests
 {
     static readonly string[] Keys = { "UpArrow", "LeftArrow", "DownArrow", "RightArrow" };
@@ -42,7 +42,7 @@ public class PowerTests
 
     static int[] Levels(int[,] _b) { return _b.Cast<int>().Where(v => v != 0).OrderBy(v => v).ToArray(); }
 
-    // J6: rewind puts the board back as it was before the last move, for the rewind price.
+    // Rewind puts the board back as it was before the last move, for the rewind price.
     [Fact]
     public void RewindUndoesTheLastMove()
     {
@@ -59,7 +59,7 @@ public class PowerTests
         s.NoErrors();
     }
 
-    // J6: the history holds five moves, each rewind costs twice the last; then rewind cannot be used, and without the
+    // The history holds five moves, each rewind costs twice the last; then rewind cannot be used, and without the
     // gems (more than one ad would bring) it shows the plain not-enough-gems popup.
     [Fact]
     public void RewindKeepsFiveMovesThenCannotBeUsed()
@@ -96,7 +96,7 @@ public class PowerTests
         s.NoErrors();
     }
 
-    // J7: remove opens the selection on the buildings; a picked building asks to confirm; cancel keeps it, confirm
+    // Remove opens the selection on the buildings; a picked building asks to confirm; cancel keeps it, confirm
     // removes it and charges the gems.
     [Fact]
     public void RemoveAsksToConfirmAndCancelKeepsTheBuilding()
@@ -129,7 +129,7 @@ public class PowerTests
         s.NoErrors();
     }
 
-    // J8: renew removes every building of level 2 or below and keeps the others.
+    // Renew removes every building of level 2 or below and keeps the others.
     [Fact]
     public void RenewRemovesTheSmallBuildings()
     {
@@ -144,7 +144,7 @@ public class PowerTests
         s.NoErrors();
     }
 
-    // J9: upgrade offers the buildings below the highest level; back cancels, enter confirms: the chosen one goes up
+    // Upgrade offers the buildings below the highest level; back cancels, enter confirms: the chosen one goes up
     // one level.
     [Fact]
     public void UpgradeLiftsTheChosenBuilding()
@@ -173,7 +173,7 @@ public class PowerTests
         s.NoErrors();
     }
 
-    // J10: shuffle and swap come free as rewards: shuffle moves the buildings about; swap exchanges two picked ones
+    // Shuffle and swap come free as rewards: shuffle moves the buildings about; swap exchanges two picked ones
     // once both are picked and confirmed.
     [Fact]
     public void ShuffleAndSwapAsRewards()
@@ -202,7 +202,7 @@ public class PowerTests
         s.NoErrors();
     }
 
-    // J6-J9 without gems: the popup offers an ad; nothing is used or charged.
+    // Without gems: the popup offers an ad; nothing is used or charged.
     [Fact]
     public void NotEnoughGemsOffersAnAdAndChangesNothing()
     {

@@ -9,13 +9,13 @@ using Assets.SimpleAndroidNotifications;
 using UnityEngine;
 using Xunit;
 
-// J22, J23, J25-J29: settings, language, notifications, rating and feedback, gift code, leaderboard and share, quit.
+// Settings, language, notifications, rating and feedback, gift code, leaderboard and share, quit.
 public class SettingsTests
 {
 
     static bool Scheduled(string _data) { return NotificationManager.Scheduled.Any(n => n.CallbackData == _data); }
 
-    // J22: the toggles show their state, and every setting is still there after a relaunch.
+    // The toggles show their state, and every setting is still there after a relaunch.
     [Fact]
     public void SettingsAreShownAndKeptAcrossARelaunch()
     {
@@ -43,7 +43,7 @@ public class SettingsTests
         s.NoErrors();
     }
 
-    // J23: the language list holds the CSV's languages; the current one cannot be picked, the other switches the labels.
+    // The language list holds the CSV's languages; the current one cannot be picked, the other switches the labels.
     [Fact]
     public void ChoosingALanguageSwitchesTheLabels()
     {
@@ -73,7 +73,7 @@ public class SettingsTests
         s.NoErrors();
     }
 
-    // J23's data: the keys the code builds at run time have text in both languages.
+    // The language data: the keys the code builds at run time have text in both languages.
     [Fact]
     public void KeysBuiltAtRunTimeHaveEnglishAndChineseText()
     {
@@ -96,7 +96,7 @@ public class SettingsTests
         Assert.NotEqual(Localization.Get("building_name_5_us"), Localization.Get("building_name_6_us"));
     }
 
-    // J25: going to the background schedules the daily reward, the reminders and full energy; coming back cancels them.
+    // Going to the background schedules the daily reward, the reminders and full energy; coming back cancels them.
     [Fact]
     public void PauseSchedulesTheNotificationsAndResumeCancelsThem()
     {
@@ -144,7 +144,7 @@ public class SettingsTests
         return s;
     }
 
-    // J26: after five games the rating is asked on Start; yes opens the SDK's rating page and gives 200 gems, once.
+    // After five games the rating is asked on Start; yes opens the SDK's rating page and gives 200 gems, once.
     [Fact]
     public void RatingYesOpensTheRatingPageAndGivesGems()
     {
@@ -163,7 +163,7 @@ public class SettingsTests
         s.NoErrors();
     }
 
-    // J26: "later" opens the feedback form, whose submit sends the form to the server; the rating is asked again only
+    // "Later" opens the feedback form, whose submit sends the form to the server; the rating is asked again only
     // after a day.
     [Fact]
     public void LaterSendsTheFeedbackFormAndAsksAgainAfterADay()
@@ -214,7 +214,7 @@ public class SettingsTests
         }
     }
 
-    // J27: the SDK refuses every gift code: the failure popup, and no gems.
+    // The SDK refuses every gift code: the failure popup, and no gems.
     [Fact]
     public void GiftCodeIsRefused()
     {
@@ -231,7 +231,7 @@ public class SettingsTests
         s.NoErrors();
     }
 
-    // J28: the leaderboard and the share sheet are only logged; nobody is signed in.
+    // The leaderboard and the share sheet are only logged; nobody is signed in.
     [Fact]
     public void LeaderboardAndShareAreLogged()
     {
@@ -243,7 +243,7 @@ public class SettingsTests
         s.NoErrors();
     }
 
-    // J29: back on Start asks the SDK to exit, which ends the program; quitting schedules the reminders.
+    // Back on Start asks the SDK to exit, which ends the program; quitting schedules the reminders.
     [Fact]
     public void BackOnStartQuitsThroughTheSdk()
     {

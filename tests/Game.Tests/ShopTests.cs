@@ -4,7 +4,7 @@ using Xunit;
 
 public class ShopTests
 {
-    // J18: the shop's ad row plays a rewarded ad, grants the ad reward with the gem popup and counts the ad.
+    // The shop's ad row plays a rewarded ad, grants the ad reward with the gem popup and counts the ad.
     [Fact]
     public void ShopAdGrantsTheRewardAndCountsTheAd()
     {
@@ -26,7 +26,7 @@ public class ShopTests
         s.NoErrors();
     }
 
-    // J18: with too few gems for a power, an ad is offered when one reward covers the cost, and the power then
+    // With too few gems for a power, an ad is offered when one reward covers the cost, and the power then
     // runs; when it does not, the popup offers the shop instead.
     [Fact]
     public void TooFewGemsOfferAnAdOnlyWhenOneRewardCoversTheCost()
@@ -72,7 +72,7 @@ public class ShopTests
         s.NoErrors();
     }
 
-    // J19: the shop lists the bundles and gem packs with their prices; buying one, the store answering unpaid,
+    // The shop lists the bundles and gem packs with their prices; buying one, the store answering unpaid,
     // grants nothing and leaves the shop open.
     [Fact]
     public void UnpaidPurchaseGrantsNothing()
@@ -96,7 +96,7 @@ public class ShopTests
         s.NoErrors();
     }
 
-    // J19 and J20: a paid purchase (the test's switch) grants its gems; on the next launch the bundle offer
+    // A paid purchase (the test's switch) grants its gems; on the next launch the bundle offer
     // follows, and its "yes", unpaid, grants nothing.
     [Fact]
     public void PaidPurchaseGrantsGemsAndTheNextLaunchOffersABundle()
@@ -127,7 +127,7 @@ public class ShopTests
         s.NoErrors();
     }
 
-    // J20: without a purchase, no offer at first; three days after the install the bundle 2 offer comes.
+    // Without a purchase, no offer at first; three days after the install the bundle 2 offer comes.
     [Fact]
     public void BundleOfferWaitsForItsDays()
     {
@@ -143,7 +143,7 @@ public class ShopTests
         s.NoErrors();
     }
 
-    // J20: the paid use of a power that reaches the count offers the cheaper two-uses item.
+    // The paid use of a power that reaches the count offers the cheaper two-uses item.
     [Fact]
     public void ItemOfferAfterPaidUses()
     {
@@ -160,7 +160,7 @@ public class ShopTests
         s.NoErrors();
     }
 
-    // J24: restore purchases ends (nothing to restore) on the title with the restore popup.
+    // Restore purchases ends (nothing to restore) on the title with the restore popup.
     [Fact]
     public void RestorePurchasesEndsOnTheTitle()
     {

@@ -5,7 +5,7 @@ public class SinglePlayerTests
 {
     static readonly string[] Keys = { "UpArrow", "LeftArrow", "DownArrow", "RightArrow" };
 
-    // J2: swipes move the tiles; equal buildings merge into the next level and the score shown rises.
+    // Swipes move the tiles; equal buildings merge into the next level and the score shown rises.
     [Fact]
     public void MergeRaisesTheLevelAndTheScore()
     {
@@ -22,7 +22,7 @@ public class SinglePlayerTests
         s.NoErrors();
     }
 
-    // J2: a move that changes nothing adds no tile.
+    // A move that changes nothing adds no tile.
     [Fact]
     public void AMoveThatChangesNothingAddsNoTile()
     {
@@ -42,7 +42,7 @@ public class SinglePlayerTests
         Assert.True(Session.Same(before, s.Board));
     }
 
-    // J4: the tutorial takes only the direction it asks for, and from Start it ends back on Start.
+    // The tutorial takes only the direction it asks for, and from Start it ends back on Start.
     [Fact]
     public void TutorialIgnoresAWrongDirection()
     {
@@ -61,7 +61,7 @@ public class SinglePlayerTests
         Assert.Equal("Start", s.Top);
     }
 
-    // J5 and J3: home saves and returns to Start; after a relaunch, continue restores the same board and score.
+    // Home saves and returns to Start; after a relaunch, continue restores the same board and score.
     [Fact]
     public void HomeSavesAndARelaunchContinuesTheGame()
     {
@@ -85,7 +85,7 @@ public class SinglePlayerTests
         Assert.Equal(score, GameController.Instance.gc_score.score);
     }
 
-    // J3: a new game from the continue panel starts a fresh board.
+    // A new game from the continue panel starts a fresh board.
     [Fact]
     public void NewGameStartsAFreshBoard()
     {

@@ -24,7 +24,7 @@ public class ThemeTests
         return l;
     }
 
-    // J21: switching to an owned theme warns, shows the theme loading view, loads "loading", then game_RU (shown)
+    // Switching to an owned theme warns, shows the theme loading view, loads "loading", then game_RU (shown)
     // and game_US (kept hidden for multiplayer), resets the saved game; the board's buildings are RU's, and a
     // relaunch keeps RU.
     [Fact]
@@ -66,7 +66,7 @@ public class ThemeTests
         s.NoErrors();
     }
 
-    // J21: a theme costs i_cost_theme gems; short of them, the not-enough-gems popup and nothing taken; with them,
+    // A theme costs i_cost_theme gems; short of them, the not-enough-gems popup and nothing taken; with them,
     // the gems are taken, the theme is owned (kept after a relaunch) and its button offers select.
     [Fact]
     public void BuyingWithGemsTakesTheCostAndRefusesWhenShort()
@@ -102,7 +102,7 @@ public class ThemeTests
         s.NoErrors();
     }
 
-    // J21: a theme or all themes bought by purchase: unpaid, nothing is unlocked; paid (the test's switch), the
+    // A theme or all themes bought by purchase: unpaid, nothing is unlocked; paid (the test's switch), the
     // theme, then all of them, and the buy-all offer goes.
     [Fact]
     public void PurchasesUnlockOnlyWhenPaid()
@@ -135,7 +135,7 @@ public class ThemeTests
         s.NoErrors();
     }
 
-    // J21 from the game (Top btn_theme): the current theme just goes back, "no" to the warning keeps the theme and
+    // From the game (Top btn_theme): the current theme just goes back, "no" to the warning keeps the theme and
     // the game, "yes" switches and starts a new game in the new theme.
     [Fact]
     public void SwitchFromTheGameAsksFirstAndStartsANewGame()
@@ -171,7 +171,7 @@ public class ThemeTests
         s.NoErrors();
     }
 
-    // J21: the free first pick may be any theme; it is then owned alone (US stays for sale) and not offered again.
+    // The free first pick may be any theme; it is then owned alone (US stays for sale) and not offered again.
     [Fact]
     public void FreeFirstPickOfAnotherThemeIsNotOfferedAgain()
     {
