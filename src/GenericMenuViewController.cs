@@ -120,8 +120,6 @@ public class ViewTweenHelper : GenericMenuTweenHelper
 		// the check methods when its animation ends.
 		for(int i = l_ongoingHidingComponents.Count-1; i >= 0; --i)
 		{
-			bool b = controller.d_allMenuViewComponent.ContainsKey(l_ongoingHidingComponents[i]);
-
 			if(controller.d_allMenuViewComponent.ContainsKey(l_ongoingHidingComponents[i]))
 			{
 				controller.d_allMenuViewComponent[l_ongoingHidingComponents[i]].SetActive(false);

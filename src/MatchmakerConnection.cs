@@ -171,12 +171,12 @@ public class MatchmakerConnection : ConnectionAdaptor
         {
             if (__b && __l.Count > 0)
             {
-                reconnectInfo.i_domain = Convert.ToInt32(_serverID);
+                reconnectInfo.i_domain = _domain;
                 // With a page size of 1 the list holds a single key, so this picks that match.
                 MatchInfoSnapshot match = d_matchInfos[__l[UnityEngine.Random.Range(0, __l.Count)]];
                 // The join uses the room number as its domain, matching the domain the host
                 // created the match in.
-                m_NetworkMatch.JoinMatch(match.networkId, string.Empty, string.Empty, string.Empty, 0, Convert.ToInt32(_serverID), OnMatchJoined);
+                m_NetworkMatch.JoinMatch(match.networkId, string.Empty, string.Empty, string.Empty, 0, _domain, OnMatchJoined);
             }
             else
             {
