@@ -112,12 +112,16 @@ public class GameUtils {
     /// </summary>
     public static bool CheckVersion(string _v, string _and, string _ios) {
         if (Application.platform == RuntimePlatform.Android) {
-            int parts = Mathf.Max(_v.Split('.').Length, _and.Split('.').Length);
-            return (VersionNumber(_v, parts) >= VersionNumber(_and, parts));
+            return VersionAtLeast(_v, _and);
         } else {
-            int parts = Mathf.Max(_v.Split('.').Length, _ios.Split('.').Length);
-            return (VersionNumber(_v, parts) >= VersionNumber(_ios, parts));
+            return VersionAtLeast(_v, _ios);
         }
+    }
+
+    // Both versions are padded to the same number of parts, so that VersionNumber orders them.
+    private static bool VersionAtLeast(string _v, string _min) {
+        int parts = Mathf.Max(_v.Split('.').Length, _min.Split('.').Length);
+        return (VersionNumber(_v, parts) >= VersionNumber(_min, parts));
     }
 
     private static int VersionNumber(string _v, int _parts) {
