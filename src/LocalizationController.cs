@@ -49,11 +49,7 @@ public class LocalizationController : MonoBehaviour
 
     if (!string.IsNullOrEmpty(overrideLanguage))
     {
-      Localization.language = overrideLanguage;
-      if (OnLocalizationUpdate != null)
-      {
-        OnLocalizationUpdate();
-      }
+      ApplyLanguage(overrideLanguage);
     }
     else
     {
@@ -79,6 +75,11 @@ public class LocalizationController : MonoBehaviour
       PlayerData.SaveAndWrite();
     }
 
+    ApplyLanguage(_language);
+  }
+
+  void ApplyLanguage(string _language)
+  {
     // set localization language parameter
     Localization.language = _language;
 
