@@ -162,8 +162,8 @@ public class MPComponent_Result_Char : GenericMenuViewComponent
                 {
                     sld_char_exp.value = __f;
                 },
-                m_data.i_orgCharLvl >= GameSettings.Instance.GetCharMaxLvl() ? 1f : m_data.f_orgCharExp / GameSettings.Instance.GetCharExpForLvlUp(m_data.s_cID, m_data.i_orgCharLvl),
-                m_data.i_curCharLvl >= GameSettings.Instance.GetCharMaxLvl() ? 1f : m_data.f_curCharExp / GameSettings.Instance.GetCharExpForLvlUp(m_data.s_cID, m_data.i_curCharLvl),
+                ExpRatio(m_data.i_orgCharLvl, m_data.f_orgCharExp),
+                ExpRatio(m_data.i_curCharLvl, m_data.f_curCharExp),
                 duration));
         }
 
@@ -184,6 +184,13 @@ public class MPComponent_Result_Char : GenericMenuViewComponent
                 AudioSet.playSFX("mp_double_btn");
             }
         });
+    }
+
+    // The bar's fill for a level and its exp; at max level it is full, which avoids reading
+    // exp-for-level-up at the cap.
+    float ExpRatio(int _lvl, float _exp)
+    {
+        return _lvl >= GameSettings.Instance.GetCharMaxLvl() ? 1f : _exp / GameSettings.Instance.GetCharExpForLvlUp(m_data.s_cID, _lvl);
     }
 
     /// <summary>
