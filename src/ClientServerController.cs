@@ -700,10 +700,7 @@ public class ClientServerController : MonoBehaviour
         }
 
         if (json == null)
-        {
-            Ixnonia.Utils.Callback(_failure, 0, "Invalid response.");
             return;
-        }
 
         if (json["error"] != null)
         {
