@@ -554,7 +554,8 @@ public class MpComponent : GenericMenuViewComponent
         }
 
         /// <summary>
-        /// Copies identity, name and colour only; score and level are not set here.
+        /// Copies identity, name and colour, and the score and best level: the own from the game,
+        /// another player's from its ghost board.
         /// </summary>
         public void Update(PlayerState _player)
         {
@@ -562,6 +563,8 @@ public class MpComponent : GenericMenuViewComponent
             name = _player.s_name;
             self = GameController.Instance.gc_multiplayer.s_selfID == _player.s_uID;
             color = GameUtils.PlayerIndexToColor(_player.i_index);
+            score = self ? GameController.Instance.gc_score.score : GameController.Instance.gc_ghost.GetPlayer(ID).i_score;
+            level = (self ? GameController.Instance.gc_tileMap.self_tileMap : GameController.Instance.gc_ghost.GetPlayer(ID).tileMap).BestLevel();
         }
     }
 }

@@ -168,8 +168,9 @@ public class PriceController : MonoBehaviour {
     /// <summary>Gets the price of a character's skin.
     public PriceData GetCharSkinPrice(string _ID, string _sID) {
         if (m_cs.b_isLoggedIn && !m_cs.b_dryRun) {
-            // The indexer throws on an unknown skin ID before the null check can run.
-            SkinProfile _sp = m_cs.cache_gameProfile.d_skinProfile[_sID];
+            // A skin the profile does not hold, such as the default one, falls through to the defaults below.
+            SkinProfile _sp;
+            m_cs.cache_gameProfile.d_skinProfile.TryGetValue(_sID, out _sp);
             if (_sp != null) {
                 // Either AD, Coin, or IAP.
                 if (_sp.sale != null && _sp.sale.saleType != SaleType.None && TimeController.Instance.IsWithinTime(_sp.sale.d_start, _sp.sale.d_end)) {
@@ -312,8 +313,8 @@ public class PriceController : MonoBehaviour {
     #region API_Skin.
     public bool IsSkinOnSale(string _sID) {
         if (m_cs.b_isLoggedIn && !m_cs.b_dryRun) {
-            // The indexer throws on an unknown skin ID before the null check can run.
-            SkinProfile _sp = m_cs.cache_gameProfile.d_skinProfile[_sID];
+            SkinProfile _sp;
+            m_cs.cache_gameProfile.d_skinProfile.TryGetValue(_sID, out _sp);
             if (_sp != null && _sp.sale != null) {
                 // Checks only the time window, so a sale of type None still counts as on sale.
                 return TimeController.Instance.IsWithinTime(_sp.sale.d_start, _sp.sale.d_end);

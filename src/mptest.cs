@@ -14,6 +14,8 @@ public class mptest : NetworkBehaviour {
 
 	public override void OnStartLocalPlayer()
 	{
+		// isLocalPlayer is known from here on, not yet in Awake.
+		self = this;
 	}
 
 	public void addListeners( ) {
@@ -23,15 +25,11 @@ public class mptest : NetworkBehaviour {
 	}
 	
 	void Awake() {
-		// Keyed by netId as text. Registering under an id that is already present replaces the
-		// earlier entry.
-		players[netId.ToString()] = this;
-		// self holds the local player's instance, if it is known at this point.
-		if(isLocalPlayer)
-			self = this;
 	}
 	
 	void Start () {
+		// Keyed by netId as text, which the network identity assigns after Awake and before Start.
+		players[netId.ToString()] = this;
 		addListeners();
 	}
 	
