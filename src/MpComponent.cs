@@ -563,8 +563,17 @@ public class MpComponent : GenericMenuViewComponent
             name = _player.s_name;
             self = GameController.Instance.gc_multiplayer.s_selfID == _player.s_uID;
             color = GameUtils.PlayerIndexToColor(_player.i_index);
-            score = self ? GameController.Instance.gc_score.score : GameController.Instance.gc_ghost.GetPlayer(ID).i_score;
-            level = (self ? GameController.Instance.gc_tileMap.self_tileMap : GameController.Instance.gc_ghost.GetPlayer(ID).tileMap).BestLevel();
+            if(self)
+            {
+                score = GameController.Instance.gc_score.score;
+                level = GameController.Instance.gc_tileMap.self_tileMap.BestLevel();
+            }
+            else
+            {
+                GhostPlayer _ghost = GameController.Instance.gc_ghost.GetPlayer(ID);
+                score = _ghost.i_score;
+                level = _ghost.tileMap.BestLevel();
+            }
         }
     }
 }
